@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SkinSelector : MouseSelector<SkeletonSkin>
+{
+    protected override void OnAwake()
+    {
+        base.OnAwake();
+        // Skins are picked on the 3D layer.
+        selectType = MouseSelector<SkeletonSkin>.SelectorType.Layer3D;
+    }
+}

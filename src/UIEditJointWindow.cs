@@ -1,0 +1,9 @@
+public class UIEditJointWindow : MotionWindowBase
+{
+	#region INSPECTOR
+
+	public UILabel oldId;
+	public UIValueController newId;
+
+	#endregion
+}
