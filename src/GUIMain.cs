@@ -2196,7 +2196,7 @@ public class GUIMain : GUIMainBase
     }
 
     // On Load Process
-    public Coroutine LoadAsync(Motion2 data, bool changeTab)
+    public Coroutine LoadAsync(Motion2 data, bool changeTab = false)
     {
         IsAutoSyncMode = false;
         return StartCoroutine(_LoadAsync(data, changeTab));
@@ -3408,7 +3408,7 @@ public class GUIMain : GUIMainBase
         if (!string.IsNullOrEmpty(_fileName))
             Debug.Log("Update FileName : " + _fileName + ", ext : " + _selectedExtension);
         if (!string.IsNullOrEmpty(_fileName))
-            homeWindow.SetFileName(string.Format("{0}.{1}", _fileName.ReEncode(), _selectedExtension));
+            homeWindow.SetFileName(string.Format("{0}.{1}", RPlusPath.ReEncode(_fileName), _selectedExtension));
         else
             homeWindow.SetFileName(string.Empty);
         _prevFileFullPath = _fileFullPath;

@@ -6,6 +6,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
+using WinForms = System.Windows.Forms;
 
 /// <summary>
 /// Abstract singleton base for the main screen; subclasses supply OnAwakeEvent and OnLoadUI, while
@@ -106,6 +107,17 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	protected abstract void OnAwakeEvent();
 	protected abstract void OnLoadUI();
 
+	private bool _isInitialized = false;
+
+	/// <summary>
+	/// One-time initialisation of an instance first reached through a static lookup (GUIMain.Main):
+	/// runs the awake steps now if Unity has not woken it yet, and the later Awake skips them.
+	/// </summary>
+	protected void OnInitialize()
+	{
+		OnAwake();
+	}
+
 	/// <summary>
 	/// The font callback flips forcedFullTexture on each call, so only every other rebuild requests
 	/// glyphs; calling it once here leaves the flag false, and the rebuild caused by that request
@@ -113,6 +125,10 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	/// </summary>
 	protected sealed override void OnAwake()
 	{
+		if( _isInitialized )
+			return;
+		_isInitialized = true;
+
 		bool forcedFullTexture = true;
 		Font.FontTextureRebuildCallback rebuildCallback = () =>
 		{
@@ -716,12 +732,105 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	{
 	}
 
+	private System.Threading.Thread _winformThread = null;
+
 	protected void _KillWinformThread()
 	{
+		if( _winformThread != null && _winformThread.IsAlive )
+			_winformThread.Abort();
+		_winformThread = null;
 	}
 
-	protected void _OpenWinform( string key, Action okAction, Action cancelAction )
+	/// <summary>
+	/// Windows native file dialog named by key; a dialog still open is closed first. It runs on its
+	/// own STA thread, and the chosen file and okAction (or cancelAction) are handled back on the
+	/// main thread.
+	/// </summary>
+	protected void _OpenWinform( string key, Action okAction, Action cancelAction = null )
 	{
+		_KillWinformThread();
+
+		WinForms.FileDialog dialog;
+		switch( key )
+		{
+		case "Open":
+			dialog = new WinForms.OpenFileDialog();
+			dialog.Filter = "Motion project (*.mtnx;*.mtn)|*.mtnx;*.mtn";
+			break;
+		case "Save":
+			dialog = new WinForms.SaveFileDialog();
+			dialog.Filter = "Motion project (*.mtnx)|*.mtnx";
+			// The save process asks itself before replacing a file.
+			( (WinForms.SaveFileDialog)dialog ).OverwritePrompt = false;
+			break;
+		case "OpenOffset":
+			dialog = new WinForms.OpenFileDialog();
+			dialog.Filter = "Offset (*.ofsx;*.ofs)|*.ofsx;*.ofs";
+			break;
+		case "SaveOffset":
+			dialog = new WinForms.SaveFileDialog();
+			dialog.Filter = "Offset (*.ofsx)|*.ofsx";
+			break;
+		case "OpenDesign":
+			dialog = new WinForms.OpenFileDialog();
+			dialog.Filter = "Design (*.dgn)|*.dgn";
+			break;
+		case "OpenSkeleton":
+			dialog = new WinForms.OpenFileDialog();
+			dialog.Filter = "Skeleton (*.skn)|*.skn";
+			break;
+		case "SaveSkeleton":
+			dialog = new WinForms.SaveFileDialog();
+			dialog.Filter = "Skeleton (*.skn)|*.skn";
+			break;
+		default:
+			throw new ArgumentException( "Unknown file dialog : " + key );
+		}
+
+		dialog.InitialDirectory = _fileDirectory;
+		if( dialog is WinForms.SaveFileDialog )
+			dialog.FileName = _fileName;
+
+		StartCoroutine( _RunWinform( key, dialog, okAction, cancelAction ) );
+	}
+
+	private IEnumerator _RunWinform( string key, WinForms.FileDialog dialog, Action okAction, Action cancelAction )
+	{
+		WinForms.DialogResult result = WinForms.DialogResult.None;
+		System.Threading.Thread thread = new System.Threading.Thread( () => result = dialog.ShowDialog() );
+		thread.SetApartmentState( System.Threading.ApartmentState.STA );
+		_winformThread = thread;
+		thread.Start();
+
+		while( thread.IsAlive )
+			yield return null;
+
+		// A dialog killed by _KillWinformThread runs neither action.
+		if( _winformThread != thread )
+			yield break;
+		_winformThread = null;
+
+		if( result == WinForms.DialogResult.OK )
+		{
+			// The fields the in-app file window's branches set, and the chosen extension that the
+			// save-in-place checks read; an offset file leaves the project's name and extension alone.
+			_fileFullPath = Path.GetFullPath( dialog.FileName );
+			_fileDirectory = Path.GetDirectoryName( _fileFullPath );
+			if( key.EndsWith( "Offset" ) == false )
+			{
+				_fileName = Path.GetFileNameWithoutExtension( _fileFullPath );
+				_selectedExtension = Path.GetExtension( _fileFullPath ).TrimStart( '.' );
+			}
+			Configuration.SetValue( "dialogPathKey", _fileDirectory );
+			dialog.Dispose();
+			okAction();
+		}
+		else
+		{
+			dialog.Dispose();
+			if( cancelAction != null )
+				cancelAction();
+		}
 	}
 
 	private void _ResetFileDialogPath()

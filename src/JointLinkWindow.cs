@@ -175,7 +175,7 @@ public class JointLinkWindow : SkeletonBilboardWindowBase
             nodes[1] = node;
             int parentIndex = 0, childIndex = 1;
             if(nodes[parentIndex] is SkeletonJoint)
-                nodes[childIndex].transform.parent = (isFixedBody ? (nodes[parentIndex] as SkeletonJoint).horn : (nodes[parentIndex] as SkeletonJoint).body).transform;
+                nodes[childIndex].transform.parent = (isFixedBody ? (CachedComponentBase)(nodes[parentIndex] as SkeletonJoint).horn : (nodes[parentIndex] as SkeletonJoint).body).transform;
             else
                 nodes[childIndex].transform.parent = nodes[parentIndex].transform;
         }
@@ -213,7 +213,7 @@ public class JointLinkWindow : SkeletonBilboardWindowBase
 
         if (nodes[child] is SkeletonJoint)
         {
-            nodes[slave].transform.parent = (fixedBodies[child] ? (nodes[child] as SkeletonJoint).horn : (nodes[child] as SkeletonJoint).body).transform;
+            nodes[slave].transform.parent = (fixedBodies[child] ? (CachedComponentBase)(nodes[child] as SkeletonJoint).horn : (nodes[child] as SkeletonJoint).body).transform;
             (nodes[child] as SkeletonJoint).FixedBody = fixedBodies[child];
         }
         else

@@ -272,7 +272,7 @@ public class MotionObject
 			Motion2.Joint	joint = skeletonData[i];
 			// Every joint's partName must exist in the design database; a missing design or
 			// CtrlTable would make the lines below fail.
-			MotorDesignModel	design = SingletonBase<DesignDatabase>.Instance.FindMotorDesign(joint.partName);
+			MotionMotorDesign	design = SingletonBase<DesignDatabase>.Instance.FindMotorDesign(joint.partName);
 			
 			GameObject		model = GameObject.Instantiate(design.prefab) as GameObject;
 			

@@ -12,6 +12,16 @@ public class MotionPacketCommander : MotionCommanderBase
 {
     public enum DownloadType { BootLoader, WriteStream };
 
+    /// <summary>
+    /// Byte offsets in a protocol 2.0 packet: FF FF FD 00, id, length, instruction, then in a
+    /// status the error byte at 8 and the parameters from 9 (a ping reply's model and version).
+    /// </summary>
+    public static class PacketIndex
+    {
+        public const int ID = 4, LENGTH_L = 5, LENGTH_H = 6, INSTRUCTION = 7;
+        public const int P_ID = 4, P_MODEL_NUMBER_L = 9, P_MODEL_NUMBER_H = 10, P_VERSION = 11;
+    }
+
     private static MotionPacketCommander _instance = null;
 
     public static MotionPacketCommander Instance

@@ -151,7 +151,7 @@ public class MotionStringCommander : MotionCommanderBase
         }
         PlatformPluginsManager.bluetooth.SetReadTimeout(1500);
         // Clears leftovers before each request, so ReadReturePose parses only this reply.
-        PlatformPluginsManager.bluetooth.DiscardInBuffer(isDebug: false);
+        PlatformPluginsManager.bluetooth.DiscardInBuffer(debug: false);
         if (!PlatformPluginsManager.bluetooth.WriteLineSafe(command.ToString(), debugNow))
         {
             OnError(COMM_RESULT.TX_FAIL);
@@ -168,7 +168,7 @@ public class MotionStringCommander : MotionCommanderBase
     {
         CoroutineIntArray received = new CoroutineIntArray(MotionCompiler.InvalidPose);
         PlatformPluginsManager.bluetooth.SetReadTimeout(1500);
-        PlatformPluginsManager.bluetooth.DiscardInBuffer(isDebug: false);
+        PlatformPluginsManager.bluetooth.DiscardInBuffer(debug: false);
         if (!PlatformPluginsManager.bluetooth.WriteLineSafe("Get", debugNow))
         {
             OnError(COMM_RESULT.TX_FAIL);
@@ -184,7 +184,7 @@ public class MotionStringCommander : MotionCommanderBase
     {
         CoroutineIntArray received = new CoroutineIntArray(1);
         PlatformPluginsManager.bluetooth.SetReadTimeout(1500);
-        PlatformPluginsManager.bluetooth.DiscardInBuffer(isDebug: false);
+        PlatformPluginsManager.bluetooth.DiscardInBuffer(debug: false);
         for (int i = 0; i < ids.Length; ++i)
         {
             received.data[0] = 0;
@@ -209,7 +209,7 @@ public class MotionStringCommander : MotionCommanderBase
     {
         CoroutineIntArray received = new CoroutineIntArray(MotionCompiler.ZeroPose);
         PlatformPluginsManager.bluetooth.SetReadTimeout(1500);
-        PlatformPluginsManager.bluetooth.DiscardInBuffer(isDebug: false);
+        PlatformPluginsManager.bluetooth.DiscardInBuffer(debug: false);
         if (!PlatformPluginsManager.bluetooth.WriteLineSafe("OGet", debugNow))
         {
             OnError(COMM_RESULT.TX_FAIL);
@@ -229,7 +229,7 @@ public class MotionStringCommander : MotionCommanderBase
             command.Append(" " + ids[i]);
         }
         PlatformPluginsManager.bluetooth.SetReadTimeout(1500);
-        PlatformPluginsManager.bluetooth.DiscardInBuffer(isDebug: false);
+        PlatformPluginsManager.bluetooth.DiscardInBuffer(debug: false);
         if (!PlatformPluginsManager.bluetooth.WriteLineSafe(command.ToString(), debugNow))
         {
             OnError(COMM_RESULT.TX_FAIL);

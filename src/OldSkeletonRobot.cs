@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Motion2;
+using static Motion2;
 using UnityEngine;
 using Joint = Motion2.Joint;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Korea.TalriDor.GUI;
 
 public class PartListWindow : SkeletonWindowBase {
 	/// <summary>

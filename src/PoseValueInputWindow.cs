@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Korea.TalriDor.GUI;
 
 public class PoseValueInputWindow : Window {
 	public PoseValueController controller;

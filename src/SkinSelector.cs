@@ -6,6 +6,6 @@ public class SkinSelector : MouseSelector<SkeletonSkin>
     {
         base.OnAwake();
         // Skins are picked on the 3D layer.
-        selectType = MouseSelector<SkeletonSkin>.SelectorType.Layer3D;
+        selectType = SelectorType.Layer3D;
     }
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Korea.TalriDor.GUI;
 
 /// <summary>
 /// Lets the user pick skins and link them to the robot body or a joint; billboard index 0 is the

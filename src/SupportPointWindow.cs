@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Korea.TalriDor.GUI;
 
 /// <summary>
 /// Maps foot points on a HorizontalCount by VerticalCount grid to and from normalized coordinates

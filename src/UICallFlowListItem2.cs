@@ -1,5 +1,5 @@
 using UnityEngine;
-using Motion2;
+using static Motion2;
 
 /// <summary>
 /// List row for a call flow: attributes[1] is the sub index, attributes[2] the exit index and

@@ -141,7 +141,7 @@ public class UIConnectWindow : MotionWindowBase
         {
             if (ports == null || ports.Length == 0)
             {
-                MotionGUI.Log(MotionGUI.LogType.Error, "Can not find a serial port.");
+                GUIMain.Log(GUIMain.LogType.Error, "Can not find a serial port.");
             }
         }
     }

@@ -187,7 +187,7 @@ public class UIDesignWindow : MotionWindowBase
         // accepted.
         jointList.SetColumns<bool>((int)ControlY3.ColumnLabel.Enable, MotionGUI.modelController.MainModel.Enables);
 
-        MotionGUI.Log(MotionGUI.LogType.Notice, "Succeed to apply the changed 3D robot.");
+        GUIMain.Log(GUIMain.LogType.Notice, "Succeed to apply the changed 3D robot.");
     }
 
     private IEnumerator _ApplyAddRemoveEnablesAsync(List<Motion2.Joint> designJoints)
@@ -312,7 +312,7 @@ public class UIDesignWindow : MotionWindowBase
         // Add and remove cannot be mixed with a pending ID change; it has to be applied first.
         if (_doChangeID)
         {
-            MotionGUI.Log(MotionGUI.LogType.Error, "Please try again after applying the changed 3D robot.");
+            GUIMain.Log(GUIMain.LogType.Error, "Please try again after applying the changed 3D robot.");
             return;
         }
 
@@ -375,7 +375,7 @@ public class UIDesignWindow : MotionWindowBase
     {
         if (_doChangeID)
         {
-            MotionGUI.Log(MotionGUI.LogType.Error, "Please try again after applying the changed 3D robot.");
+            GUIMain.Log(GUIMain.LogType.Error, "Please try again after applying the changed 3D robot.");
             return;
         }
 
@@ -386,7 +386,7 @@ public class UIDesignWindow : MotionWindowBase
         // this session.
         if (!MotionGUI.modelController.MainModel.IsRemovableID(removedId) && _addedJoints.IndexOf(Find(_addedJoints, removedId)) < 0)
         {
-            MotionGUI.Log(MotionGUI.LogType.Error, "Can not remove this joint.");
+            GUIMain.Log(GUIMain.LogType.Error, "Can not remove this joint.");
             return;
         }
 
@@ -420,7 +420,7 @@ public class UIDesignWindow : MotionWindowBase
         // ID edits are blocked while an add or remove is pending.
         if (_doReload)
         {
-            MotionGUI.Log(MotionGUI.LogType.Error, "Please try again after applying the changed 3D robot.");
+            GUIMain.Log(GUIMain.LogType.Error, "Please try again after applying the changed 3D robot.");
             return;
         }
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Motion2;
+using static Motion2;
 
 /// <summary>
 /// Flow list, flow diagram and the two page lists of the flow screen. Diagram rows keep a fixed
@@ -152,7 +152,7 @@ public class UIFlowWindow : MotionWindowBase
 		// Updating items fires onUpdateItems, which copies the diagram back into the flow's unit
 		// list before the undo snapshot.
 		flowDiagram.UpdateItems (0, UIItemsRootControl.AutoFocus.None);
-		flowDiagram.Pick (pickedItemIndex, Motion2.SelectedState.Selected1);
+		flowDiagram.Pick (pickedItemIndex, SelectedState.Selected1);
 		flowDiagram.AutoScroll ();
 		flowDiagram.PushUndoBuffer ();
 	}
@@ -254,7 +254,7 @@ public class UIFlowWindow : MotionWindowBase
 			if (flow != _prevFlowData){
 				flowDiagram.ClearUndoBuffer();
 				LoadFlowUnit();
-				flowDiagram.Pick(0, Motion2.SelectedState.Selected1, false);
+				flowDiagram.Pick(0, SelectedState.Selected1, false);
 				_prevFlowData = flow;
 			}
 		};

@@ -642,7 +642,7 @@ public abstract class UIItemsRootBase : UIControlBase
 		}
 	}
 
-	public void ForcePick(UIItemBase item, SelectedState state)
+	public void ForcePick(UIItemBase item, SelectedState state = SelectedState.Selected1)
 	{
 		// Disabled items are ignored. Their selected state and _pickedItems are left as they are.
 		if (!item.IsEnabled)
@@ -695,12 +695,12 @@ public abstract class UIItemsRootBase : UIControlBase
 		}
 	}
 
-	public void Pick(int itemIndex, SelectedState state)
+	public void Pick(int itemIndex, SelectedState state = SelectedState.Selected1)
 	{
 		this.Pick(itemIndex, state, false);
 	}
 
-	public void Pick(UIItemBase item, SelectedState state)
+	public void Pick(UIItemBase item, SelectedState state = SelectedState.Selected1)
 	{
 		this.Pick(item, state, false);
 	}

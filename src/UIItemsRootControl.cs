@@ -948,7 +948,7 @@ public abstract class UIItemsRootControl : UIItemsRootBase
         }
     }
 
-    public void PickLastItem(SelectedState state)
+    public void PickLastItem(SelectedState state = SelectedState.Selected1)
     {
         PickLastItem(state, false);
     }

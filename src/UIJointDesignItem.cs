@@ -1,5 +1,5 @@
 using UnityEngine;
-using Motion2;
+using static Motion2;
 
 /// <summary>
 /// 모니터(컴퓨터 오른쪽) UI를 archieve하기 위해, 1차로 item별로 class화.

@@ -1,4 +1,4 @@
-using Motion2;
+using static Motion2;
 
 public class UIJointItem:UIListItem3
 {

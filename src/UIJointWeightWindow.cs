@@ -1,4 +1,4 @@
-using Motion2;
+using static Motion2;
 using System.Collections.Generic;
 using UnityEngine;
 

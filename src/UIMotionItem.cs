@@ -1,5 +1,5 @@
 using System;
-using Motion2;
+using static Motion2;
 
 public class UIMotionItem:UIUniqueItem
 {
