@@ -29,6 +29,16 @@ public class SceneBuilder
         return (T)Shared(typeof(T));
     }
 
+    /// <summary>The scene's main screen. The objects it refers to sit under a UI root that comes
+    /// before it, so they wake before the screen registers its handlers on them.</summary>
+    public T Screen<T>() where T : Component
+    {
+        _uiRoot = NewChild(root.transform, "UI Root").transform;
+        return Add<T>();
+    }
+
+    Transform _uiRoot;
+
     /// <summary>A fresh object of type T under parent, its references filled.</summary>
     public T AddChild<T>(Component parent, string name) where T : Component
     {
@@ -58,11 +68,17 @@ public class SceneBuilder
         return c;
     }
 
-    Component Create(Type type, Transform parent, string name)
+    static GameObject NewChild(Transform parent, string name)
     {
         GameObject go = new GameObject(name);
         go.transform.parent = parent;
         go.layer = parent.gameObject.layer;
+        return go;
+    }
+
+    Component Create(Type type, Transform parent, string name)
+    {
+        GameObject go = NewChild(parent, name);
         Component c = AddComponent(go, type);
         if (IsShared(type)) _shared[type] = c;
         Fill(c);
@@ -80,6 +96,8 @@ public class SceneBuilder
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
                 if (f.IsInitOnly || f.IsNotSerialized) continue;
                 if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+                // State the script keeps for itself: the scene leaves it unset.
+                if (f.GetCustomAttributes(typeof(HideInInspector), true).Length > 0) continue;
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                 yield return f;
             }
@@ -98,20 +116,32 @@ public class SceneBuilder
                 if (value == null) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
             } else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) {
                 if (value == null) f.SetValue(c, Activator.CreateInstance(ft));
-            } else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && (value == null || !(value as UnityEngine.Object))) {
-                f.SetValue(c, Resolve(ft, c, f.Name));
+            } else if (ft == typeof(GameObject)) {
+                // A scene object, or for a field named as one, a prefab asset.
+                if (value == null || !(value as UnityEngine.Object))
+                    f.SetValue(c, f.Name.ToLower().Contains("prefab") ? EngineHost.CreatePrefab(f.Name) : NewChild(c.transform, f.Name));
+            } else if (typeof(Component).IsAssignableFrom(ft) && (value == null || !(value as UnityEngine.Object))) {
+                // A plain widget reference: a sprite, the widget the scenes use most.
+                if (ft == typeof(UIWidget)) ft = typeof(UISprite);
+                if (!ft.IsAbstract) f.SetValue(c, Resolve(ft, c, f));
             }
         }
     }
 
-    Component Resolve(Type type, Component owner, string name)
+    /// <summary>The field each object was made for.</summary>
+    public readonly Dictionary<Component, FieldInfo> fieldOf = new Dictionary<Component, FieldInfo>();
+
+    Component Resolve(Type type, Component owner, FieldInfo field)
     {
         if (IsShared(type)) return Shared(type);
-        // A reference to a type the owner or one of its ancestors is: the scene's nearest one.
-        for (Transform t = owner.transform; t != null && type != typeof(Transform); t = t.parent) {
+        // A reference to a type one of the owner's ancestors is (the window a list sits in): the
+        // nearest such ancestor.
+        for (Transform t = owner.transform.parent; t != null && type != typeof(Transform); t = t.parent) {
             Component found = t.GetComponent(type);
             if (found != null) return found;
         }
-        return Create(type, owner.transform, name);
+        Component made = Create(type, _uiRoot != null && owner.transform.parent == root.transform ? _uiRoot : owner.transform, field.Name);
+        fieldOf[made] = field;
+        return made;
     }
 }

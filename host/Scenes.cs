@@ -1,9 +1,11 @@
 // The start (host): the program's two scenes, built as SceneBuilder describes, with the values only
 // the scenes held (the design database, the list item prefabs) set here in their plainest form.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
     /// <summary>Registers the motion editor (level 0) and the skeleton editor with the engine.</summary>
     public static void Register()
@@ -19,7 +21,13 @@ public static class Scenes
     public static GUIMain BuildMotionEditor()
     {
         SceneBuilder scene = new SceneBuilder("MotionEditor", _sceneTypes);
-        GUIMain main = scene.Add<GUIMain>();
+        GUIMain main = scene.Screen<GUIMain>();
+        Tabs(scene, main.mainTabGroup, main.homeWindow, main.pageWindow, main.flowWindow, main.bucketWindow);
+        Tabs(scene, main.homeWindow.homeMenuTab, main.newWindow, main.importWindow, main.designWindow,
+            main.offsetWindow, main.settingsWindow, scene.AddChild<Window>(main.homeWindow, "aboutWindow"));
+        Tabs(scene, main.newWindow.newMotionModeTab, scene.AddChild<Window>(main.newWindow, "builtInModelWindow"),
+            scene.AddChild<Window>(main.newWindow, "customModelWindow"), scene.AddChild<Window>(main.newWindow, "skeletonModelWindow"));
+        SetUpLists(scene);
         scene.Activate();
         return main;
     }
@@ -27,8 +35,93 @@ public static class Scenes
     public static SkeletonEditorGUI BuildSkeletonEditor()
     {
         SceneBuilder scene = new SceneBuilder("SkeletonEditor", _sceneTypes);
-        SkeletonEditorGUI main = scene.Add<SkeletonEditorGUI>();
+        SkeletonEditorGUI main = scene.Screen<SkeletonEditorGUI>();
+        SetUpLists(scene);
         scene.Activate();
         return main;
+    }
+
+    /// <summary>A tab group's buttons, one for each window it switches to.</summary>
+    static void Tabs(SceneBuilder scene, UITabButtonGroup group, params Window[] targets)
+    {
+        foreach (Window target in targets) {
+            UITabButton2 tab = scene.AddChild<UITabButton2>(group, target.name + "Tab");
+            tab.targetWindow = target;
+            tab.tabGroup = group;
+            group.tabList.Add(tab);
+        }
+    }
+
+    // The row each list shows and its column count (what the list's code binds), where they are not
+    // the plain row with two columns.
+    static readonly Dictionary<string, KeyValuePair<Type, int>> _rows = new Dictionary<string, KeyValuePair<Type, int>> {
+        { "UINewWindow.designCategoryList", Row(typeof(UIListItem3), 3) },
+        { "UIDesignWindow.jointList", Row(typeof(UIJointDesignItem), 4) },
+        { "UIPoseWindow.jointList", Row(typeof(UIJointItem), 4) },
+        { "UIFlowWindow.flowList", Row(typeof(UIMotionItem), 2) },
+        { "UIFlowWindow.pageList", Row(typeof(UIMotionUnitItem), 2) },
+        { "UIFlowWindow.pageList2", Row(typeof(UIMotionUnitItem), 2) },
+        { "UIFlowWindow.flowDiagram", Row(typeof(UIFlowDiagramItem), 7) },
+        { "UIPageWindow.pageList3", Row(typeof(UIMotionUnitItem), 2) },
+        { "UIBucketWindow.bucketList", Row(typeof(UIMotionItem), 2) },
+        { "UIBucketWindow.addedFlowList", Row(typeof(UICallFlowListItem2), 5) },
+        { "UISelectionWindow.list", Row(typeof(UIListItem3), 1) },
+        { "UIFileWindow.driveList", Row(typeof(UIListItem3), 3) },
+        { "UIFileWindow.fileList", Row(typeof(UIListItem3), 3) },
+        { "UILogger3.list", Row(typeof(UIListItem3), 3) },
+        { "IDSettingsWindow.idList", Row(typeof(IDMapListItem), 3) },
+        { "JointListWindow.jointList", Row(typeof(SkinToggleListItem), 3) },
+        { "PartListWindow.partList", Row(typeof(UIListItem3), 3) },
+        { "SupportPointWindow.jointList", Row(typeof(ValueControlListItem), 3) },
+    };
+
+    static KeyValuePair<Type, int> Row(Type type, int columns)
+    {
+        return new KeyValuePair<Type, int>(type, columns);
+    }
+
+    static KeyValuePair<Type, int> RowOf(SceneBuilder scene, UIItemsRootBase list)
+    {
+        KeyValuePair<Type, int> row;
+        FieldInfo field;
+        if (scene.fieldOf.TryGetValue(list, out field) && _rows.TryGetValue(field.DeclaringType.Name + "." + field.Name, out row))
+            return row;
+        if (list is UITimeline) return Row(typeof(UITimelineItem), 1);
+        if (list is UITree) return Row(typeof(UITreeItem), 4);
+        return Row(typeof(UIListItem3), 2);
+    }
+
+    /// <summary>Each list's visible area and its row prefab: a row component, a box collider that
+    /// gives the row its size, and a label for each column.</summary>
+    static void SetUpLists(SceneBuilder scene)
+    {
+        foreach (UIControlBase control in scene.root.GetComponentsInChildren<UIControlBase>(true)) {
+            if (control.background != null && control.background.transform.localScale == Vector3.one)
+                control.background.transform.localScale = new Vector3(400f, 400f, 1f);
+        }
+        foreach (UITimeline timeline in scene.root.GetComponentsInChildren<UITimeline>(true)) {
+            if (timeline.timeGridPrefab.GetComponent<UILabel>() == null) timeline.timeGridPrefab.AddComponent<UILabel>();
+        }
+        foreach (UIItemsRootBase list in scene.root.GetComponentsInChildren<UIItemsRootBase>(true)) {
+            if (list.listItemPrefab.GetComponent<UIItemBase>() == null) list.listItemPrefab = RowPrefab(scene, RowOf(scene, list));
+        }
+    }
+
+    static readonly FieldInfo _attributesField = typeof(UIItemBase).GetField("_attributes", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    static GameObject RowPrefab(SceneBuilder scene, KeyValuePair<Type, int> rowType)
+    {
+        GameObject prefab = EngineHost.CreatePrefab(rowType.Key.Name);
+        prefab.AddComponent<BoxCollider>().size = new Vector3(400f, 40f, 1f);
+        Component row = prefab.AddComponent(rowType.Key);
+        UIWidget[] columns = new UIWidget[rowType.Value];
+        for (int i = 0; i < columns.Length; i++) {
+            GameObject column = new GameObject("column" + i);
+            column.transform.parent = prefab.transform;
+            columns[i] = column.AddComponent<UILabel>();
+        }
+        _attributesField.SetValue(row, columns);
+        scene.Fill(row);
+        return prefab;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Debug (UnityEngine): log lines go to the console (warnings and
 // errors to standard error, with a "Warning: " / "Error: " prefix).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -21,8 +22,12 @@ namespace UnityEngine
             Console.Error.WriteLine("Warning: " + Text(message));
         }
 
+        // Stand-in API: every error logged (a script's exception among them), for tests.
+        public static readonly List<string> errors = new List<string>();
+
         public static void LogError(object message)
         {
+            errors.Add(Text(message));
             Console.Error.WriteLine("Error: " + Text(message));
         }
     }
