@@ -27,15 +27,33 @@ public static partial class Scenes
             main.offsetWindow, main.settingsWindow, scene.AddChild<Window>(main.homeWindow, "aboutWindow"));
         Tabs(scene, main.newWindow.newMotionModeTab, scene.AddChild<Window>(main.newWindow, "builtInModelWindow"),
             scene.AddChild<Window>(main.newWindow, "customModelWindow"), scene.AddChild<Window>(main.newWindow, "skeletonModelWindow"));
+        SetUpDesigns(scene);
+        SetUpPages(scene, main);
+        SetUpFlows(scene, main);
+        SetUpHome(scene, main);
+        SetUpRobotLink(scene, main);
+        SetUpKeys(scene, main);
         SetUpLists(scene);
         scene.Activate();
         return main;
     }
 
+    // What each part of the screen needs that only the scene held (one file each).
+    static partial void SetUpDesigns(SceneBuilder scene);
+    static partial void SetUpPages(SceneBuilder scene, GUIMain main);
+    static partial void SetUpFlows(SceneBuilder scene, GUIMain main);
+    static partial void SetUpHome(SceneBuilder scene, GUIMain main);
+    static partial void SetUpRobotLink(SceneBuilder scene, GUIMain main);
+    static partial void SetUpKeys(SceneBuilder scene, GUIMainBase main);
+    static partial void SetUpSkeletonEditor(SceneBuilder scene, SkeletonEditorGUI main);
+
     public static SkeletonEditorGUI BuildSkeletonEditor()
     {
         SceneBuilder scene = new SceneBuilder("SkeletonEditor", _sceneTypes);
         SkeletonEditorGUI main = scene.Screen<SkeletonEditorGUI>();
+        SetUpDesigns(scene);
+        SetUpSkeletonEditor(scene, main);
+        SetUpKeys(scene, main);
         SetUpLists(scene);
         scene.Activate();
         return main;
