@@ -13,9 +13,6 @@ public class BluetoothForSerial : BluetoothBase
 {
     public BluetoothForSerial(MonoBehaviour mono) : base(mono)
     {
-        // Every link switches the controller's mode through address 21, so the micro USB reopen
-        // is never used here.
-        isMicroUSB = false;
     }
 
     public override int WriteTimeout { get; set; }
@@ -161,7 +158,7 @@ public class BluetoothForSerial : BluetoothBase
 
     protected override IEnumerator _ReopenMagicString(bool magicString)
     {
-        // Not reached: isMicroUSB stays false on this transport.
+        // Not reached: isMicroUSB is never set on this transport.
         yield break;
     }
 }

@@ -76,7 +76,7 @@ public static class Dynamixel
     /// </summary>
     public static bool FindPacketHeader(byte[] packet, int index)
     {
-        return (index + 2 < packet.Length) && (packet[index] == 0xFF) && (packet[index + 1] == 0xFF) && (packet[index + 2] == 0xFD);
+        return (packet[index] == 0xFF) && (packet[index + 1] == 0xFF) && (packet[index + 2] == 0xFD);
     }
 
     /// <summary>

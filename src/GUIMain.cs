@@ -3408,7 +3408,7 @@ public class GUIMain : GUIMainBase
         if (!string.IsNullOrEmpty(_fileName))
             Debug.Log("Update FileName : " + _fileName + ", ext : " + _selectedExtension);
         if (!string.IsNullOrEmpty(_fileName))
-            homeWindow.SetFileName(string.Format("{0}.{1}", RPlusPath.ReEncode(_fileName), _selectedExtension));
+            homeWindow.SetFileName(string.Format("{0}.{1}", _fileName.ReEncode(), _selectedExtension));
         else
             homeWindow.SetFileName(string.Empty);
         _prevFileFullPath = _fileFullPath;

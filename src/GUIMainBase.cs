@@ -745,9 +745,15 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	/// Windows native file dialog named by key; a dialog still open is closed first. It runs on its
 	/// own STA thread, and the chosen file and okAction (or cancelAction) are handled back on the
 	/// main thread.
+	/// Elsewhere the in-app file window stands in for it.
 	/// </summary>
 	protected void _OpenWinform( string key, Action okAction, Action cancelAction = null )
 	{
+		if( !PlatformPluginsManager.IsWindows )
+		{
+			_OpenFileWindow( key, okAction, cancelAction );
+			return;
+		}
 		_KillWinformThread();
 
 		WinForms.FileDialog dialog;
@@ -831,6 +837,41 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 			if( cancelAction != null )
 				cancelAction();
 		}
+	}
+
+	/// <summary>
+	/// Off Windows the in-app file window takes the native dialog's place for the same key, and
+	/// sets the same fields before okAction.
+	/// </summary>
+	private void _OpenFileWindow( string key, Action okAction, Action cancelAction )
+	{
+		string[] ends = key.EndsWith( "Offset" ) ? new[] { ".ofsx", ".ofs" } : key.EndsWith( "Design" ) ? new[] { ".dgn" }
+			: key.EndsWith( "Skeleton" ) ? new[] { ".skn" } : new[] { ".mtnx", ".mtn" };
+		bool save = key.StartsWith( "Save" );
+		IFileWindow fw = PlatformPluginsManager.GetFileWindow();
+		fw.SetFileEndsWith( save ? new[] { ends[0] } : ends );
+		fw.SetFileIcons( Array.ConvertAll( ends, e => "Icon_" + e.Substring( 1 ) ) );
+		fw.SetSaveOrOpen( save );
+		fw.SetCancelAction( cancelAction );
+		fw.SetOkAction( delegate()
+		{
+			if( save ? string.IsNullOrEmpty( fw.CurrentSaveName ) : !fw.FileOrDirectory )
+			{
+				fw.CurrentSaveName = string.Empty;
+				fw.Open();
+				return;
+			}
+			_fileFullPath = Path.GetFullPath( save ? fw.CurrentSavePath : fw.CurrentOpenPath );
+			_fileDirectory = Path.GetDirectoryName( _fileFullPath );
+			if( key.EndsWith( "Offset" ) == false )
+			{
+				_fileName = Path.GetFileNameWithoutExtension( _fileFullPath );
+				_selectedExtension = Path.GetExtension( _fileFullPath ).TrimStart( '.' );
+			}
+			Configuration.SetValue( "dialogPathKey", _fileDirectory );
+			okAction();
+		} );
+		fw.Open();
 	}
 
 	private void _ResetFileDialogPath()

@@ -24,7 +24,7 @@ public class PlatformPluginsManager : SingletonBase<PlatformPluginsManager>
     /// </summary>
     public static BluetoothBase bluetooth
     {
-        get { return _bluetooth ?? Instance.transport; }
+        get { return Instance.transport; }
     }
 
     BluetoothBase transport

@@ -122,12 +122,13 @@ namespace RPlus
 	public static class Helper
 	{
 		/// <summary>
-		/// Every active component of type T in the loaded scene.
+		/// Every loaded component of type T, inactive ones too (the shortcut labels of
+		/// closed windows are set along with the open ones).
 		/// </summary>
 		public static List<T> FindObjectsInScene<T>() where T : Component
 		{
 			List<T> list = new List<T>();
-			foreach( Object obj in Object.FindObjectsOfType( typeof( T ) ) )
+			foreach( Object obj in Resources.FindObjectsOfTypeAll( typeof( T ) ) )
 				list.Add( ( T )obj );
 			return list;
 		}

@@ -950,6 +950,7 @@ public class SkeletonRobot : SkeletonNode
                     // nothing here catches it.
                     var itemCtrl = ctrlTable.GetItem(int.Parse(xmlDefault.Attributes["address"].Value));
                     itemCtrl.initValue = int.Parse(xmlDefault.Attributes["default"].Value);
+                    itemCtrl.Reset();
                 }
             }
         }
@@ -1100,7 +1101,10 @@ public class SkeletonRobot : SkeletonNode
             .Add(_LoadSknAsync(path, SkeletonLoadOption.Edit))
             .Add(() =>
             {
+                // HornAssignment puts each saved pose at the assembly pose; the file's (value1) stays.
+                var savedPositions = joints.ConvertAll(joint => joint.SavedPosition);
                 HornAssignment();
+                for (var i = 0; i < joints.Count; i++) joints[i].SavedPosition = savedPositions[i];
                 CalculateCameraDistance();
 
                 if (onLoaded != null)

@@ -68,7 +68,7 @@ public class UIAudioManager : MonoBehaviour
 
 	public static void PlaySound(int index)
 	{
-		if (_instance == null || _instance.sounds == null || index >= _instance.sounds.Length)
+		if (_instance == null)
 			return;
 
 		_instance._Play(_instance.sounds[index]);

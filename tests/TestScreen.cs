@@ -32,6 +32,7 @@ public static class TestScreen
         SetStatic("_fileName", file == null ? string.Empty : Path.GetFileNameWithoutExtension(file));
         SetStatic("_fileDirectory", file == null ? string.Empty : Path.GetDirectoryName(file));
         SetStatic("_fileFullPath", file == null ? string.Empty : Path.GetFullPath(file));
+        SetStatic("_selectedExtension", string.Empty);
         typeof(GUIMainBase).GetField("_directlyLoading", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, file != null);
         Frames(2);
         Until(() => !main.progressWindow.IsOpened);

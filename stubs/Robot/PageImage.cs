@@ -3,8 +3,7 @@
 // at 16, step count at 20, speed at 22, accel 24, next page 25, exit page 26, checksum at 31 (all
 // 512 bytes sum to 0xFF), compliance from 32, and from 64 one 64-byte row per step (at most 7):
 // joint j's position at +2j (low byte first; 0x4000 marks a disabled joint), pause and time in
-// 8 ms ticks at +62/+63. The program's page writer puts pause and time at +52/+53 instead, so both
-// places are read and the difference is reported.
+// 8 ms ticks at +62/+63.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -15,13 +14,9 @@ namespace RobotStandIn
     {
         public readonly int[] Positions = new int[PageImage.JointCount];
         public readonly bool[] Enabled = new bool[PageImage.JointCount];
-        /// <summary>Pause and time in 8 ms ticks, as the player uses them.</summary>
+        /// <summary>Pause and time in 8 ms ticks.</summary>
         public int Pause;
         public int Time;
-        public int Pause62;
-        public int Time62;
-        public int Pause52;
-        public int Time52;
     }
 
     public class PageImage
@@ -42,8 +37,6 @@ namespace RobotStandIn
         public bool ChecksumOk;
         public readonly int[] Compliance = new int[JointCount];
         public readonly List<PageStep> Steps = new List<PageStep>();
-        /// <summary>Set when row bytes 52/53 hold a pause or time that differs from bytes 62/63.</summary>
-        public string TimingWarning;
 
         /// <summary>
         /// How much longer than their tick counts the steps take: the speed byte over 32 when the
@@ -75,7 +68,6 @@ namespace RobotStandIn
             page.Exit = data[offset + 26];
             for (int j = 0; j < JointCount; j++) page.Compliance[j] = data[offset + 32 + j] & 0x0F;
 
-            List<string> mismatches = new List<string>();
             for (int i = 0; i < Math.Min(page.StepCount, MaxSteps); i++)
             {
                 int row = offset + 64 + 64 * i;
@@ -86,23 +78,9 @@ namespace RobotStandIn
                     step.Enabled[j] = (raw & 0x4000) == 0;
                     step.Positions[j] = raw & 0x0FFF;
                 }
-                step.Pause62 = data[row + 62];
-                step.Time62 = data[row + 63];
-                step.Pause52 = data[row + 52];
-                step.Time52 = data[row + 53];
-
-                bool at62 = step.Pause62 != 0 || step.Time62 != 0;
-                step.Pause = at62 ? step.Pause62 : step.Pause52;
-                step.Time = at62 ? step.Time62 : step.Time52;
-                if ((step.Pause52 != 0 || step.Time52 != 0) && (step.Pause62 != step.Pause52 || step.Time62 != step.Time52))
-                {
-                    mismatches.Add(string.Format("step {0}: +62/63 = {1}/{2}, +52/53 = {3}/{4}", i, step.Pause62, step.Time62, step.Pause52, step.Time52));
-                }
+                step.Pause = data[row + 62];
+                step.Time = data[row + 63];
                 page.Steps.Add(step);
-            }
-            if (mismatches.Count > 0)
-            {
-                page.TimingWarning = "page \"" + page.Name + "\" pause/time differ between row bytes 62/63 and 52/53 (" + string.Join("; ", mismatches.ToArray()) + ")";
             }
             return page;
         }

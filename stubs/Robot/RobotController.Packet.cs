@@ -200,32 +200,13 @@ namespace RobotStandIn
             {
                 replies.AddRange(MakeStatus((byte)servo.Id, 0, PingParameters(servo.Id)));
             }
-            if (!Faults.BroadcastWithoutController)
-            {
-                replies.AddRange(MakeStatus(Protocol2.ControllerId, 0, PingParameters(Protocol2.ControllerId)));
-            }
+            replies.AddRange(MakeStatus(Protocol2.ControllerId, 0, PingParameters(Protocol2.ControllerId)));
             if (replies.Count > 0) Send(replies.ToArray(), Protocol2.Hex(replies.ToArray()));
         }
 
         byte[] MakeStatus(byte id, byte error, byte[] parameters)
         {
-            if (Faults.WrongIdReplies > 0)
-            {
-                Faults.WrongIdReplies--;
-                id = (byte)(id + 1);
-            }
-            byte[] packet = Protocol2.StatusPacket(id, error, parameters);
-            if (Faults.CorruptReplies > 0)
-            {
-                Faults.CorruptReplies--;
-                packet[packet.Length - 1] ^= 0xFF;
-            }
-            if (Faults.TruncateReplies > 0)
-            {
-                Faults.TruncateReplies--;
-                Array.Resize(ref packet, packet.Length - 3);
-            }
-            return packet;
+            return Protocol2.StatusPacket(id, error, parameters);
         }
 
         void SendStatus(byte id, byte error, byte[] parameters)
@@ -250,7 +231,7 @@ namespace RobotStandIn
                 int page = table[PlayPageAddress] | (table[PlayPageAddress + 1] << 8);
                 if (page == 0xFFFF) StopPlay();
                 else if (page == 0) ExitPlay();
-                else if (Play(page) && SayMtnOnPlay) SendText("\r\nMTN\r\n");
+                else if (Play(page)) SendText("\r\nMTN\r\n");
             }
         }
     }

@@ -81,7 +81,7 @@ namespace RobotStandIn
             PageImage image = PageImage.Decode(Memory, page * PageSize);
             if (!image.ChecksumOk)
             {
-                Warn("page " + page + " has no valid page image (checksum)");
+                Note(false, "page " + page + " has no valid page image (checksum)");
                 return false;
             }
             playing = true;

@@ -165,14 +165,7 @@ namespace RobotStandIn
                                 if (servo.Torque) servo.Goal = servo.Present;
                             }
                         }
-                        if (Faults.TorqueReplyAllSlots)
-                        {
-                            for (int id = 0; id < JointSlots; id++) items.Add(PoseItem(id));
-                        }
-                        else
-                        {
-                            foreach (int id in ids) items.Add(PoseItem(id));
-                        }
+                        foreach (int id in ids) items.Add(PoseItem(id));
                         SendText(Block(items.ToArray()) + "\r\n");
                     }
                     break;
@@ -237,7 +230,7 @@ namespace RobotStandIn
 
         string Prompt()
         {
-            return Faults.OmitPrompt ? string.Empty : "-";
+            return "-";
         }
 
         void EnterBootloader()
@@ -298,7 +291,6 @@ namespace RobotStandIn
         void FeedDownload(byte b)
         {
             downloadData.Add(b);
-            if (Faults.TalkDuringDownload && downloadData.Count == 32) SendText("!");
             if (downloadLength >= 0 && downloadData.Count == downloadLength + 1) EndDownload();
         }
 
@@ -331,15 +323,9 @@ namespace RobotStandIn
             Downloads.Add(record);
             Note(true, string.Format("data: {0} bytes to 0x{1:x}, sum {2}", count, downloadAddress, record.ChecksumOk ? "ok" : "wrong"));
 
-            for (int page = offset / PageSize; record.Stored && page * PageSize < offset + count; page++)
-            {
-                PageImage image = PageImage.Decode(Memory, page * PageSize);
-                if (image.TimingWarning != null) Warn("page " + page + ": " + image.TimingWarning);
-            }
-
             State = ControllerState.Bootloader;
             if (record.Stored) SendText("\r\nSuccess\r\n" + Prompt());
-            else SendText((Faults.ErrorWithNewline ? "\r\n" : string.Empty) + "Error\r\n" + Prompt());
+            else SendText("Error\r\n" + Prompt());
         }
     }
 }

@@ -47,31 +47,6 @@ namespace RobotStandIn
         public bool Stored;
     }
 
-    /// <summary>
-    /// Faults the tests can arm. Counters apply to that many coming replies and count down.
-    /// </summary>
-    public class Faults
-    {
-        public int DropReplies;
-        /// <summary>Packet replies get a wrong CRC.</summary>
-        public int CorruptReplies;
-        /// <summary>Packet replies come from another id (the id plus one).</summary>
-        public int WrongIdReplies;
-        /// <summary>Packet replies lose their last three bytes.</summary>
-        public int TruncateReplies;
-        public int ReplyDelayMs;
-        /// <summary>The controller sends a byte in the middle of a download.</summary>
-        public bool TalkDuringDownload;
-        /// <summary>A failed download answers "\r\nError" instead of a bare "Error".</summary>
-        public bool ErrorWithNewline;
-        /// <summary>The bootloader leaves out its "-" prompt.</summary>
-        public bool OmitPrompt;
-        /// <summary>"on"/"off" answer all 26 slots instead of one item per id asked.</summary>
-        public bool TorqueReplyAllSlots;
-        /// <summary>The broadcast ping gets no answer from the controller itself.</summary>
-        public bool BroadcastWithoutController;
-    }
-
     public partial class RobotController : IDisposable
     {
         public const int PageSize = PageImage.Size;
@@ -105,19 +80,17 @@ namespace RobotStandIn
         /// </summary>
         public int DownloadAddress;
         /// <summary>Values of the mode register (controller address 21).</summary>
-        public int ManagerModeValue = 0;
-        public int BootloaderModeValue = 1;
-        /// <summary>A packet controller prints "MTN" when a page starts from the play register.</summary>
-        public bool SayMtnOnPlay = true;
+        public const int ManagerModeValue = 0;
+        public const int BootloaderModeValue = 1;
+        /// <summary>The controller stops answering (a lost connection), though it still takes what comes.</summary>
+        public volatile bool Silent;
 
         public readonly byte[] ControlTable = new byte[512];
         public readonly byte[] Memory = new byte[PageSize * PageCount];
         public readonly SortedDictionary<int, Servo> Servos = new SortedDictionary<int, Servo>();
-        public readonly Faults Faults = new Faults();
 
         public readonly List<LogEntry> Log = new List<LogEntry>();
         public readonly List<DownloadRecord> Downloads = new List<DownloadRecord>();
-        public readonly List<string> Warnings = new List<string>();
 
         /// <summary>Lock this while reading state from another thread.</summary>
         public readonly object Sync = new object();
@@ -131,7 +104,6 @@ namespace RobotStandIn
         readonly Stopwatch clock = new Stopwatch();
         double now;
         double lastInputTime;
-        readonly List<KeyValuePair<double, byte[]>> delayed = new List<KeyValuePair<double, byte[]>>();
 
         public RobotController(string modelName)
         {
@@ -265,12 +237,6 @@ namespace RobotStandIn
             {
                 if (!playing || !playDriven.Contains(servo.Id)) servo.Step(elapsed);
             }
-
-            while (delayed.Count > 0 && delayed[0].Key <= now)
-            {
-                pty.Write(delayed[0].Value);
-                delayed.RemoveAt(0);
-            }
         }
 
         void Note(bool received, string text)
@@ -278,27 +244,15 @@ namespace RobotStandIn
             Log.Add(new LogEntry { TimeMs = now, Received = received, Text = text });
         }
 
-        void Warn(string text)
-        {
-            Warnings.Add(text);
-            Note(false, "warning: " + text);
-        }
-
-        /// <summary>Sends one reply, with the faults that are armed.</summary>
+        /// <summary>Sends one reply, unless the controller is silent.</summary>
         void Send(byte[] data, string logText)
         {
-            if (Faults.DropReplies > 0)
+            if (Silent)
             {
-                Faults.DropReplies--;
-                Note(false, "(dropped) " + logText);
+                Note(false, "(silent) " + logText);
                 return;
             }
             Note(false, logText);
-            if (Faults.ReplyDelayMs > 0 || delayed.Count > 0)
-            {
-                delayed.Add(new KeyValuePair<double, byte[]>(now + Faults.ReplyDelayMs, data));
-                return;
-            }
             pty.Write(data);
         }
 
@@ -309,38 +263,12 @@ namespace RobotStandIn
 
         #region Test hooks
 
-        /// <summary>Copies length bytes of the controller's memory from an absolute address.</summary>
-        public byte[] ReadMemory(int address, int length)
-        {
-            lock (Sync)
-            {
-                byte[] result = new byte[length];
-                Array.Copy(Memory, address - DownloadAddress, result, 0, length);
-                return result;
-            }
-        }
-
         /// <summary>Decodes page k of the controller's memory.</summary>
         public PageImage ReadPage(int page)
         {
             lock (Sync)
             {
                 return PageImage.Decode(Memory, page * PageSize);
-            }
-        }
-
-        /// <summary>Servo id's register value at an address (1, 2 or 4 bytes).</summary>
-        public int GetRegister(int id, int address, int size)
-        {
-            lock (Sync)
-            {
-                if (id == Protocol2.ControllerId)
-                {
-                    int value = 0;
-                    for (int i = 0; i < size; i++) value |= ControlTable[address + i] << (8 * i);
-                    return value;
-                }
-                return Servos[id].GetValue(address, size);
             }
         }
 
@@ -351,18 +279,6 @@ namespace RobotStandIn
             {
                 Servos[id].Goal = value;
                 Servos[id].Present = value;
-            }
-        }
-
-        /// <summary>Puts every servo with torque on at its goal at once.</summary>
-        public void Settle()
-        {
-            lock (Sync)
-            {
-                foreach (Servo servo in Servos.Values)
-                {
-                    if (servo.Torque) servo.Present = servo.Goal;
-                }
             }
         }
 
@@ -380,15 +296,6 @@ namespace RobotStandIn
             if (id < 0 || id >= 26) return 0;
             int value = ControlTable[OffsetAddress + 2 * id] | (ControlTable[OffsetAddress + 2 * id + 1] << 8);
             return value > 1024 ? 1024 - value : value;
-        }
-
-        /// <summary>A copy of the log, safe to read while the stand-in runs.</summary>
-        public LogEntry[] GetLog()
-        {
-            lock (Sync)
-            {
-                return Log.ToArray();
-            }
         }
 
         #endregion

@@ -2,8 +2,8 @@
 // the host and the tests drive the program through it (RunFrame / Run, RegisterLevel, LoadLevel,
 // CreatePrefab, Reset). Each frame: Time advances by 1/targetFrameRate, then Start for scripts not
 // started yet, Update, coroutines (null = next frame, WaitForSeconds by Time.time, a nested routine
-// or Coroutine ends first), LateUpdate, WaitForEndOfFrame coroutines, pending Destroys, a pending
-// level load, Input.EndFrame; then the quit request is handled.
+// or Coroutine ends first), LateUpdate, OnGUI once for each key pressed or released, WaitForEndOfFrame
+// coroutines, pending Destroys, a pending level load, Input.EndFrame; then the quit request is handled.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -79,6 +79,14 @@ namespace UnityEngine
                 }
 
                 CallStarted(s_Behaviours.ToArray(), "LateUpdate");
+
+                // OnGUI gets one event for each key pressed or released this frame.
+                foreach (Event e in Input.KeyEvents())
+                {
+                    Event.current = e;
+                    CallStarted(s_Behaviours.ToArray(), "OnGUI");
+                }
+                Event.current = null;
 
                 foreach (Coroutine c in s_Coroutines.ToArray())
                 {

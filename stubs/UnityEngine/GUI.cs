@@ -2,8 +2,8 @@
 // GUILayoutOption, GUIStyle, GUIStyleState, GUIContent, GUISkin, GUISettings, GUIUtility, Event and
 // TextEditor. Nothing is drawn: a Button is never clicked (returns false), a TextArea hands back
 // the text it was given, a scroll view keeps its position. Focus and the per-control state objects
-// are kept. Event.current is the event being handled; the host or a test sets it (stand-in API)
-// before sending OnGUI, and it is null otherwise.
+// are kept. Event.current is the event being handled: the frame loop sets it for each key event it
+// sends to OnGUI (a test may set it too, stand-in API), and it is null otherwise.
 using System;
 using System.Collections.Generic;
 

@@ -48,6 +48,18 @@ namespace UnityEngine
             _axes[axisName] = value;
         }
 
+        // Stand-in API (contract with EngineHost): the key events of this frame, as OnGUI gets them.
+        internal static List<Event> KeyEvents()
+        {
+            List<Event> events = new List<Event>();
+            bool shift = GetKey(KeyCode.LeftShift) || GetKey(KeyCode.RightShift);
+            foreach (KeyCode key in _keysDown)
+                events.Add(new Event { type = EventType.KeyDown, keyCode = key, shift = shift });
+            foreach (KeyCode key in _keysUp)
+                events.Add(new Event { type = EventType.KeyUp, keyCode = key, shift = shift });
+            return events;
+        }
+
         // Stand-in API (contract with EngineHost): the frame is over.
         public static void EndFrame()
         {

@@ -296,7 +296,10 @@ namespace UnityEngine
                         result.Add(c);
                 }
             }
-            return result.ToArray();
+            // The array's element type is the type asked for, as the engine makes it.
+            Object[] found = (Object[])Array.CreateInstance(type, result.Count);
+            result.CopyTo(found);
+            return found;
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -624,8 +624,8 @@ namespace NORSALIO.MotionEditor.Common
                     }
                     // Pause and time are stored as single-byte tick counts. The cast to byte keeps
                     // only the low 8 bits of counts above 255 (about 2.04 s).
-                    data[0x40 + 64 * i + ( MotionData.MaxJointNum * 2 )] = (byte)( Steps[i].Pause / MotionData.TimeUnit );
-                    data[0x40 + 64 * i + ( MotionData.MaxJointNum * 2 ) + 1] = (byte)( Steps[i].Time / MotionData.TimeUnit );
+                    data[0x40 + 64 * i + 62] = (byte)( Steps[i].Pause / MotionData.TimeUnit );
+                    data[0x40 + 64 * i + 63] = (byte)( Steps[i].Time / MotionData.TimeUnit );
                 }
                 else
                 {
@@ -635,8 +635,8 @@ namespace NORSALIO.MotionEditor.Common
                         // Unused step slots hold position 0 with the disabled flag set.
                         data[( 0x40 + 64 * i ) + ( 2 * j ) + 1] = 0x42;
                     }
-                    data[0x40 + 64 * i + ( MotionData.MaxJointNum * 2 )] = 0x00;
-                    data[0x40 + 64 * i + ( MotionData.MaxJointNum * 2 ) + 1] = 0x00;
+                    data[0x40 + 64 * i + 62] = 0x00;
+                    data[0x40 + 64 * i + 63] = 0x00;
                 }
             }
 

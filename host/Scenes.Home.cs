@@ -1,0 +1,47 @@
+// The start (host): what the home screen's windows (new, design, offset, settings) need that only
+// the scene held.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    static partial void SetUpHome(SceneBuilder scene, GUIMain main)
+    {
+        // The Design and Offset tabs work on an open project: they stay disabled until one is loaded.
+        List<UITabButton2> homeTabs = main.homeWindow.homeMenuTab.tabList;
+        typeof(UIHomeWindow).GetField("_unloadedDisableButtonList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main.homeWindow,
+            new UIStateButton[] { homeTabs[(int)GUIMain.HomeTab.Design], homeTabs[(int)GUIMain.HomeTab.Offset] });
+
+        // The settings toggles switch themselves when clicked.
+        UISettingsWindow settings = main.settingsWindow;
+        foreach (UIToggleButton toggle in new[] { settings.synchronizingStartPose, settings.emulation, settings.lowVertexMode, settings.lowEndMode, settings.hotkeys })
+            toggle.autoChangeState = true;
+
+        // The design list's row: its enable toggle switches itself when clicked.
+        GameObject designRow = RowPrefab(scene, Row(typeof(UIJointDesignItem), 4));
+        designRow.GetComponent<UIJointDesignItem>().toggleButton.autoChangeState = true;
+        main.designWindow.jointList.listItemPrefab = designRow;
+
+        // The joint labels over the 3D view of the design and offset screens.
+        int layerUI = LayerMask.NameToLayer("2D GUI");
+        main.designWindow.enableSelector.jointSelectorPrefab = Billboard<UI3DButton, UISelectButton>(scene, layerUI);
+        main.offsetWindow.initialJointSelector.jointSelectorPrefab = Billboard<UI3DButton, UISelectButton>(scene, layerUI);
+        main.offsetWindow.offsetJointSelector.jointSelectorPrefab = Billboard<UI3DButton, UISelectButton>(scene, layerUI);
+
+        // The offset window's two tabs, the initial pose and the offset pose, each showing its
+        // joint list; the tabs sit in a window that opens with the offset window.
+        UIOffsetWindow offsets = main.offsetWindow;
+        UITabButtonGroup poseTabs = (UITabButtonGroup)typeof(UIOffsetWindow).GetField("_tabGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(offsets);
+        scene.Fill(poseTabs.window = poseTabs.gameObject.AddComponent<Window>());
+        Window initialTab = scene.AddChild<Window>(poseTabs, "initialPoseWindow");
+        Window offsetTab = scene.AddChild<Window>(poseTabs, "offsetPoseWindow");
+        offsets.initialJointList.transform.parent = initialTab.transform;
+        offsets.offsetJointList.transform.parent = offsetTab.transform;
+        Tabs(scene, poseTabs, initialTab, offsetTab);
+        poseTabs.defaultTabIndex = 0;
+
+        // The backdrop shown behind the offset models.
+        main.root3D.offsetBackground.AddComponent<MeshRenderer>().enabled = false;
+    }
+}

@@ -1,0 +1,59 @@
+// The start (host): what the page screen needs that only the scene held: the pose window, the
+// timeline, the weight group window and the control parameter window.
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    static partial void SetUpPages(SceneBuilder scene, GUIMain main)
+    {
+        // The compiler sizes a page as its steps change (its main: the screen).
+        scene.Add<MotionCompiler>();
+
+        // The timeline runs left to right, a key sitting at its frame's pixel (1 / framePerPixel
+        // pixels a frame).
+        UITimeline timeline = (UITimeline)PageScreenField(main.pageWindow, "_timeline");
+        timeline.direction = UIItemsRootControl.Direction.Horizontal;
+        timeline.listItemPrefab = RowPrefab(scene, Row(typeof(UITimelineItem), 1));
+        timeline.listItemPrefab.GetComponent<BoxCollider>().size = new Vector3(1f / timeline.framePerPixel, 40f, 1f);
+        // Steps are copied, cut and pasted as steps; so are the joints' angles.
+        timeline.useCopyPaste = true;
+        timeline.useCut = true;
+        timeline.copiedFormat = "Step";
+
+        // The pose window shows with the page window: one tab sets the picked joints' angle, the other adds to the angles of
+        // several (picked with Ctrl or weighted by a group); typed values go to the slider window.
+        UIPoseWindow pose = main.poseWindow;
+        main.pageWindow.openWithWindows = new Window[] { pose };
+        main.pageWindow.closeWithWindows = new Window[] { pose };
+        UIAngleAdditionWindow addition = (UIAngleAdditionWindow)PageScreenField(pose, "_angleAdditionWindow");
+        Tabs(scene, (UITabButtonGroup)PageScreenField(pose, "_positioningTab"), pose.angleAssignmentWindow, addition);
+        TypedInto(addition);
+        TypedInto(main.weightGroupWindow.weightControlWindow);
+        pose.jointList.useMultiPicker = true;
+        pose.jointList.useCopyPaste = true;
+        pose.jointList.copiedFormat = "Joint";
+
+        // The robot's models sit on the 3D layer, where its joints keep their mirror partners.
+        foreach (string root in new[] { "_mainBaseRoot", "_mainExtensionRoot", "_offsetBaseRoot", "_offsetExtensionRoot" })
+            ((GameObject)PageScreenField(main.modelController, root)).layer = LayerMask.NameToLayer("3D");
+
+        // The control parameter window starts closed (its parts inactive): opening it shows its list.
+        foreach (Transform part in main.controlParamWindow.transform) part.gameObject.SetActive(false);
+
+        // The weight shown under each joint's label.
+        main.weightGroupWindow.jointWeightViewer.jointWeightPrefab.AddComponent<UILabel>();
+    }
+
+    static object PageScreenField(object owner, string field)
+    {
+        return owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    /// <summary>The slider window takes what is typed into its number field.</summary>
+    static void TypedInto(UISliderWindow window)
+    {
+        UINumericInput input = (UINumericInput)typeof(UISliderWindow).GetField("_numericInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+        input.eventReceiver = window.gameObject;
+    }
+}

@@ -1,0 +1,243 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The bucket screen (motion groups: the flows downloaded to the controller and the call
+/// indices they are called by), driven through GUIMain's handlers and the windows' buttons.</summary>
+public class BucketScreenTests
+{
+    /// <summary>The test project (bucket "show" calls flow "greet" by index 1, exit index 2) with a
+    /// second flow "spin", on the bucket tab.</summary>
+    static GUIMain OpenBucketScreen()
+    {
+        GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "buckets-" + Guid.NewGuid().ToString("N") + ".mtnx")));
+        TestScreen.Until(() => main.homeWindow.UiIsReady);
+        main.OnClickFlowTab();
+        main.OnClickFlowListWindow();
+        main.OnClickNewFlow();
+        Prompt(main, "spin");
+        main.flowWindow.flowEditWindow.cancelButton.onClick();
+        main.OnClickBucketTab();
+        TestScreen.Frames(2);
+        Assert.True(main.bucketWindow.IsOpened);
+        return main;
+    }
+
+    static void Prompt(GUIMain main, string text)
+    {
+        main.promptWindow.textEditor.SetText(text, 18);
+        main.promptWindow.okButton.onClick();
+        TestScreen.Frames(2);
+    }
+
+    static string[] Names(UIList3 list, int column)
+    {
+        return list.GetColumns<string>(column);
+    }
+
+    /// <summary>The rows of the added flows, as "flow:call index/exit index".</summary>
+    static string Calls(UIBucketWindow window)
+    {
+        return string.Join(" ", Array.ConvertAll(window.addedFlowList.items.ToArray(), row => row.GetData<string>((int)Index.CallFlow.Name)
+            + ":" + row.GetData<int>((int)Index.CallFlow.CallIndex) + "/" + row.GetData<int>((int)Index.CallFlow.ExitIndex)));
+    }
+
+    static void PickFlow(UIList3 list, string name)
+    {
+        list.Pick(Array.IndexOf(Names(list, 0), name));
+    }
+
+    static Motion2.Bucket Saved(GUIMain main, string name)
+    {
+        return main.CollectMotionData().bucketData.Find(b => b.name == name);
+    }
+
+    static void ClickCallSite(UIPageFlowWindow window)
+    {
+        object button = typeof(UIPageFlowWindow).GetField("_callSiteButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+        UICamera.Click(((UIToggleButton)button).gameObject, Vector2.zero);
+    }
+
+    static bool Logged(GUIMain main, string message)
+    {
+        return Array.IndexOf(main.logger.list.GetColumns<string>(2), message) >= 0;
+    }
+
+    [Fact]
+    public void NewBucketCallsTheFlowsAddedToIt()
+    {
+        GUIMain main = OpenBucketScreen();
+        UIBucketWindow buckets = main.bucketWindow;
+        Assert.Equal("greet:1/2", Calls(buckets));
+
+        main.OnClickNewBucket();
+        Assert.Equal("motion group (1)", main.promptWindow.textEditor.Text);
+        Prompt(main, "dance");
+        Assert.Equal(new[] { "greet", "spin" }, Names(buckets.candidateFlowList, 0));
+        PickFlow(buckets.candidateFlowList, "greet");
+        main.OnClickAddFlow();
+        PickFlow(buckets.candidateFlowList, "spin");
+        main.OnClickAddFlow();
+        Assert.Empty(Names(buckets.candidateFlowList, 0));
+        Assert.Equal("greet:1/0 spin:2/0", Calls(buckets));
+
+        buckets.addedFlowList.Pick(0);
+        main.OnClickRemoveFlow();
+        Assert.Equal("spin:2/0", Calls(buckets));
+        Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList, 0));
+        buckets.candidateFlowWindow.okButton.onClick();
+
+        Assert.Equal(new[] { "show", "dance" }, Names(buckets.bucketList, 0));
+        Assert.Equal("dance", buckets.SelectedBucketName);
+        Assert.Equal("spin:2/0", Calls(buckets));
+        Motion2.CallFlow call = Assert.Single(Saved(main, "dance").CallFlows);
+        Assert.Equal("spin", call.flow.name);
+        Assert.Equal(new[] { 2 }, call.indices);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void BucketsAreEditedRenamedDuplicatedAndDeleted()
+    {
+        GUIMain main = OpenBucketScreen();
+        UIBucketWindow buckets = main.bucketWindow;
+        main.OnClickEditBucket();
+        main.OnClickRenameBucket();
+        Assert.Equal("show", main.promptWindow.textEditor.Text);
+        Prompt(main, "party");
+        PickFlow(buckets.candidateFlowList, "spin");
+        main.OnClickAddFlow();
+        // Cancelling keeps the bucket as it was.
+        buckets.candidateFlowWindow.cancelButton.onClick();
+        Assert.Equal(new[] { "show" }, Names(buckets.bucketList, 0));
+        Assert.Equal("greet:1/2", Calls(buckets));
+
+        main.OnClickEditBucket();
+        main.OnClickRenameBucket();
+        Prompt(main, "party");
+        PickFlow(buckets.candidateFlowList, "spin");
+        main.OnClickAddFlow();
+        buckets.candidateFlowWindow.okButton.onClick();
+        Assert.Equal(new[] { "party" }, Names(buckets.bucketList, 0));
+        Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
+
+        main.OnClickDuplicateBucket();
+        Assert.Equal("party (1)", main.promptWindow.textEditor.Text);
+        main.promptWindow.okButton.onClick();
+        Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList, 0));
+        Assert.Equal(2, Saved(main, "party (1)").CallFlows.Count);
+
+        buckets.bucketList.Pick(0);
+        main.OnClickDeleteBucket();
+        main.confirmWindow.okButton.onClick();
+        Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList, 0));
+        Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void CallIndicesAreChangedAndSwapped()
+    {
+        GUIMain main = OpenBucketScreen();
+        UIBucketWindow buckets = main.bucketWindow;
+        // greet's first unit gets an exit page, so its call has an exit index to set.
+        main.OnClickFlowTab();
+        main.flowWindow.flowList.Pick(main.FindFlow("greet"));
+        main.flowWindow.flowDiagram.Pick(0);
+        main.OnClickInsertOrRemoveExitPage();
+        main.flowWindow.exitFlowEditWindow.okButton.onClick();
+        main.OnClickBucketTab();
+        main.OnClickEditBucket();
+        PickFlow(buckets.candidateFlowList, "spin");
+        main.OnClickAddFlow();
+        Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
+
+        // spin takes greet's call index 1, greet gets spin's 3.
+        UICallFlowListItem2 spin = (UICallFlowListItem2)buckets.addedFlowList.items[1];
+        spin.indexButton.onClick();
+        Assert.True(buckets.indexEditWindow.IsOpened);
+        Assert.Equal("3", buckets.indexEditWindow.numericInput.text);
+        buckets.indexEditWindow.numericInput.text = "1";
+        buckets.indexEditWindow.numericInput.Submit();
+        Assert.Equal("greet:3/2 spin:1/0", Calls(buckets));
+
+        // A free index is taken as it is; an exit index takes another's place too.
+        UICallFlowListItem2 greet = (UICallFlowListItem2)buckets.addedFlowList.items[0];
+        Assert.Equal(Vector3.one, greet.exitIndexButton.transform.localScale);
+        greet.indexButton.onClick();
+        buckets.indexEditWindow.numericInput.text = "7";
+        buckets.indexEditWindow.numericInput.Submit();
+        greet.exitIndexButton.onClick();
+        buckets.indexEditWindow.numericInput.text = "1";
+        buckets.indexEditWindow.numericInput.Submit();
+        Assert.Equal("greet:7/1 spin:2/0", Calls(buckets));
+
+        greet.indexButton.onClick();
+        buckets.indexEditWindow.numericInput.text = "0";
+        buckets.indexEditWindow.numericInput.Submit();
+        Assert.True(Logged(main, "The call index must be 1 or more."));
+        buckets.candidateFlowWindow.okButton.onClick();
+        Motion2.Bucket saved = Saved(main, "show");
+        Assert.Equal(new[] { 7 }, saved.CallFlows[0].indices);
+        Assert.Equal(new[] { 1 }, saved.CallFlows[0].exitIndices);
+        Assert.Equal(new[] { 2 }, saved.CallFlows[1].indices);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void EachCallSiteOfAFlowHasItsOwnCallIndex()
+    {
+        GUIMain main = OpenBucketScreen();
+        UIBucketWindow buckets = main.bucketWindow;
+        // greet's second unit becomes a call site, then stops being one.
+        UIFlowWindow flows = main.flowWindow;
+        main.OnClickFlowTab();
+        flows.flowList.Pick(main.FindFlow("greet"));
+        flows.flowDiagram.Pick(1);
+        main.OnClickEditLinkedParameters();
+        ClickCallSite(flows.currentFlowEditWindow);
+        flows.currentFlowEditWindow.okButton.onClick();
+        main.OnClickBucketTab();
+        TestScreen.Frames(2);
+        Assert.Equal("greet:1/2 greet:3/0", Calls(buckets));
+        Assert.Equal(new[] { 0, 1 }, Array.ConvertAll(buckets.addedFlowList.items.ToArray(), row => row.GetData<int>((int)Index.CallFlow.SubIndex)));
+        Assert.Equal(new[] { 1, 3 }, Saved(main, "show").CallFlows[0].indices);
+
+        main.OnClickFlowTab();
+        main.OnClickEditLinkedParameters();
+        ClickCallSite(flows.currentFlowEditWindow);
+        flows.currentFlowEditWindow.okButton.onClick();
+        main.OnClickBucketTab();
+        TestScreen.Frames(2);
+        Assert.Equal("greet:1/2", Calls(buckets));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void WrongBucketNamesAndNoPickedBucketEndInAMessage()
+    {
+        GUIMain main = OpenBucketScreen();
+        UIBucketWindow buckets = main.bucketWindow;
+        main.OnClickDuplicateBucket();
+        Prompt(main, "show");
+        Assert.True(Logged(main, "A duplicated motion group name was specified."));
+
+        // An empty name is reported and becomes "'".
+        main.OnClickNewBucket();
+        Prompt(main, "");
+        Assert.True(Logged(main, "Did not specify a motion group name."));
+        Assert.Equal("'", buckets.NameInputText);
+        buckets.candidateFlowWindow.cancelButton.onClick();
+        Assert.Equal(new[] { "show" }, Names(buckets.bucketList, 0));
+
+        main.OnClickDeleteBucket();
+        main.confirmWindow.okButton.onClick();
+        Assert.Empty(Names(buckets.bucketList, 0));
+        Assert.Empty(buckets.addedFlowList.items);
+        main.OnClickEditBucket();
+        Assert.True(Logged(main, "Please try again after selecting the motion group."));
+        Assert.False(buckets.candidateFlowWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+}

@@ -1,0 +1,299 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The home screen's jobs: tabs, a new project from a hand-made motor list, the design,
+/// offset and settings windows, and the web links.</summary>
+public class HomeTabTests
+{
+    /// <summary>The motion editor with a project of the built-in design "Starter Arm" (CM-530,
+    /// joints 1 and 2) open.</summary>
+    static GUIMain StartWithProject()
+    {
+        GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "home-" + System.Guid.NewGuid().ToString("N") + ".mtnx")));
+        TestScreen.Until(() => main.modelController.IsReady);
+        Loaded(main);
+        return main;
+    }
+
+    /// <summary>The program started again in the same data folder, with no file.</summary>
+    static GUIMain Restart()
+    {
+        EngineHost.Reset();
+        Scenes.Register();
+        EngineHost.LoadLevel(0);
+        // What GUIMainBase.OnAwake took from the command line (the test runner's arguments).
+        foreach (string name in new[] { "_fileName", "_fileDirectory", "_fileFullPath" })
+            typeof(GUIMainBase).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, string.Empty);
+        typeof(GUIMainBase).GetField("_directlyLoading", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GUIMain.Main, false);
+        TestScreen.Frames(2);
+        TestScreen.Until(() => !GUIMain.Main.progressWindow.IsOpened);
+        return GUIMain.Main;
+    }
+
+    static void Loaded(GUIMain main)
+    {
+        TestScreen.Frames(3);
+        TestScreen.Until(() => !main.progressWindow.IsOpened);
+        TestScreen.Frames(3);
+    }
+
+    static void Click(UIButtonBase button)
+    {
+        UICamera.Click(button.gameObject, Vector2.zero);
+        TestScreen.Frames(2);
+    }
+
+    static void Ok(Window window)
+    {
+        Assert.True(window.IsOpened);
+        window.okButton.onClick();
+        TestScreen.Frames(2);
+    }
+
+    static string LastLog(GUIMain main)
+    {
+        List<UIItemBase> lines = main.logger.list.items;
+        return lines[lines.Count - 1].GetData<string>(2);
+    }
+
+    static int[] Ids(GUIMain main)
+    {
+        return main.modelController.MainModel.ChangedIDs;
+    }
+
+    [Fact]
+    public void TabsSwitchTheScreens()
+    {
+        GUIMain main = TestScreen.Start();
+        // Without a project the screens that edit one stay shut.
+        main.OnClickPageTab();
+        main.OnClickDesignTab();
+        main.OnClickOffsetTab();
+        Assert.False(main.pageWindow.IsOpened);
+        Assert.False(main.designWindow.IsOpened || main.offsetWindow.IsOpened);
+        Assert.True(main.newWindow.IsOpened);
+        main.OnClickSettingsTab();
+        Assert.True(main.settingsWindow.IsOpened);
+        Assert.False(main.newWindow.IsOpened);
+        main.OnClickImportTab();
+        Assert.True(main.importWindow.IsOpened);
+        Assert.False(main.settingsWindow.IsOpened);
+
+        main = StartWithProject();
+        main.OnClickFlowTab();
+        Assert.True(main.flowWindow.IsOpened);
+        main.OnClickBucketTab();
+        Assert.True(main.bucketWindow.IsOpened);
+        Assert.False(main.flowWindow.IsOpened);
+        main.OnClickPageTab();
+        Assert.True(main.pageWindow.IsOpened);
+        main.OnClickHomeTab();
+        Assert.True(main.designWindow.IsOpened);
+        main.OnClickAboutTab();
+        Assert.False(main.designWindow.IsOpened);
+        Assert.True(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.About].targetWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void NewProjectFromAHandMadeMotorList()
+    {
+        GUIMain main = TestScreen.Start();
+        main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
+        main.newWindow.PickController("OpenCM9.04");
+        for (int i = 0; i < 3; i++) {
+            main.OnClickAddMotor();
+            Ok(main.newWindow.addJointWindow);
+        }
+        Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
+        main.newWindow.motorList.Pick(1);
+        main.OnClickRemoveMotor();
+        Ok(main.confirmWindow);
+        Assert.Equal(new[] { 0, 2 }, main.newWindow.motorList.GetColumns<int>(0));
+
+        main.newWindow.applyButton.onClick();
+        Loaded(main);
+        Assert.Equal(new[] { 0, 2 }, Ids(main));
+        Assert.Equal("OpenCM9.04", main.ControllerName);
+        Assert.Equal("XL-320", main.modelController.MainModel.Joints[1].partName);
+        Assert.True(main.pageWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void DesignDisablesAJointAndApplies()
+    {
+        GUIMain main = StartWithProject();
+        main.OnClickDesignTab();
+        Click(((UIJointDesignItem)main.designWindow.jointList.items[1]).toggleButton);
+        main.OnClickApplyDesign();
+        Assert.Equal(new[] { true, false }, main.modelController.MainModel.Enables);
+        Assert.False(main.poseWindow.jointList.items[1].IsEnabled);
+        Assert.False(main.CollectMotionData().jointData[1].enable);
+        Assert.Equal("Succeed to apply the changed 3D robot.", LastLog(main));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void DesignAddsRenumbersAndRemovesJoints()
+    {
+        GUIMain main = StartWithProject();
+        main.OnClickDesignTab();
+        main.OnClickAddJointDesign();
+        UIValueController id = main.designWindow.addJointWindow.jointId;
+        Assert.Equal(0f, id.CtrlValue.Value);
+        // IDs 1 and 2 are in use: the picker steps over them.
+        id.Increase();
+        Assert.Equal(3f, id.CtrlValue.Value);
+        Ok(main.designWindow.addJointWindow);
+        main.OnClickApplyDesign();
+        Loaded(main);
+        Assert.Equal(new[] { 1, 2, 3 }, Ids(main));
+        Assert.Equal(3, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
+
+        // The added joint takes the lowest free ID.
+        main.designWindow.jointList.Pick(2);
+        main.OnClickEditJointDesign();
+        Assert.Equal(0f, main.designWindow.editJointWindow.newId.CtrlValue.Value);
+        Ok(main.designWindow.editJointWindow);
+        main.OnClickApplyDesign();
+        Loaded(main);
+        Assert.Equal(new[] { 1, 2, 0 }, Ids(main));
+
+        main.designWindow.jointList.Pick(2);
+        main.OnClickRemoveJointDesign();
+        Ok(main.confirmWindow);
+        main.OnClickApplyDesign();
+        Loaded(main);
+        Assert.Equal(new[] { 1, 2 }, Ids(main));
+        Assert.Equal(2, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void HarmlessMistakesEndInTheCodesMessage()
+    {
+        GUIMain main = TestScreen.Start();
+        main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
+        main.newWindow.applyButton.onClick();
+        Assert.Equal("Please try again after inserting the joint.", LastLog(main));
+        Assert.False(main.modelController.IsReady);
+
+        main = StartWithProject();
+        main.OnClickDesignTab();
+        // A joint of the robot's own design stays.
+        main.designWindow.jointList.Pick(0);
+        main.OnClickRemoveJointDesign();
+        Assert.Equal("Can not remove this joint.", LastLog(main));
+        Assert.False(main.confirmWindow.IsOpened);
+        // An ID change waits to be applied before joints are added.
+        main.OnClickEditJointDesign();
+        Ok(main.designWindow.editJointWindow);
+        main.OnClickAddJointDesign();
+        Assert.Equal("Please try again after applying the changed 3D robot.", LastLog(main));
+        Assert.False(main.designWindow.addJointWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void Change3DMovesTheProjectToAnotherRobot()
+    {
+        GUIMain main = StartWithProject();
+        main.OnClickChange3D();
+        Assert.True(main.newWindow.returnWindow.IsOpened);
+        Assert.Equal("Starter Arm", main.newWindow.designModelList.PickedItem.GetData<string>(0));
+        main.newWindow.PickCategory("Mini");
+        main.newWindow.applyButton.onClick();
+        Loaded(main);
+        Assert.Equal("Mini Arm", main.DesignName);
+        Assert.Equal("OpenCM9.04", main.ControllerName);
+        Assert.Equal(TestProjects.Pages, main.pageWindow.pageList3.GetColumns<string>(0));
+        Assert.False(main.newWindow.returnWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void OffsetModeEditsTheInitialAndOffsetPoses()
+    {
+        GUIMain main = StartWithProject();
+        main.poseWindow.VirtualPose = new[] { 10f, -10f };
+        main.OnClickOffsetTab();
+        Loaded(main);
+        UIOffsetWindow offsets = main.offsetWindow;
+        Assert.Equal(new[] { 10f, -10f }, offsets.InitialPose);
+        Assert.Equal(new[] { 10f, -10f }, offsets.OffsetPose);
+
+        UINumericInput angle = offsets.GetComponentInChildren<UIAngleSlider>().numericInput;
+        UITabButtonGroup poseTabs = offsets.GetComponentInChildren<UITabButtonGroup>();
+        Click(poseTabs.tabList[1]);
+        offsets.offsetJointList.Pick(0);
+        angle.onSubmit("15");
+        Assert.Equal(new[] { 5f, 0f }, offsets.OffsetDelta);
+        // Moving the initial pose keeps the offset.
+        Click(poseTabs.tabList[0]);
+        offsets.initialJointList.Pick(0);
+        angle.onSubmit("20");
+        Assert.Equal(new[] { 20f, -10f }, offsets.InitialPose);
+        Assert.Equal(new[] { 25f, -10f }, offsets.OffsetPose);
+        // Back on the offset tab the angle edits its picked joint again.
+        Click(poseTabs.tabList[1]);
+        angle.onSubmit("30");
+        Assert.Equal(new[] { 10f, 0f }, offsets.OffsetDelta);
+
+        Click(offsets.resetOffsetPoseButton);
+        Assert.Equal(new[] { 0f, 0f }, offsets.OffsetDelta);
+        main.OnClickDesignTab();
+        Assert.Equal(new[] { 20f, -10f }, main.poseWindow.VirtualPose);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void SettingsAreKeptAndReadBackOnRestart()
+    {
+        GUIMain main = StartWithProject();
+        UISettingsWindow settings = main.settingsWindow;
+        UIToggleButton[] toggles = { settings.synchronizingStartPose, settings.emulation, settings.lowVertexMode, settings.lowEndMode, settings.hotkeys };
+        Assert.Equal(new[] { false, true, false, false, true }, System.Array.ConvertAll(toggles, t => t.IsChecked));
+        main.OnClickSettingsTab();
+        foreach (UIToggleButton toggle in toggles)
+            Click(toggle);
+        Loaded(main);
+        Assert.False(main.modelController.MainModel.EmulatorActive);
+        Assert.Equal(0, main.unitThreshold);
+        Assert.False(main.root3D.camera3D.gameObject.activeSelf);
+        Assert.All(Object.FindObjectsOfType(typeof(UIShortcutLabel)), l => Assert.Equal(UIControlBase.hideSizeVector, ((UIShortcutLabel)l).CachedLabel.transform.localScale));
+
+        main = Restart();
+        settings = main.settingsWindow;
+        toggles = new[] { settings.synchronizingStartPose, settings.emulation, settings.lowVertexMode, settings.lowEndMode, settings.hotkeys };
+        Assert.Equal(new[] { true, false, true, true, false }, System.Array.ConvertAll(toggles, t => t.IsChecked));
+        Assert.Equal(0, main.unitThreshold);
+        Assert.False(main.root3D.camera3D.gameObject.activeSelf);
+        Assert.All(Object.FindObjectsOfType(typeof(UIShortcutLabel)), l => Assert.Equal(UIControlBase.hideSizeVector, ((UIShortcutLabel)l).CachedLabel.transform.localScale));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void WebLinksOpenTheirAddresses()
+    {
+        GUIMain main = TestScreen.Start();
+        main.OnClickOpenWebsiteShop();
+        Assert.Equal("http://shop.vendor.example/", Application.lastOpenedURL);
+        main.OnClickOpenWebsiteForum();
+        Assert.Equal("http://forum.vendor.example/", Application.lastOpenedURL);
+
+        main.homeWindow.OnClickOpenHomepage();
+        Assert.Matches(@"^http://www\.\w+\.com$", Application.lastOpenedURL);
+        main.homeWindow.OnClickOpenSupport();
+        Assert.Contains("/en/software/", Application.lastOpenedURL);
+        // Korean users get the Korean desktop page.
+        Localization.Instance.ChangeLanguage("Korean");
+        main.homeWindow.OnClickOpenSupport();
+        Assert.Contains("/ko/software/roboplus2/", Application.lastOpenedURL);
+        TestScreen.NoExceptions();
+    }
+}
+

@@ -1,0 +1,189 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class KeyboardTests
+{
+    static GUIMain Open()
+    {
+        GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "keys-" + System.Guid.NewGuid() + ".mtnx")));
+        main.OnClickPageTab();
+        TestScreen.Frames(2);
+        return main;
+    }
+
+    /// <summary>Presses the keys together for a frame, then lets them go.</summary>
+    static void Keys(params KeyCode[] keys)
+    {
+        foreach (KeyCode key in keys) Input.SetKey(key, true);
+        TestScreen.Frames(1);
+        foreach (KeyCode key in keys) Input.SetKey(key, false);
+        TestScreen.Frames(1);
+    }
+
+    static void Click(UIButtonBase button)
+    {
+        UICamera.Click(button.gameObject, Vector2.zero);
+        TestScreen.Frames(1);
+    }
+
+    static void Click(UIItemBase row)
+    {
+        Input.SetMouseButton(0, true);
+        UICamera.Hover(row.gameObject, Vector2.zero);
+        UICamera.Press(true);
+        Input.SetMouseButton(0, false);
+        UICamera.Press(false);
+        TestScreen.Frames(1);
+    }
+
+    static string LastLog(GUIMain main)
+    {
+        UIList3 lines = main.logger.list;
+        return lines.items[lines.ItemCount - 1].GetData<string>(2);
+    }
+
+    [Fact]
+    public void AltAndANumberPicksThatWeightGroupOnlyWithExactlyAlt()
+    {
+        GUIMain main = Open();
+        UIList3 groups = main.weightGroupWindow.groupList;
+        Keys(KeyCode.LeftAlt, KeyCode.Alpha2);
+        Assert.Equal(2, groups.PickedIndexes[0]);
+
+        // The modifiers must match: no Alt, or Alt with Ctrl, is not the shortcut.
+        Keys(KeyCode.Alpha1);
+        Keys(KeyCode.LeftAlt, KeyCode.LeftControl, KeyCode.Alpha1);
+        Assert.Equal(2, groups.PickedIndexes[0]);
+
+        Keys(KeyCode.RightAlt, KeyCode.Alpha7);
+        Assert.Equal(new[] { 2 }, groups.PickedIndexes);
+        Assert.Equal("  Alt + 7", LastLog(main));
+
+        // Not while a dialog is open.
+        main.OnClickOpenConnectWindow();
+        Assert.True(main.connectWindow.IsOpened);
+        Keys(KeyCode.LeftAlt, KeyCode.Alpha0);
+        Assert.Equal(2, groups.PickedIndexes[0]);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void CtrlAAndTheEditMenuActOnTheFocusedListButNotWhileTyping()
+    {
+        GUIMain main = Open();
+        UIList3 joints = main.poseWindow.jointList;
+        UIFunctionMenuWindow menu = Object.FindObjectOfType<UIFunctionMenuWindow>();
+        Click(joints.items[0]);
+        Assert.True(menu.openButton.IsEnabled);
+
+        UICamera.selectedObject = main.weightGroupWindow.weightControlWindow.GetComponentInChildren<UIInput>().gameObject;
+        Keys(KeyCode.LeftControl, KeyCode.A);
+        Assert.Single(joints.PickedItems);
+        UICamera.selectedObject = null;
+        Keys(KeyCode.LeftControl, KeyCode.A);
+        Assert.Equal(2, joints.PickedItems.Count);
+
+        // The menu offers what the focused list allows: the joints copy but do not cut.
+        Click(joints.items[1]);
+        Click(menu.openButton);
+        Assert.True(menu.IsOpened);
+        Assert.True(menu.pickAllButton.IsEnabled);
+        Assert.True(menu.copyButton.IsEnabled);
+        Assert.False(menu.cutButton.IsEnabled);
+        Click(menu.pickAllButton);
+        Assert.False(menu.IsOpened);
+        Assert.Equal(2, joints.PickedItems.Count);
+        Click(menu.openButton);
+        Click(menu.copyButton);
+        Assert.Equal("Joint", ClipboardHelper.GetFormat());
+        Click(menu.openButton);
+        Assert.True(menu.pasteButton.IsEnabled);
+        Click(menu.cancelButton);
+
+        // A list that does not copy leaves the menu shut.
+        main.OnClickPageListWindow();
+        TestScreen.Frames(1);
+        Click(main.pageWindow.pageList3.items[0]);
+        Assert.False(menu.openButton.IsEnabled);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void ArrowKeysMoveOnTheFocusedListAndStepTheLastSteppedValue()
+    {
+        GUIMain main = Open();
+        UIList3 joints = main.poseWindow.jointList;
+        Click(joints.items[0]);
+        Keys(KeyCode.DownArrow);
+        Assert.Equal(new[] { 1 }, joints.PickedIndexes);
+
+        main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
+        main.OnClickOpenParameterSettings();
+        TestScreen.Frames(1);
+        UIValueController acceleration = null;
+        foreach (UIValueController value in main.controlParamWindow.GetComponentsInChildren<UIValueController>())
+            if (value.name == "_accelerationLevelController") acceleration = value;
+        float start = acceleration.CtrlValue.Value;
+        Click(acceleration.increaseButton);
+        Keys(KeyCode.UpArrow);
+        Assert.Equal(start + 2 * acceleration.stepSize, acceleration.CtrlValue.Value);
+        // Once its window is closed the value no longer takes the keys.
+        Click(main.controlParamWindow.cancelButton);
+        Keys(KeyCode.DownArrow);
+        Assert.Equal(start + 2 * acceleration.stepSize, acceleration.CtrlValue.Value);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void EnterPressesTheOpenDialogsOkAndEscapeItsCancel()
+    {
+        GUIMain main = Open();
+        UIList3 groups = main.weightGroupWindow.groupList;
+        Keys(KeyCode.LeftAlt, KeyCode.Alpha2);
+        main.OnClickDeleteGroup();
+        Keys(KeyCode.Escape);
+        Assert.False(main.confirmWindow.IsOpened);
+        Assert.Equal(3, groups.ItemCount);
+
+        main.OnClickDeleteGroup();
+        // Not while typing in an input.
+        UICamera.selectedObject = main.weightGroupWindow.weightControlWindow.GetComponentInChildren<UIInput>().gameObject;
+        Keys(KeyCode.Return);
+        Assert.True(main.confirmWindow.IsOpened);
+        UICamera.selectedObject = null;
+        Keys(KeyCode.Return);
+        Assert.False(main.confirmWindow.IsOpened);
+        Assert.Equal(2, groups.ItemCount);
+
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void QuittingAsksFirstAndGoesOnRunningWhenCancelled()
+    {
+        GUIMain main = Open();
+        Application.Quit();
+        TestScreen.Frames(1);
+        Assert.False(EngineHost.HasQuit);
+        Assert.True(main.confirmWindow.IsOpened);
+        Assert.Equal("Close this motion project file?", main.confirmWindow.textViewer.Text);
+        Click(main.confirmWindow.cancelButton);
+
+        // A phone's Back key with no dialog to cancel asks too; then the program asks to quit.
+        Application.platform = RuntimePlatform.Android;
+        main.OnClickHomeTab();
+        TestScreen.Frames(1);
+        Keys(KeyCode.Escape);
+        Assert.Equal("Close this motion project file?", main.confirmWindow.textViewer.Text);
+        Click(main.confirmWindow.okButton);
+        Assert.True(main.confirmWindow.IsOpened);
+        Assert.Equal("Quit " + main.applicationName + " ?", main.confirmWindow.textViewer.Text);
+        Keys(KeyCode.Escape);
+        TestScreen.Frames(5);
+        Assert.False(main.confirmWindow.IsOpened);
+        Assert.False(EngineHost.HasQuit);
+        Assert.True(main.modelController.IsReady);
+        TestScreen.NoExceptions();
+    }
+}

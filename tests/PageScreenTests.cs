@@ -1,0 +1,396 @@
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The page screen: pages, their steps on the timeline, poses, weight groups and control
+/// parameters, on a project opened from a file.</summary>
+public class PageScreenTests
+{
+    static GUIMain Open()
+    {
+        GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "pages-" + System.Guid.NewGuid().ToString("N") + ".mtnx")));
+        main.OnClickPageTab();
+        TestScreen.Frames(2);
+        return main;
+    }
+
+    static void Click(UIButtonBase button)
+    {
+        UICamera.Click(button.gameObject, Vector2.zero);
+        TestScreen.Frames(1);
+    }
+
+    /// <summary>A click on a list's row (the lists read the mouse button: 0 left, 1 right).</summary>
+    static void Click(UIItemBase row, int button = 0)
+    {
+        Input.SetMouseButton(button, true);
+        UICamera.Hover(row.gameObject, Vector2.zero);
+        UICamera.Press(true);
+        Input.SetMouseButton(button, false);
+        UICamera.Press(false);
+        TestScreen.Frames(1);
+    }
+
+    /// <summary>Types text into the open prompt and presses its OK.</summary>
+    static void Answer(GUIMain main, string text)
+    {
+        Assert.True(main.promptWindow.IsOpened);
+        main.promptWindow.textEditor.SetText(text, 18);
+        Click(main.promptWindow.okButton);
+    }
+
+    /// <summary>Presses the keys together for a frame, then lets them go.</summary>
+    static void Keys(params KeyCode[] keys)
+    {
+        foreach (KeyCode key in keys) Input.SetKey(key, true);
+        TestScreen.Frames(1);
+        foreach (KeyCode key in keys) Input.SetKey(key, false);
+        TestScreen.Frames(1);
+    }
+
+    static string LastLog(GUIMain main)
+    {
+        UIList3 lines = main.logger.list;
+        return lines.items[lines.ItemCount - 1].GetData<string>(2);
+    }
+
+    static int[] KeyFrames(UITimeline timeline)
+    {
+        return timeline.items.ConvertAll(item => item.ItemID).ToArray();
+    }
+
+    static int[] StepFrames(GUIMain main)
+    {
+        return PickedPage(main).stepList.ConvertAll(step => step.frame).ToArray();
+    }
+
+    static Motion2.Page PickedPage(GUIMain main)
+    {
+        return main.pageWindow.pageList3.PickedItem.GetData<Motion2.Page>(1);
+    }
+
+    /// <summary>The angle the 3D model's joint is turned to.</summary>
+    static float ModelAngle(GUIMain main, int joint)
+    {
+        CtrlTable table = main.modelController.MainModel.ControlTables[joint];
+        return MotionCompiler.Instance.ConvertBinaryToDegree(joint, table.ReadItemValue(table.GoalPositionAddress));
+    }
+
+    static string[] PageNames(GUIMain main)
+    {
+        return main.pageWindow.pageList3.GetColumns<string>(0);
+    }
+
+    [Fact]
+    public void PagesAreMadeRenamedDuplicatedAndDeleted()
+    {
+        GUIMain main = Open();
+        main.OnClickPageListWindow();
+        TestScreen.Frames(1);
+        main.OnClickNewPage();
+        Answer(main, "kick");
+        Assert.Equal(new[] { "stand", "wave", "kick" }, PageNames(main));
+        Assert.Equal("kick", main.pageWindow.pageList3.PickedItem.GetData<Motion2.Page>(1).name);
+
+        main.OnClickRenamePage3();
+        Answer(main, "jump");
+        Assert.Equal(new[] { "stand", "wave", "jump" }, PageNames(main));
+
+        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        main.OnClickDuplicatePage3();
+        Assert.Equal("wave (1)", main.promptWindow.textEditor.Text);
+        Click(main.promptWindow.okButton);
+        Assert.Equal(new[] { "stand", "wave", "wave (1)", "jump" }, PageNames(main));
+        Motion2.Page copy = main.pageWindow.pageList3.PickedItem.GetData<Motion2.Page>(1);
+        Assert.Equal(3, copy.stepList.Count);
+
+        main.OnClickDeletePage3();
+        Click(main.confirmWindow.okButton);
+        Assert.Equal(new[] { "stand", "wave", "jump" }, PageNames(main));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void ThePageListSortsByNameOrByHand()
+    {
+        GUIMain main = Open();
+        main.OnClickDescendingSortPageList();
+        Assert.Equal(new[] { "wave", "stand" }, PageNames(main));
+        main.OnClickAscendingSortPageList();
+        Assert.Equal(new[] { "stand", "wave" }, PageNames(main));
+        main.OnClickCustomSortPageList();
+        Assert.True(main.pageWindow.customSortButton.IsChecked);
+        Assert.True(main.pageWindow.pageList3.useDragdropOrScroll);
+        main.OnClickCustomSortPageList();
+        Assert.False(main.pageWindow.pageList3.useDragdropOrScroll);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void PageNameMistakesAndPagesInUseEndInTheCodesMessage()
+    {
+        GUIMain main = Open();
+        main.OnClickPageListWindow();
+        TestScreen.Frames(1);
+        main.OnClickNewPage();
+        Answer(main, "");
+        Assert.Equal("Did not specify a motion unit name.", LastLog(main));
+        main.OnClickRenamePage3();
+        Answer(main, "wave");
+        Assert.Equal("A duplicated motion unit name was specified.", LastLog(main));
+        main.OnClickDeletePage3();
+        Click(main.confirmWindow.okButton);
+        Assert.Equal("This motion unit is in use.", LastLog(main));
+        Assert.Equal(new[] { "stand", "wave" }, PageNames(main));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void StepsAreInsertedRemovedAndMovedOnThePickedPage()
+    {
+        GUIMain main = Open();
+        UITimeline timeline = main.player.timeline;
+        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
+
+        // Between two steps the model takes the pose between them.
+        timeline.CursorFrame = 20;
+        Assert.Equal(new[] { 22.5f, -22.5f }, main.poseWindow.VirtualPose);
+        Assert.InRange(ModelAngle(main, 0), 22.2f, 22.8f);
+        main.OnClickInsertStep();
+        Assert.Equal(new[] { 0, 20, 40, 80 }, StepFrames(main));
+        Assert.Equal(new[] { 22.5f, -22.5f }, PickedPage(main).stepList[1].pose.angleList.ToArray());
+
+        main.OnClickRemoveStep();
+        Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
+        Assert.Equal(3, PickedPage(main).stepList.Count);
+
+        timeline.SetCursor(40);
+        main.OnClickEditFrame();
+        main.pageWindow.valueEditWindow.numericInput.text = "50";
+        main.pageWindow.valueEditWindow.numericInput.Submit();
+        TestScreen.Frames(2);
+        Assert.False(main.pageWindow.valueEditWindow.IsOpened);
+        Assert.Equal(new[] { 0, 50, 80 }, StepFrames(main));
+
+        main.OnClickEditTime();
+        Assert.Equal("390", main.pageWindow.valueEditWindow.numericInput.text);
+        main.pageWindow.valueEditWindow.numericInput.text = "500";
+        main.pageWindow.valueEditWindow.numericInput.Submit();
+        TestScreen.Frames(2);
+        Assert.Equal(new[] { 0, 64, 80 }, StepFrames(main));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void AStepThatStopsAnExitPageFromBeingOneAsksFirstAndCancelUndoesIt()
+    {
+        GUIMain main = Open();
+        UITimeline timeline = main.player.timeline;
+        Assert.Equal("stand", PickedPage(main).name);
+        // A long move splits into more steps than one compiled page holds.
+        timeline.CursorFrame = 2000;
+        Click(main.poseWindow.jointList.items[0]);
+        UINumericInput angle = main.poseWindow.angleAssignmentWindow.angleSlider.numericInput;
+        angle.text = "90";
+        angle.Submit();
+        main.OnClickInsertStep();
+        Assert.True(main.confirmWindow.IsOpened);
+        Assert.False(PickedPage(main).IsExitable);
+        Click(main.confirmWindow.cancelButton);
+        Assert.Equal(new[] { 0, 60 }, StepFrames(main));
+        Assert.True(PickedPage(main).IsExitable);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void StepsAreCopiedCutPastedUndoneAndRedoneAndJointAnglesCopied()
+    {
+        GUIMain main = Open();
+        UITimeline timeline = main.player.timeline;
+        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(timeline.items[1]);
+        Keys(KeyCode.LeftControl, KeyCode.C);
+        Assert.Equal("Step", ClipboardHelper.GetFormat());
+        Assert.Equal("Motion2+Step|<step frame=\"40\" pose=\"45 -45\" />\n\n", ClipboardHelper.GetContent());
+
+        timeline.CursorFrame = 60;
+        Keys(KeyCode.LeftControl, KeyCode.V);
+        Assert.Equal(new[] { 0, 40, 60, 80 }, StepFrames(main));
+        Assert.Equal(new[] { 45f, -45f }, PickedPage(main).stepList[2].pose.angleList.ToArray());
+        Keys(KeyCode.LeftControl, KeyCode.Z);
+        Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
+        Keys(KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.Z);
+        Assert.Equal(new[] { 0, 40, 60, 80 }, KeyFrames(timeline));
+
+        Click(timeline.items[0]);
+        Keys(KeyCode.LeftControl, KeyCode.X);
+        Assert.Equal(new[] { 40, 60, 80 }, StepFrames(main));
+
+        // A joint's angle pastes onto another joint, which keeps its own ID.
+        UIList3 joints = main.poseWindow.jointList;
+        timeline.CursorFrame = 40;
+        Assert.Equal(new[] { 45f, -45f }, main.poseWindow.VirtualPose);
+        Click(joints.items[1]);
+        Keys(KeyCode.LeftControl, KeyCode.C);
+        Assert.Equal("Joint", ClipboardHelper.GetFormat());
+        Click(joints.items[0]);
+        Keys(KeyCode.LeftControl, KeyCode.V);
+        Assert.Equal(new[] { -45f, -45f }, main.poseWindow.VirtualPose);
+        Assert.Equal(new[] { 1, 2 }, joints.GetColumns<int>(0));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void TheTimelineZoomsWithinItsLimitsAndKeepsTheZoom()
+    {
+        GUIMain main = Open();
+        UITimeline timeline = main.player.timeline;
+        Assert.Equal(0.5f, timeline.itemsRoot.localScale.x);
+        Assert.False(timeline.zoomOutButton.IsEnabled);
+        Click(timeline.zoomInButton);
+        Click(timeline.zoomInButton);
+        Assert.Equal(0.7f, timeline.itemsRoot.localScale.x, 3);
+        Assert.True(timeline.zoomOutButton.IsEnabled);
+        Assert.Equal(".7", Configuration.GetValue("TimelineZoom"));
+        timeline.ResetTimeGrid(60);
+        Assert.Equal(0.7f, timeline.itemsRoot.localScale.x, 3);
+        for (int i = 0; i < 20; i++) Click(timeline.zoomInButton);
+        Assert.Equal(2f, timeline.itemsRoot.localScale.x);
+        Assert.False(timeline.zoomInButton.IsEnabled);
+        for (int i = 0; i < 20; i++) Click(timeline.zoomOutButton);
+        Assert.Equal(0.5f, timeline.itemsRoot.localScale.x);
+        Assert.False(timeline.zoomOutButton.IsEnabled);
+        Assert.True(timeline.zoomInButton.IsEnabled);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void JointAnglesAreSetBySlidersTypedValuesMirrorAndSymmetry()
+    {
+        GUIMain main = Open();
+        UIList3 joints = main.poseWindow.jointList;
+        UIAngleSlider slider = main.poseWindow.angleAssignmentWindow.angleSlider;
+        Click(joints.items[0]);
+        Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
+        slider.numericInput.text = "10 + 2*2.5";
+        slider.numericInput.Submit();
+        Assert.Equal(new[] { 15f, 0f }, main.poseWindow.VirtualPose);
+        Assert.InRange(ModelAngle(main, 0), 14.7f, 15.3f);
+        slider.slider.sliderValue = 0.75f;
+        Assert.Equal(new[] { 75f, 0f }, main.poseWindow.VirtualPose);
+
+        main.OnClickMirror();
+        Assert.Equal(new[] { 75f, -75f }, main.poseWindow.VirtualPose);
+        main.OnClickSymmetricalizeY();
+        Assert.Equal(new[] { -75f, -75f }, main.poseWindow.VirtualPose);
+        main.OnClickSymmetricalizeX();
+        Assert.Equal(new[] { -105f, -75f }, main.poseWindow.VirtualPose);
+        main.OnClickSymmetricalizeXY();
+        Assert.Equal(new[] { 75f, -75f }, main.poseWindow.VirtualPose);
+        Assert.InRange(ModelAngle(main, 0), 74.7f, 75.3f);
+
+        // Ctrl adds the second joint (right button: the opposite way) and the addition tab opens.
+        Input.SetKey(KeyCode.LeftControl, true);
+        TestScreen.Frames(1);
+        Click(joints.items[1], 1);
+        Input.SetKey(KeyCode.LeftControl, false);
+        Assert.Equal(2, joints.PickedItems.Count);
+        Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
+        UIAngleAdditionWindow addition = main.poseWindow.GetComponentInChildren<UIAngleAdditionWindow>();
+        UINumericInput typed = addition.GetComponentInChildren<UINumericInput>();
+        typed.text = "-50";
+        typed.Submit();
+        Assert.Equal(new[] { -75f, 75f }, main.poseWindow.VirtualPose);
+        addition.slider.sliderValue = 0.5f;
+        Assert.Equal(new[] { 0f, 0f }, main.poseWindow.VirtualPose);
+        main.OnClickCoarsePositioningMode();
+        Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
+        main.OnClickFinePositioningMode();
+        Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    static float[] Weights(UIItemBase group)
+    {
+        return group.GetData<Motion2.WeightGroup>(1).ToArray();
+    }
+
+    [Fact]
+    public void WeightGroupsAreMadeEditedPickedAndDeleted()
+    {
+        GUIMain main = Open();
+        UIWeightGroupWindow groups = main.weightGroupWindow;
+        UIList3 joints = main.poseWindow.jointList;
+        Click(joints.items[0]);
+        Input.SetKey(KeyCode.LeftControl, true);
+        TestScreen.Frames(1);
+        Click(joints.items[1], 1);
+        Input.SetKey(KeyCode.LeftControl, false);
+
+        // A new group starts from the picked joints (the right-picked one weighs -1) and is named.
+        main.OnClickNewGroup();
+        Answer(main, "legs");
+        Assert.True(groups.IsOpened);
+        Assert.Equal(new[] { 1f, -1f }, groups.jointList.GetColumns<float>(1));
+        // The weight slider sets the picked joints' weight, the right-picked one's negated.
+        Click(groups.jointList.items[0]);
+        groups.weightControlWindow.slider.sliderValue = 0.75f;
+        Assert.Equal("-5", groups.jointWeightViewer.weightLabelList[1].text);
+        Click(groups.okButton);
+        Assert.Equal(new[] { "None", "All", "arms", "legs" }, groups.groupList.GetColumns<string>(0));
+        Assert.Equal(new[] { 5f, -5f }, Weights(groups.groupList.items[3]));
+
+        // Alt+2 picks "arms": both joints move together by their weights.
+        main.OnClickSelectGroup2();
+        Assert.Equal(2, joints.PickedItems.Count);
+        UIAngleAdditionWindow addition = main.poseWindow.GetComponentInChildren<UIAngleAdditionWindow>();
+        addition.slider.sliderValue += 20f / addition.SliderLength;
+        Assert.Equal(new[] { 20f, 10f }, main.poseWindow.VirtualPose);
+        main.OnClickSelectGroup9();
+        Assert.Equal("  Alt + 9", LastLog(main));
+
+        main.OnClickEditGroup();
+        Click(groups.jointList.items[1], 1);
+        groups.weightControlWindow.slider.sliderValue = 0.4f;
+        Click(groups.okButton);
+        Assert.Equal(new[] { 1f, 2f }, Weights(groups.groupList.items[2]));
+
+        main.OnClickDeleteGroup();
+        Click(main.confirmWindow.okButton);
+        Assert.Equal(new[] { "None", "All", "legs" }, groups.groupList.GetColumns<string>(0));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void APagesComplianceAndAccelerationAreSetInItsParameterWindow()
+    {
+        GUIMain main = Open();
+        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        main.OnClickOpenParameterSettings();
+        UIControlParamWindow parameters = main.controlParamWindow;
+        Assert.Equal(new[] { 5, 6 }, parameters.complianceList.GetColumns<int>(1));
+        UIValueController softness = ParameterControl(parameters, "_softnessController");
+        UIValueController acceleration = ParameterControl(parameters, "_accelerationLevelController");
+        Assert.Equal(32f, acceleration.CtrlValue.Value);
+
+        Click(parameters.complianceList.items[1]);
+        Click(softness.increaseButton);
+        Click(softness.increaseButton);
+        acceleration.numericInput.text = "20";
+        acceleration.numericInput.Submit();
+        Assert.True(main.IgnoredPageEvent);
+        Click(parameters.okButton);
+        Motion2.PageParam saved = PickedPage(main).parameter;
+        Assert.Equal(new[] { 5, 8 }, saved.compliances.ToArray());
+        Assert.Equal(20, saved.accelerationLevel);
+        Assert.False(main.IgnoredPageEvent);
+        TestScreen.NoExceptions();
+    }
+
+    static UIValueController ParameterControl(UIControlParamWindow window, string field)
+    {
+        return (UIValueController)typeof(UIControlParamWindow).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+    }
+}

@@ -1,0 +1,358 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SkeletonEditorTests
+{
+    // A design of two servos, each turning a frame on its horn, on a base frame.
+    static string Design(int id1, int id2)
+    {
+        return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<Robot><General name=\"Arm\" author=\"\" desc=\"\" /><Objects>\n"
+            + "<object type=\"part\" category=\"Frame\" key=\"F3\" guid=\"0\" position=\"0,0,0\" rotation=\"0,0,0,1\" />\n"
+            + "<object type=\"part\" category=\"Actuator\" key=\"AX-12A\" guid=\"1\" position=\"0,1,0\" rotation=\"0,0,0,1\"><item address=\"3\" default=\"" + id1 + "\" /></object>\n"
+            + "<object type=\"part\" category=\"Frame\" key=\"F2\" guid=\"2\" position=\"0,1,0\" rotation=\"0,0,0,1\" />\n"
+            + "<object type=\"part\" category=\"Actuator\" key=\"AX-12A\" guid=\"3\" position=\"0,4,0\" rotation=\"0,0,0,1\"><item address=\"3\" default=\"" + id2 + "\" /></object>\n"
+            + "<object type=\"part\" category=\"Frame\" key=\"F2\" guid=\"4\" position=\"0,4,0\" rotation=\"0,0,0,1\" />\n"
+            + "</Objects></Robot>\n";
+    }
+
+    static SkeletonEditorGUI OpenSkeletonEditor()
+    {
+        GUIMain main = TestScreen.Start();
+        main.OnClickOpenSkeletonEditor();
+        Click(main.confirmWindow.okButton);
+        TestScreen.Until(() => Object.FindObjectOfType<SkeletonEditorGUI>() != null);
+        SkeletonEditorGUI editor = Object.FindObjectOfType<SkeletonEditorGUI>();
+        TestScreen.Frames(5);
+        return editor;
+    }
+
+    /// <summary>A left click on the widget.</summary>
+    static void Click(Component c)
+    {
+        UICamera.Hover(c.gameObject, Vector2.zero);
+        Input.SetMouseButton(0, true);
+        UICamera.Press(true);
+        Input.SetMouseButton(0, false);
+        UICamera.Press(false);
+    }
+
+    /// <summary>Picks the file in the in-app file window, as a user does, and presses OK.</summary>
+    static void ChooseFile(SkeletonEditorGUI editor, string fileName)
+    {
+        TestScreen.Frames(2);
+        UIList3 files = editor.fileWindow.fileList;
+        Click(files.items.First(item => item.GetData<string>((int)UIFileWindow.FileItem.Name) == fileName));
+        Click(editor.fileWindow.okButton);
+    }
+
+    /// <summary>Types the name in the in-app file window's save box and presses OK.</summary>
+    static void SaveAs(SkeletonEditorGUI editor, string name)
+    {
+        TestScreen.Frames(2);
+        editor.fileWindow.CurrentSaveName = name;
+        Click(editor.fileWindow.okButton);
+    }
+
+    static void WaitForModel(SkeletonEditorGUI editor)
+    {
+        TestScreen.Until(() => editor.IsReady && !editor.progressWindow.IsOpened);
+    }
+
+    static SkeletonEditorGUI OpenDesign(int id1 = 1, int id2 = 2)
+    {
+        SkeletonEditorGUI editor = OpenSkeletonEditor();
+        File.WriteAllText(Path.Combine(Application.dataPath, "arm.dgn"), Design(id1, id2));
+        editor.OnClickOpenDGN();
+        ChooseFile(editor, "arm.dgn");
+        WaitForModel(editor);
+        return editor;
+    }
+
+    static string[] Lines(string file)
+    {
+        return File.ReadAllLines(file).OrderBy(line => line).ToArray();
+    }
+
+    static string LastLog(GUIMainBase main)
+    {
+        return main.logger.list.items.Last().GetData<string>(2);
+    }
+
+    [Fact]
+    public void SwitchesToTheSkeletonEditorItsTabsAndBack()
+    {
+        SkeletonEditorGUI editor = OpenSkeletonEditor();
+        // Nothing loaded: the tabs stay on Home.
+        editor.OnClickPoseTestTab();
+        Assert.True(editor.homeWindow.IsOpened);
+        Assert.Equal("Home Menu", editor.subTitle.text);
+
+        File.WriteAllText(Path.Combine(Application.dataPath, "arm.dgn"), Design(1, 2));
+        editor.OnClickOpenDGN();
+        ChooseFile(editor, "arm.dgn");
+        WaitForModel(editor);
+        Assert.True(editor.idSettingsWindow.IsOpened);
+        editor.OnClickJointLinkTab();
+        Assert.Equal("Joint Link", editor.subTitle.text);
+        editor.OnClickSkinningTab();
+        Assert.Equal("Skinning", editor.subTitle.text);
+        editor.OnClickPoseTestTab();
+        Assert.True(editor.supportPointWindow.IsOpened);
+        Assert.False(editor.skinningWindow.IsOpened);
+        editor.OnClickHomeTab();
+        Assert.Equal("Home Menu", editor.subTitle.text);
+
+        TestScreen.NoExceptions();
+
+        editor.OnClickOpenMotionEditor();
+        Click(editor.confirmWindow.okButton);
+        TestScreen.Until(() => GUIMain.Main != null && Object.FindObjectOfType<SkeletonEditorGUI>() == null);
+        TestScreen.Frames(5);
+        Assert.True(GUIMain.Main.homeWindow.IsOpened);
+        // The motion editor wakes again and opens its command line's file: here the test runner's
+        // own argument, which is no file.
+        Assert.All(Debug.errors, e => Assert.Contains(System.Environment.GetCommandLineArgs()[1], e));
+    }
+
+    [Fact]
+    public void ASkeletonSavedFromADesignOpensAgainTheSame()
+    {
+        // The servos keep the IDs the design gives them.
+        SkeletonEditorGUI editor = OpenDesign(3, 5);
+        Assert.Equal(new[] { 3, 5 }, editor.robot.joints.Select(j => j.ID));
+        Assert.Equal(512, editor.robot.joints[0].AssemblyPosition);
+        editor.robot.joints[0].MirrorID = 5;
+
+        // A design has no skeleton file yet: Save asks for a name.
+        editor.OnClickSave();
+        SaveAs(editor, "arm");
+        string skn = Path.Combine(Application.dataPath, "arm.skn");
+        string[] saved = Lines(skn);
+        Assert.Equal("Succeed to save file.", LastLog(editor));
+
+        editor.OnClickOpenSKN();
+        ChooseFile(editor, "arm.skn");
+        TestScreen.Until(() => editor.progressWindow.IsOpened);
+        WaitForModel(editor);
+        Assert.Equal(new[] { 3, 5 }, editor.robot.joints.Select(j => j.ID));
+        Assert.Equal(new[] { 5, -1 }, editor.robot.joints.Select(j => j.MirrorID));
+        Assert.Equal(new[] { 512, 512 }, editor.robot.joints.Select(j => j.AssemblyPosition));
+        Assert.Equal(3, editor.robot.GetComponentsInChildren<SkeletonSkin>().Length);
+        Assert.Equal("arm.skn", editor.homeWindow.GetFileName());
+
+        // Now Save writes the open skeleton in place, and Save As under a new name, as it was
+        // (the skins in another order).
+        File.Delete(skn);
+        editor.OnClickSave();
+        Assert.Equal(saved, Lines(skn));
+        editor.OnClickSaveAs();
+        SaveAs(editor, "arm2");
+        Assert.Equal(saved, Lines(Path.Combine(Application.dataPath, "arm2.skn")));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void JointIDsChangeWithinRangeSwapAndMirrorBothWays()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        IDSettingsWindow ids = editor.idSettingsWindow;
+        IDChangeWindow change = ids.idChangeWindow;
+        SkeletonJoint first = editor.robot.joints[0];
+        // A joint's label over the 3D view picks its row, and back.
+        UI3DButton[] labels = ids.billboardWindow.GetComponentsInChildren<UI3DButton>();
+        Assert.Equal(new[] { "1", "2" }, labels.Select(l => l.button.label.text));
+        Click(labels[1].button);
+        Assert.Equal(1, ids.idList.PickedItem.ItemIndex);
+        Click(ids.idList.items[0]);
+        Assert.Equal(SelectedState.Selected1, labels[0].button.SelectedState);
+
+        // ID 1 becomes 2: the joint that had 2 takes 1.
+        editor.OnClickEditID();
+        change.idInput.text = "2";
+        Click(change.okButton);
+        Assert.Equal(2, first.ID);
+        Assert.Equal(new[] { 1, 2 }, editor.robot.joints.Select(j => j.ID));
+        Assert.Equal(new[] { "1", "2" }, editor.idSettingsWindow.idList.items.Select(i => i.GetData<int>(0).ToString()));
+        Assert.Equal("2", ids.idList.PickedItem.GetData<int>(0).ToString());
+
+        editor.OnClickEditID();
+        change.idInput.text = "26";
+        Click(change.okButton);
+        Assert.Equal("Invalid ID!", LastLog(editor));
+        Assert.Equal(2, first.ID);
+
+        // Joint 2 mirrors joint 1, and joint 1 joint 2.
+        editor.OnClickEditID();
+        Click(change.tab.tabList[1]);
+        change.mirrorInput.text = "1";
+        Click(change.okButton);
+        Assert.Equal(new[] { 2, 1 }, editor.robot.joints.Select(j => j.MirrorID));
+        Assert.Equal("Mirror ID has been changed.", LastLog(editor));
+
+        editor.OnClickEditID();
+        Click(change.tab.tabList[1]);
+        change.mirrorInput.text = "2";
+        Click(change.okButton);
+        Assert.Equal("Invalid Mirror ID!", LastLog(editor));
+
+        ids.idList.ResetPickedItems();
+        editor.OnClickEditID();
+        Assert.Equal("Please try again after selecting the joint.", LastLog(editor));
+        Assert.False(change.IsOpened);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void JointsLinkToAnotherJointsHornOrBody()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        editor.OnClickJointLinkTab();
+        SkeletonJoint joint1 = editor.robot.joints[0], joint2 = editor.robot.joints[1];
+        UI3DButton[] billboards = editor.jointLinkWindow.billboardWindow.GetComponentsInChildren<UIJointBilboard>();
+        Assert.Equal(3, billboards.Length);
+
+        // Joint 2 hangs from joint 1 (dragged from joint 1's label onto joint 2's): on its horn.
+        editor.jointLinkWindow.ConfirmLink((UIJointButton)billboards[1].button, (UIJointButton)billboards[2].button);
+        Assert.Same(joint1, joint2.ParentNode);
+        Assert.Equal(AttachType.Horn, joint2.ParentType);
+        // The tree shows joint 2 under joint 1, under the root.
+        NTree<DataListItem> node1 = editor.jointLinkWindow.linkTree.RootNode.GetChild(0);
+        Assert.Same(joint1, node1.Data.attributes[(int)UI_JointLinkTreeView.Column.NODE]);
+        Assert.Same(joint2, node1.GetChild(0).Data.attributes[(int)UI_JointLinkTreeView.Column.NODE]);
+
+        // A click on joint 1's label frees its body: what hangs from it moves to its body.
+        Click(billboards[1].button);
+        Assert.False(joint1.FixedBody);
+        Assert.Equal(AttachType.Body, joint2.ParentType);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void PartsAttachToAJointsBodyOrTheRobot()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        editor.OnClickSkinningTab();
+        PartListWindow parts = editor.skinningWindow.partListWindow;
+        JointListWindow jointList = editor.skinningWindow.jointListWindow;
+        // Only the base frame is free to link (the other frames are horns).
+        Assert.Equal(new[] { "F3" }, parts.totalPartList.items.Select(i => i.GetData<string>(1)));
+        SkeletonSkin baseFrame = parts.totalPartList.items[0].GetData<SkeletonSkin>(2);
+
+        Click(parts.totalPartList.items[0]);
+        Assert.True(jointList.IsOpened);
+        Click(jointList.jointList.items[1]);
+        Assert.True(jointList.jointTypeWindow.IsOpened);
+        Click(jointList.jointTypeWindow.radioButtons[0]);
+        Click(jointList.confirmButton);
+        Assert.Same(editor.robot.joints[0], baseFrame.Parent);
+        Assert.Equal(AttachType.Body, baseFrame.ParentType);
+        Assert.Same(editor.robot.joints[0].body.transform, baseFrame.transform.parent.parent);
+
+        // The filter lists the picked joint's parts.
+        editor.OnClickFilter();
+        Assert.True(parts.remainedPartWindow.IsOpened);
+        Assert.Equal(new[] { "F3" }, parts.remainedPartList.items.Select(i => i.GetData<string>(1)));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void PoseTestSetsSavesLoadsResetsAndSweepsJoints()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        editor.OnClickPoseTestTab();
+        SupportPointWindow pose = editor.supportPointWindow;
+        SkeletonJoint joint = editor.robot.joints[0];
+        Assert.True(pose.valueWindow.IsOpened);
+
+        pose.valueWindow.controller._numericInput.onSubmit("600");
+        Assert.Equal(600, joint.GoalPosition);
+        Assert.Equal(600, joint.horn.GoalValue);
+        Assert.Equal("600", pose.jointList.items[0].GetData<int>(1).ToString());
+        Click(pose.savePoseButton);
+        Click(pose.resetButton);
+        Assert.Equal(512, joint.GoalPosition);
+        Click(pose.loadPoseButton);
+        Assert.Equal(600, joint.GoalPosition);
+
+        // The sweep moves each joint and ends with the toggle off, back at the saved pose.
+        editor.OnClickAutoTest();
+        TestScreen.Frames(10);
+        Assert.True(joint.GoalPosition < 512);
+        TestScreen.Until(() => !pose.testToggleButton.IsChecked);
+        Assert.Equal(600, joint.GoalPosition);
+
+        // The gait map cycles through its kinds.
+        Assert.Equal("Biped Robot", pose.gaitTypeButton.label.text);
+        Click(pose.gaitTypeButton);
+        Assert.Equal("Quadruped Robot", pose.gaitTypeButton.label.text);
+
+        // Leaving the tab puts the robot back into its assembly pose.
+        editor.OnClickHomeTab();
+        Assert.Equal(512, joint.GoalPosition);
+
+        // The saved pose is kept in the skeleton file.
+        editor.OnClickSaveAs();
+        SaveAs(editor, "posed");
+        editor.OnClickOpenSKN();
+        ChooseFile(editor, "posed.skn");
+        TestScreen.Until(() => editor.progressWindow.IsOpened);
+        WaitForModel(editor);
+        editor.OnClickPoseTestTab();
+        Click(pose.loadPoseButton);
+        Assert.Equal(600, editor.robot.joints[0].GoalPosition);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void SkinsHideAndShowAndTheCameraResets()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        SkeletonSkin[] skins = editor.robot.GetComponentsInChildren<SkeletonSkin>();
+        SkeletonSkin baseFrame = skins.Single(s => !s.isHorn);
+        editor.OnClickShowSkin();
+        Assert.Equal(!editor.skinToggleButton.IsChecked, !baseFrame.renderer.enabled);
+        Assert.All(skins.Where(s => s.isHorn), s => Assert.True(s.renderer.enabled));
+        bool shown = baseFrame.renderer.enabled;
+        editor.OnClickShowSkin();
+        Assert.NotEqual(shown, baseFrame.renderer.enabled);
+
+        Camera camera = editor.root3D.camera3D;
+        camera.transform.position = Vector3.zero;
+        editor.Reset3DCamera();
+        Assert.Equal(editor.robot.CameraRadius, editor.root3D.camera3DController.radius);
+        Assert.NotEqual(Vector3.zero, camera.transform.position);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void GaitPointsComeFromTheSkeletonAndAMarkDoubleClickedGoes()
+    {
+        SkeletonEditorGUI editor = OpenDesign();
+        editor.OnClickSaveAs();
+        SaveAs(editor, "arm");
+        string skn = Path.Combine(Application.dataPath, "arm.skn");
+        // The base frame and joint 1's horn frame are the robot's two feet.
+        File.WriteAllText(skn, File.ReadAllText(skn).Replace("<gait />", "<gait><point guid=\"0\" /><point guid=\"2\" /></gait>"));
+        editor.OnClickOpenSKN();
+        ChooseFile(editor, "arm.skn");
+        TestScreen.Until(() => editor.progressWindow.IsOpened);
+        WaitForModel(editor);
+        editor.OnClickPoseTestTab();
+        SupportPointWindow pose = editor.supportPointWindow;
+        Assert.Equal("Biped Robot", pose.gaitTypeButton.label.text);
+        UICommonButton[] marks = pose.gridWindow.GetComponentsInChildren<UICommonButton>()
+            .Where(b => b != pose.gridWindow.okButton && b != pose.gridWindow.cancelButton).ToArray();
+        Assert.Equal(new[] { "0", "1" }, marks.Select(m => m.label.text));
+        Assert.Equal(new[] { 0, 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
+        Assert.Equal(2, editor.robot.GetComponent<MotionEmulator2>().transforms.Length);
+
+        Click(marks[0]);
+        Click(marks[0]);
+        Assert.Equal(new[] { 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
+        editor.OnClickSave();
+        Assert.Contains("<gait>\n    <point guid=\"2\" />\n  </gait>", File.ReadAllText(skn).Replace("\r", ""));
+        TestScreen.NoExceptions();
+    }
+}
