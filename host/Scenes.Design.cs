@@ -54,14 +54,8 @@ public static partial class Scenes
         }
         // The label over each joint of the loaded robot that picks it.
         foreach (UIJointSelectWindow selectors in scene.root.GetComponentsInChildren<UIJointSelectWindow>(true)) {
-            if (selectors.jointSelectorPrefab.GetComponent<UI3DButton>() == null) {
-                GameObject prefab = EngineHost.CreatePrefab("jointSelectorPrefab");
-                UI3DButton selector = prefab.AddComponent<UI3DButton>();
-                selector.button = prefab.AddComponent<UISelectButton>();
-                scene.Fill(selector.button);
-                scene.Fill(selector);
-                selectors.jointSelectorPrefab = prefab;
-            }
+            if (selectors.jointSelectorPrefab.GetComponent<UI3DButton>() == null)
+                selectors.jointSelectorPrefab = Billboard<UI3DButton, UISelectButton>(scene, LayerMask.NameToLayer("2D GUI"));
         }
     }
 
@@ -85,8 +79,8 @@ public static partial class Scenes
         return new MotionMotorDesign { key = key, uiName = key, dgnKey = key, prefab = prefab, resolution = resolution, angleRange = angleRange };
     }
 
-    /// <summary>A servo body under parent: a Part named as the servo model, its control table
-    /// (the servos' older register layout: ID, torque, goal position and speed) and the servo that turns it.</summary>
+    /// <summary>A servo body under parent: a Part named as the servo model, its control table (the
+    /// older register layout: ID, torque, goal position and speed) and the servo that turns it.</summary>
     static CtrlTable MotorPart(GameObject parent, string partName, int id, int resolution, float angleRange)
     {
         GameObject body = new GameObject(partName);
@@ -114,7 +108,6 @@ public static partial class Scenes
         servo.valueRange = resolution;
         servo.maxValue = resolution - 1;
         servo.centerValue = resolution / 2;
-        servo.valueLength = 2;
         table.servo = servo;
         return table;
     }

@@ -8,6 +8,11 @@ public static partial class Scenes
 {
     static partial void SetUpHome(SceneBuilder scene, GUIMain main)
     {
+        // The home screen's tab menu is a window of its own: opening the home screen opens it on its
+        // default tab, and changing the 3D robot hides just the menu.
+        UITabButtonGroup homeMenu = main.homeWindow.homeMenuTab;
+        homeMenu.window = Pane(homeMenu.gameObject);
+
         // The Design and Offset tabs work on an open project: they stay disabled until one is loaded.
         List<UITabButton2> homeTabs = main.homeWindow.homeMenuTab.tabList;
         typeof(UIHomeWindow).GetField("_unloadedDisableButtonList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main.homeWindow,
@@ -33,9 +38,9 @@ public static partial class Scenes
         // joint list; the tabs sit in a window that opens with the offset window.
         UIOffsetWindow offsets = main.offsetWindow;
         UITabButtonGroup poseTabs = (UITabButtonGroup)typeof(UIOffsetWindow).GetField("_tabGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(offsets);
-        scene.Fill(poseTabs.window = poseTabs.gameObject.AddComponent<Window>());
-        Window initialTab = scene.AddChild<Window>(poseTabs, "initialPoseWindow");
-        Window offsetTab = scene.AddChild<Window>(poseTabs, "offsetPoseWindow");
+        poseTabs.window = Pane(poseTabs.gameObject);
+        Window initialTab = Pane(scene.AddChild<Transform>(poseTabs, "initialPoseWindow").gameObject);
+        Window offsetTab = Pane(scene.AddChild<Transform>(poseTabs, "offsetPoseWindow").gameObject);
         offsets.initialJointList.transform.parent = initialTab.transform;
         offsets.offsetJointList.transform.parent = offsetTab.transform;
         Tabs(scene, poseTabs, initialTab, offsetTab);
@@ -43,5 +48,15 @@ public static partial class Scenes
 
         // The backdrop shown behind the offset models.
         main.root3D.offsetBackground.AddComponent<MeshRenderer>().enabled = false;
+    }
+
+    /// <summary>A window that only groups what it shows: no title, buttons or background.</summary>
+    static Window Pane(GameObject go)
+    {
+        Window pane = go.AddComponent<Window>();
+        pane.uiDragObjects = new UIDragObject2[0];
+        pane.openWithWindows = pane.closeWithWindows = new Window[0];
+        pane.openWithCameras = pane.closeWithCameras = new Camera[0];
+        return pane;
     }
 }

@@ -32,12 +32,8 @@ public static partial class Scenes
         }
 
         // Enter and Escape act on dialogs: a tab's page has no OK or Cancel button.
-        foreach (UITabButton2 tab in scene.root.GetComponentsInChildren<UITabButton2>(true)) {
-            Window page = tab.targetWindow;
-            if (page.okButton != null) Object.DestroyImmediate(page.okButton.gameObject);
-            if (page.cancelButton != null) Object.DestroyImmediate(page.cancelButton.gameObject);
-            page.okButton = page.cancelButton = null;
-        }
+        foreach (UITabButton2 tab in scene.root.GetComponentsInChildren<UITabButton2>(true))
+            NoOkOrCancel(tab.targetWindow);
 
         // The edit menu; its open button sits in the screen's tool bar.
         UIFunctionMenuWindow menu = scene.AddChild<UIFunctionMenuWindow>(main, "functionMenuWindow");
@@ -53,6 +49,13 @@ public static partial class Scenes
             // One tutorial panel under the tutorial window.
             scene.AddChild<UILabel>(tutorial.window, "Connect").text = "Connect the robot, then press Connect.";
         }
+    }
+
+    static void NoOkOrCancel(Window page)
+    {
+        if (page.okButton != null) Object.DestroyImmediate(page.okButton.gameObject);
+        if (page.cancelButton != null) Object.DestroyImmediate(page.cancelButton.gameObject);
+        page.okButton = page.cancelButton = null;
     }
 
     static Shortcut.Unit Unit(KeyCode key, KeyCombine combine, string functionName, Component target)

@@ -16,13 +16,14 @@ public static partial class Scenes
         timeline.direction = UIItemsRootControl.Direction.Horizontal;
         timeline.listItemPrefab = RowPrefab(scene, Row(typeof(UITimelineItem), 1));
         timeline.listItemPrefab.GetComponent<BoxCollider>().size = new Vector3(1f / timeline.framePerPixel, 40f, 1f);
-        // Steps are copied, cut and pasted as steps; so are the joints' angles.
+        // Steps are copied, cut and pasted (Ctrl+C, X, V), and edits undone (Ctrl+Z).
         timeline.useCopyPaste = true;
         timeline.useCut = true;
         timeline.copiedFormat = "Step";
 
-        // The pose window shows with the page window: one tab sets the picked joints' angle, the other adds to the angles of
-        // several (picked with Ctrl or weighted by a group); typed values go to the slider window.
+        // The pose window shows with the page window: one tab sets the picked joints' angle, the
+        // other adds to the angles of several (picked with Ctrl, or weighted by a group); typed
+        // values go to the slider window. A joint's angle is copied onto another.
         UIPoseWindow pose = main.poseWindow;
         main.pageWindow.openWithWindows = new Window[] { pose };
         main.pageWindow.closeWithWindows = new Window[] { pose };

@@ -28,6 +28,9 @@ public static partial class Scenes
         root3D.camera3D.gameObject.layer = layer3D;
         root3D.cameraUI.gameObject.layer = layerUI;
         root3D.cameraUI.cullingMask = 1 << layerUI;
+        // The GUI camera looks flat at the screen; the joint labels stand at their 3D depth.
+        root3D.cameraUI.orthographic = true;
+        root3D.cameraUI.nearClipPlane = -100f;
         root3D.cameraUI.gameObject.AddComponent<UICamera>();
         root3D.camera3DController.camera3D = root3D.camera3D;
         main.robot.transform.parent = root3D.object3D;
@@ -48,6 +51,14 @@ public static partial class Scenes
             window.openWithWindows = new Window[] { window.billboardWindow };
             window.closeWithWindows = new Window[] { window.billboardWindow };
         }
+        // The labels sit under the billboard root: the 3D root repositions them when the camera
+        // moves, and box selection looks for them there.
+        GameObject labelsRoot = root3D.bilboardWindowRoot.gameObject;
+        scene.Fill(labelsRoot.AddComponent<Window>());
+        labelsRoot.AddComponent<UI3DBilboardRoot>();
+        foreach (SkeletonBilboardWindowBase window in new SkeletonBilboardWindowBase[] {
+            main.idSettingsWindow, main.jointLinkWindow, main.skinningWindow, main.supportPointWindow })
+            window.billboardWindow.transform.parent = labelsRoot.transform;
         // The skinning window shows its part lists; the joint list comes with picked parts.
         main.skinningWindow.openWithWindows = new Window[] { main.skinningWindow.billboardWindow, main.skinningWindow.partListWindow };
         main.skinningWindow.closeWithWindows = new Window[] { main.skinningWindow.billboardWindow,

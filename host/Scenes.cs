@@ -74,7 +74,6 @@ public static partial class Scenes
     // the plain row with two columns.
     static readonly Dictionary<string, KeyValuePair<Type, int>> _rows = new Dictionary<string, KeyValuePair<Type, int>> {
         { "UINewWindow.designCategoryList", Row(typeof(UIListItem3), 3) },
-        { "UIDesignWindow.jointList", Row(typeof(UIJointDesignItem), 4) },
         { "UIPoseWindow.jointList", Row(typeof(UIJointItem), 4) },
         { "UIFlowWindow.flowList", Row(typeof(UIMotionItem), 2) },
         { "UIFlowWindow.pageList", Row(typeof(UIMotionUnitItem), 2) },
@@ -89,7 +88,6 @@ public static partial class Scenes
         { "UILogger3.list", Row(typeof(UIListItem3), 3) },
         { "IDSettingsWindow.idList", Row(typeof(IDMapListItem), 3) },
         { "JointListWindow.jointList", Row(typeof(SkinToggleListItem), 3) },
-        { "PartListWindow.partList", Row(typeof(UIListItem3), 3) },
         { "SupportPointWindow.jointList", Row(typeof(ValueControlListItem), 3) },
     };
 

@@ -641,9 +641,11 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 
 	protected virtual void OnQuitUI()
 	{
+		// Mono lists the threads as empty (null) entries.
 		ProcessThreadCollection threads = Process.GetCurrentProcess().Threads;
 		foreach( ProcessThread thread in threads )
-			thread.Dispose();
+			if( thread != null )
+				thread.Dispose();
 
 		Process.GetCurrentProcess().Kill();
 	}

@@ -798,10 +798,6 @@ public class Motion2
             stepList = new List<Step>();
         }
 
-        /// <summary>
-        /// stepList is a new list, but each Step's Pose is a struct that shares its angleList with
-        /// the source page.
-        /// </summary>
         public Page(string name, Page page)
         {
             this.name = name;
@@ -809,7 +805,9 @@ public class Motion2
             stepList = new List<Step>();
             for (int i = 0; i < page.stepList.Count; i++)
             {
-                stepList.Add(page.stepList[i]);
+                Step step = page.stepList[i];
+                step.pose = new Pose(step.pose);
+                stepList.Add(step);
             }
         }
 

@@ -11,6 +11,7 @@ public class ComponentsTests
         Debug.errors.Clear();
         Application.dataPath = Path.Combine(Path.GetTempPath(), "motion-editor-sample-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Application.dataPath);
+        Application.platform = RuntimePlatform.OSXPlayer;
         GUIExample main = Scenes.BuildGUIExample();
         TestScreen.Frames(3);
         return main;

@@ -90,8 +90,10 @@ public class HomeTabTests
         Assert.False(main.flowWindow.IsOpened);
         main.OnClickPageTab();
         Assert.True(main.pageWindow.IsOpened);
-        main.OnClickHomeTab();
+        // Home opens on the Design tab once a project is open.
+        Click(main.mainTabGroup.tabList[(int)GUIMain.MainTab.Home]);
         Assert.True(main.designWindow.IsOpened);
+        Assert.False(main.newWindow.IsOpened);
         main.OnClickAboutTab();
         Assert.False(main.designWindow.IsOpened);
         Assert.True(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.About].targetWindow.IsOpened);
@@ -104,6 +106,7 @@ public class HomeTabTests
         GUIMain main = TestScreen.Start();
         main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
         main.newWindow.PickController("OpenCM9.04");
+        Assert.Equal(new[] { "XL-320" }, main.newWindow.addJointWindow.motorType.items);
         for (int i = 0; i < 3; i++) {
             main.OnClickAddMotor();
             Ok(main.newWindow.addJointWindow);
@@ -154,7 +157,7 @@ public class HomeTabTests
         Assert.Equal(new[] { 1, 2, 3 }, Ids(main));
         Assert.Equal(3, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
 
-        // The added joint takes the lowest free ID.
+        // Renumbering offers the lowest free ID.
         main.designWindow.jointList.Pick(2);
         main.OnClickEditJointDesign();
         Assert.Equal(0f, main.designWindow.editJointWindow.newId.CtrlValue.Value);
@@ -170,6 +173,26 @@ public class HomeTabTests
         Loaded(main);
         Assert.Equal(new[] { 1, 2 }, Ids(main));
         Assert.Equal(2, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void AJointAddedAfterAPageIsDuplicatedGetsOneSlotInEachPose()
+    {
+        GUIMain main = StartWithProject();
+        main.OnClickPageListWindow();
+        TestScreen.Frames(1);
+        main.pageWindow.pageList3.Pick(1);
+        main.OnClickDuplicatePage3();
+        Ok(main.promptWindow);
+        main.OnClickDesignTab();
+        main.OnClickAddJointDesign();
+        Ok(main.designWindow.addJointWindow);
+        main.OnClickApplyDesign();
+        Loaded(main);
+        Assert.Equal(new[] { 0, 1, 2 }, Ids(main));
+        List<Motion2.Step> wave = main.CollectMotionData().pageData[1].stepList;
+        Assert.Equal(new[] { 0f, 45f, -45f }, wave[1].pose.angleList);
         TestScreen.NoExceptions();
     }
 
@@ -203,7 +226,9 @@ public class HomeTabTests
     {
         GUIMain main = StartWithProject();
         main.OnClickChange3D();
-        Assert.True(main.newWindow.returnWindow.IsOpened);
+        // The new window shows with a way back; the home tab menu hides meanwhile.
+        Assert.True(main.newWindow.IsOpened && main.newWindow.returnWindow.IsOpened);
+        Assert.False(main.homeWindow.homeMenuTab.window.IsOpened);
         Assert.Equal("Starter Arm", main.newWindow.designModelList.PickedItem.GetData<string>(0));
         main.newWindow.PickCategory("Mini");
         main.newWindow.applyButton.onClick();

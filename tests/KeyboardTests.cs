@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using RobotStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -73,7 +76,7 @@ public class KeyboardTests
     {
         GUIMain main = Open();
         UIList3 joints = main.poseWindow.jointList;
-        UIFunctionMenuWindow menu = Object.FindObjectOfType<UIFunctionMenuWindow>();
+        UIFunctionMenuWindow menu = UnityEngine.Object.FindObjectOfType<UIFunctionMenuWindow>();
         Click(joints.items[0]);
         Assert.True(menu.openButton.IsEnabled);
 
@@ -185,5 +188,47 @@ public class KeyboardTests
         Assert.False(EngineHost.HasQuit);
         Assert.True(main.modelController.IsReady);
         TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void QuittingLetsTheRobotGoAndEndsTheProgram()
+    {
+        // The program ends by killing its own process, so it runs in a process of its own: Mono's
+        // C# shell runs this screen there, connected to the robot here.
+        using (RobotController robot = RobotLink.Start("CM-530", 1, 12, 2, 12)) {
+            string bin = Path.GetDirectoryName(new Uri(typeof(TestScreen).Assembly.CodeBase).LocalPath);
+            string script = Path.Combine(Path.GetTempPath(), "quit-" + Guid.NewGuid().ToString("N") + ".cs");
+            File.WriteAllText(script, @"
+GUIMain main = RobotLink.Open(""CM-530"");
+main.OnClickOpenConnectWindow();
+RobotLink.Until(() => main.connectWindow.portList.ItemCount > 0);
+main.connectWindow.portList.Pick(System.Array.FindIndex(main.connectWindow.portList.GetColumns<string>(1), port => port.EndsWith(""\n" + robot.LinkPath + @""")));
+RobotLink.Click(main.connectWindow.connect);
+RobotLink.Until(() => !main.progressWindow.IsOpened);
+System.Console.WriteLine(""connected "" + main.CommanderIsReady);
+UnityEngine.Application.Quit();
+UnityEngine.EngineHost.RunFrame();
+RobotLink.Click(main.confirmWindow.okButton);
+RobotLink.Until(() => UnityEngine.EngineHost.HasQuit);
+System.Console.WriteLine(""still running"");
+");
+            ProcessStartInfo info = new ProcessStartInfo("csharp", string.Join(" ", Array.ConvertAll(
+                new[] { "MotionEditor.Tests.dll", "Assembly-CSharp.dll", "Assembly-CSharp-firstpass.dll", "UnityEngine.dll", "RobotStandIn.exe", "xunit.assert.dll" },
+                name => "-r:\"" + Path.Combine(bin, name) + "\"")) + " \"" + script + "\"");
+            info.UseShellExecute = false;
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["MONO_PATH"] = bin;
+            using (Process program = Process.Start(info)) {
+                program.StandardInput.Close();
+                string output = program.StandardOutput.ReadToEnd();
+                program.WaitForExit();
+                File.Delete(script);
+                Assert.Contains("connected True", output);
+                Assert.DoesNotContain("still running", output);
+                Assert.Equal(137, program.ExitCode);
+                Assert.Equal(ControllerState.Idle, robot.State);
+            }
+        }
     }
 }

@@ -24,8 +24,13 @@ public class PageScreenTests
     /// <summary>A click on a list's row (the lists read the mouse button: 0 left, 1 right).</summary>
     static void Click(UIItemBase row, int button = 0)
     {
+        Click(row.gameObject, button);
+    }
+
+    static void Click(GameObject target, int button)
+    {
         Input.SetMouseButton(button, true);
-        UICamera.Hover(row.gameObject, Vector2.zero);
+        UICamera.Hover(target, Vector2.zero);
         UICamera.Press(true);
         Input.SetMouseButton(button, false);
         UICamera.Press(false);
@@ -165,6 +170,8 @@ public class PageScreenTests
         main.OnClickRemoveStep();
         Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
         Assert.Equal(3, PickedPage(main).stepList.Count);
+        main.OnClickRemoveStep();
+        Assert.Equal("Please try again after selecting the keyframe.", LastLog(main));
 
         timeline.SetCursor(40);
         main.OnClickEditFrame();
@@ -173,6 +180,11 @@ public class PageScreenTests
         TestScreen.Frames(2);
         Assert.False(main.pageWindow.valueEditWindow.IsOpened);
         Assert.Equal(new[] { 0, 50, 80 }, StepFrames(main));
+        // A frame holds one key.
+        main.OnClickEditFrame();
+        main.pageWindow.valueEditWindow.numericInput.text = "80";
+        main.pageWindow.valueEditWindow.numericInput.Submit();
+        Assert.Equal("Can not move to that position.", LastLog(main));
 
         main.OnClickEditTime();
         Assert.Equal("390", main.pageWindow.valueEditWindow.numericInput.text);
@@ -235,6 +247,7 @@ public class PageScreenTests
         Click(joints.items[1]);
         Keys(KeyCode.LeftControl, KeyCode.C);
         Assert.Equal("Joint", ClipboardHelper.GetFormat());
+        Assert.Equal("System.Int32|2\nSystem.Single|-45\nSystem.String|?\nSystem.String|?\n\n", ClipboardHelper.GetContent());
         Click(joints.items[0]);
         Keys(KeyCode.LeftControl, KeyCode.V);
         Assert.Equal(new[] { -45f, -45f }, main.poseWindow.VirtualPose);
@@ -272,7 +285,9 @@ public class PageScreenTests
         GUIMain main = Open();
         UIList3 joints = main.poseWindow.jointList;
         UIAngleSlider slider = main.poseWindow.angleAssignmentWindow.angleSlider;
-        Click(joints.items[0]);
+        // The joint's label over the 3D view picks it.
+        Click(main.weightGroupWindow.jointSelector.selectorList[0].gameObject, 0);
+        Assert.Same(joints.items[0], joints.PickedItem);
         Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
         slider.numericInput.text = "10 + 2*2.5";
         slider.numericInput.Submit();
@@ -354,7 +369,10 @@ public class PageScreenTests
         main.OnClickEditGroup();
         Click(groups.jointList.items[1], 1);
         groups.weightControlWindow.slider.sliderValue = 0.4f;
+        main.OnClickEditGroupName();
+        Answer(main, "hands");
         Click(groups.okButton);
+        Assert.Equal("hands", groups.groupList.items[2].GetData<string>(0));
         Assert.Equal(new[] { 1f, 2f }, Weights(groups.groupList.items[2]));
 
         main.OnClickDeleteGroup();

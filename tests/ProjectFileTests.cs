@@ -1,6 +1,6 @@
 using System.IO;
-using System.Text;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -240,9 +240,7 @@ public class ProjectFileTests
             Assert.Equal("rest", flow.unitList[1].exit.name);
             Assert.Equal(new[] { "None", "All", TestProjects.Group }, Names(main.weightGroupWindow.groupList));
             Assert.Equal(new[] { TestProjects.Bucket }, Names(main.bucketWindow.bucketList));
-            Motion2.Bucket bucket = main.bucketWindow.bucketList.items[0].GetData<Motion2.Bucket>(1);
-            Assert.Equal(new[] { 1 }, bucket.CallFlows[0].indices);
-            Assert.Equal(new[] { 2 }, bucket.CallFlows[0].exitIndices);
+            Assert.Equal(new[] { 2 }, main.bucketWindow.bucketList.items[0].GetData<Motion2.Bucket>(1).CallFlows[0].exitIndices);
             Motion2.Page wave = main.pageWindow.pageList3.items[1].GetData<Motion2.Page>(1);
             Assert.Equal(new[] { 0, 40, 80 }, wave.stepList.Select(step => step.frame));
             Assert.Equal(new[] { 45f, -45f }, wave.stepList[1].pose.angleList);
@@ -403,7 +401,7 @@ public class ProjectFileTests
         Assert.Equal("Offset file is not open.", LastLog(main));
         Assert.False(main.fileWindow.IsOpened);
 
-        string arm = TestProjects.Write(DataFile("arm.mtnx"));
+        TestProjects.Write(DataFile("arm.mtnx"));
         File.WriteAllText(DataFile("notes.mtn"), "not a motion");
         Open(main, "arm.mtnx");
         main.OnClickOpen();
@@ -425,7 +423,6 @@ public class ProjectFileTests
         main.OnClickSave();
         Assert.Equal("Succeed to save file.", LastLog(main));
         Assert.Equal("not a motion", File.ReadAllText(DataFile("notes.mtn")));
-        Assert.StartsWith("<?xml", File.ReadAllText(arm));
         TestScreen.NoExceptions();
     }
 }

@@ -214,7 +214,13 @@ public class SkeletonEditorTests
         Assert.Equal(3, billboards.Length);
 
         // Joint 2 hangs from joint 1 (dragged from joint 1's label onto joint 2's): on its horn.
-        editor.jointLinkWindow.ConfirmLink((UIJointButton)billboards[1].button, (UIJointButton)billboards[2].button);
+        TestScreen.Frames(1);
+        UICamera.Hover(billboards[1].gameObject, Vector2.zero);
+        Input.SetMouseButton(0, true);
+        UICamera.Press(true);
+        UICamera.Hover(billboards[2].gameObject, editor.root3D.cameraUI.WorldToScreenPoint(billboards[2].transform.position));
+        Input.SetMouseButton(0, false);
+        UICamera.Press(false);
         Assert.Same(joint1, joint2.ParentNode);
         Assert.Equal(AttachType.Horn, joint2.ParentType);
         // The tree shows joint 2 under joint 1, under the root.
@@ -282,6 +288,18 @@ public class SkeletonEditorTests
         Assert.True(joint.GoalPosition < 512);
         TestScreen.Until(() => !pose.testToggleButton.IsChecked);
         Assert.Equal(600, joint.GoalPosition);
+
+        // A box dragged around the joints' labels picks both rows (one row alone shows the value
+        // window).
+        Input.mousePosition = Vector3.zero;
+        Input.SetMouseButton(0, true);
+        TestScreen.Frames(1);
+        Input.mousePosition = new Vector3(Screen.width, Screen.height, 0f);
+        TestScreen.Frames(1);
+        Input.SetMouseButton(0, false);
+        TestScreen.Frames(1);
+        Assert.Equal(2, pose.jointList.PickedItems.Count);
+        Assert.False(pose.valueWindow.IsOpened);
 
         // The gait map cycles through its kinds.
         Assert.Equal("Biped Robot", pose.gaitTypeButton.label.text);
