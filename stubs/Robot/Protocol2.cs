@@ -22,7 +22,6 @@ namespace RobotStandIn
 
         // Status error codes.
         public const byte InstructionError = 0x02;
-        public const byte DataLengthError = 0x05;
         public const byte AccessError = 0x07;
 
         static readonly ushort[] crcTable = MakeCrcTable();

@@ -287,11 +287,6 @@ namespace UnityEngine
             m_Image = null;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return Pixels[Index(x, y)];
-        }
-
         // Uploads to the GPU in the engine; nothing to do here.
         public void Apply()
         {

@@ -48,11 +48,6 @@ namespace UnityEngine
 
         public string tag { get; set; }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
         public bool activeSelf
         {
             get { return m_ActiveSelf; }

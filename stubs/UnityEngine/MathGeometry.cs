@@ -20,11 +20,6 @@ namespace UnityEngine
             _height = height;
         }
 
-        public static Rect MinMaxRect(float left, float top, float right, float bottom)
-        {
-            return new Rect(left, top, right - left, bottom - top);
-        }
-
         public float x { get { return _x; } set { _x = value; } }
         public float y { get { return _y; } set { _y = value; } }
         public float width { get { return _width; } set { _width = value; } }
@@ -189,11 +184,6 @@ namespace UnityEngine
 
         public Vector3 origin { get { return _origin; } set { _origin = value; } }
         public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return _origin + _direction * distance;
-        }
 
         public override string ToString()
         {

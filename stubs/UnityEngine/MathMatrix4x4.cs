@@ -85,23 +85,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
-        public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
-
-        public void SetColumn(int i, Vector4 v)
-        {
-            this[0, i] = v.x;
-            this[1, i] = v.y;
-            this[2, i] = v.z;
-            this[3, i] = v.w;
-        }
-
-        public void SetRow(int i, Vector4 v)
-        {
-            this[i, 0] = v.x;
-            this[i, 1] = v.y;
-            this[i, 2] = v.z;
-            this[i, 3] = v.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -137,17 +120,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
-
-        // Point: w = 1, with the projective divide.
-        public Vector3 MultiplyPoint(Vector3 v)
-        {
-            float px = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-            float py = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-            float pz = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-            float pw = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-            pw = 1f / pw;
-            return new Vector3(px * pw, py * pw, pz * pw);
-        }
 
         // Point through an affine matrix: the bottom row is ignored.
         public Vector3 MultiplyPoint3x4(Vector3 v)
@@ -201,11 +173,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
         public Matrix4x4 transpose
         {
             get
@@ -217,8 +184,6 @@ namespace UnityEngine
                 return r;
             }
         }
-
-        public bool isIdentity { get { return this == identity; } }
 
         public float determinant { get { return Determinant(this); } }
 

@@ -120,7 +120,6 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        public bool useWorldSpace = true;
         [SerializeField]
         Vector3[] m_Positions = new Vector3[0];
         [SerializeField]
@@ -154,15 +153,5 @@ namespace UnityEngine
             m_EndColor = end;
         }
 
-        // Reading the line back (later engine versions' names), for the host and tests.
-        public int positionCount
-        {
-            get { return m_Positions.Length; }
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            return m_Positions[index];
-        }
     }
 }

@@ -213,12 +213,6 @@ namespace UnityEngine
             return Find(name);
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_Children.ToArray())
-                child.parent = null;
-        }
-
         public Vector3 TransformPoint(Vector3 position)
         {
             return localToWorldMatrix.MultiplyPoint3x4(position);
@@ -229,19 +223,9 @@ namespace UnityEngine
             return worldToLocalMatrix.MultiplyPoint3x4(position);
         }
 
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
         public Vector3 InverseTransformDirection(Vector3 direction)
         {
             return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
         }
 
         public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
