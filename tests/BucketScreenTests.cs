@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>The bucket screen (motion groups: the flows downloaded to the controller and the call
 /// indices they are called by), driven through GUIMain's handlers and the windows' buttons.</summary>
@@ -24,28 +25,11 @@ public class BucketScreenTests
         return main;
     }
 
-    static void Prompt(GUIMain main, string text)
-    {
-        main.promptWindow.textEditor.SetText(text, 18);
-        main.promptWindow.okButton.onClick();
-        TestScreen.Frames(2);
-    }
-
-    static string[] Names(UIList3 list, int column)
-    {
-        return list.GetColumns<string>(column);
-    }
-
     /// <summary>The rows of the added flows, as "flow:call index/exit index".</summary>
     static string Calls(UIBucketWindow window)
     {
         return string.Join(" ", Array.ConvertAll(window.addedFlowList.items.ToArray(), row => row.GetData<string>((int)Index.CallFlow.Name)
             + ":" + row.GetData<int>((int)Index.CallFlow.CallIndex) + "/" + row.GetData<int>((int)Index.CallFlow.ExitIndex)));
-    }
-
-    static void PickFlow(UIList3 list, string name)
-    {
-        list.Pick(Array.IndexOf(Names(list, 0), name));
     }
 
     static Motion2.Bucket Saved(GUIMain main, string name)
@@ -55,13 +39,7 @@ public class BucketScreenTests
 
     static void ClickCallSite(UIPageFlowWindow window)
     {
-        object button = typeof(UIPageFlowWindow).GetField("_callSiteButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
-        UICamera.Click(((UIToggleButton)button).gameObject, Vector2.zero);
-    }
-
-    static bool Logged(GUIMain main, string message)
-    {
-        return Array.IndexOf(main.logger.list.GetColumns<string>(2), message) >= 0;
+        UICamera.Click(Field<UIToggleButton>(window, "_callSiteButton").gameObject, Vector2.zero);
     }
 
     [Fact]
@@ -74,21 +52,21 @@ public class BucketScreenTests
         main.OnClickNewBucket();
         Assert.Equal("motion group (1)", main.promptWindow.textEditor.Text);
         Prompt(main, "dance");
-        Assert.Equal(new[] { "greet", "spin" }, Names(buckets.candidateFlowList, 0));
-        PickFlow(buckets.candidateFlowList, "greet");
+        Assert.Equal(new[] { "greet", "spin" }, Names(buckets.candidateFlowList));
+        Pick(buckets.candidateFlowList, "greet");
         main.OnClickAddFlow();
-        PickFlow(buckets.candidateFlowList, "spin");
+        Pick(buckets.candidateFlowList, "spin");
         main.OnClickAddFlow();
-        Assert.Empty(Names(buckets.candidateFlowList, 0));
+        Assert.Empty(Names(buckets.candidateFlowList));
         Assert.Equal("greet:1/0 spin:2/0", Calls(buckets));
 
         buckets.addedFlowList.Pick(0);
         main.OnClickRemoveFlow();
         Assert.Equal("spin:2/0", Calls(buckets));
-        Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList, 0));
+        Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList));
         buckets.candidateFlowWindow.okButton.onClick();
 
-        Assert.Equal(new[] { "show", "dance" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "show", "dance" }, Names(buckets.bucketList));
         Assert.Equal("dance", buckets.SelectedBucketName);
         Assert.Equal("spin:2/0", Calls(buckets));
         Motion2.CallFlow call = Assert.Single(Saved(main, "dance").CallFlows);
@@ -106,32 +84,32 @@ public class BucketScreenTests
         main.OnClickRenameBucket();
         Assert.Equal("show", main.promptWindow.textEditor.Text);
         Prompt(main, "party");
-        PickFlow(buckets.candidateFlowList, "spin");
+        Pick(buckets.candidateFlowList, "spin");
         main.OnClickAddFlow();
         // Cancelling keeps the bucket as it was.
         buckets.candidateFlowWindow.cancelButton.onClick();
-        Assert.Equal(new[] { "show" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2", Calls(buckets));
 
         main.OnClickEditBucket();
         main.OnClickRenameBucket();
         Prompt(main, "party");
-        PickFlow(buckets.candidateFlowList, "spin");
+        Pick(buckets.candidateFlowList, "spin");
         main.OnClickAddFlow();
         buckets.candidateFlowWindow.okButton.onClick();
-        Assert.Equal(new[] { "party" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "party" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
 
         main.OnClickDuplicateBucket();
         Assert.Equal("party (1)", main.promptWindow.textEditor.Text);
         main.promptWindow.okButton.onClick();
-        Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList));
         Assert.Equal(2, Saved(main, "party (1)").CallFlows.Count);
 
         buckets.bucketList.Pick(0);
         main.OnClickDeleteBucket();
         main.confirmWindow.okButton.onClick();
-        Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
         TestScreen.NoExceptions();
     }
@@ -149,7 +127,7 @@ public class BucketScreenTests
         main.flowWindow.exitFlowEditWindow.okButton.onClick();
         main.OnClickBucketTab();
         main.OnClickEditBucket();
-        PickFlow(buckets.candidateFlowList, "spin");
+        Pick(buckets.candidateFlowList, "spin");
         main.OnClickAddFlow();
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
 
@@ -229,11 +207,11 @@ public class BucketScreenTests
         Assert.True(Logged(main, "Did not specify a motion group name."));
         Assert.Equal("'", buckets.NameInputText);
         buckets.candidateFlowWindow.cancelButton.onClick();
-        Assert.Equal(new[] { "show" }, Names(buckets.bucketList, 0));
+        Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
 
         main.OnClickDeleteBucket();
         main.confirmWindow.okButton.onClick();
-        Assert.Empty(Names(buckets.bucketList, 0));
+        Assert.Empty(Names(buckets.bucketList));
         Assert.Empty(buckets.addedFlowList.items);
         main.OnClickEditBucket();
         Assert.True(Logged(main, "Please try again after selecting the motion group."));

@@ -1,6 +1,7 @@
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 public class ComponentsTests
 {
@@ -15,14 +16,6 @@ public class ComponentsTests
         GUIExample main = Scenes.BuildGUIExample();
         TestScreen.Frames(3);
         return main;
-    }
-
-    static void Key(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        TestScreen.Frames(1);
-        Input.SetKey(key, false);
-        TestScreen.Frames(1);
     }
 
     [Fact]
@@ -51,17 +44,17 @@ public class ComponentsTests
     {
         StartSample();
         string file = Path.Combine(Application.dataPath, "Test.mc");
-        Key(KeyCode.Alpha1);
+        Keys(KeyCode.Alpha1);
         Assert.False(File.Exists(file));
 
         GameObject sample = GameObject.Find("sample");
         UICamera.Hover(sample, Vector2.zero);
         UICamera.Press(true);
-        Key(KeyCode.Alpha1);
+        Keys(KeyCode.Alpha1);
         UICamera.Press(false);
         Assert.Equal(3, File.ReadAllText(file).Split('\n').Length - 3);
 
-        Key(KeyCode.Alpha2);
+        Keys(KeyCode.Alpha2);
         Mesh read = GameObject.Find("1").GetComponent<MeshFilter>().mesh;
         Assert.Equal(sample.GetComponent<MeshFilter>().sharedMesh.vertices, read.vertices);
         TestScreen.NoExceptions();
@@ -99,11 +92,6 @@ public class ComponentsTests
         Assert.Equal(4, resources.GetTexture("logo").width);
         Assert.False(resources.IsContainsKey("missing"));
         TestScreen.NoExceptions();
-    }
-
-    static void SetField(object target, string name, object value)
-    {
-        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 
     [Fact]

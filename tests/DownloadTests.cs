@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using RobotStandIn;
 using Xunit;
+using static TestScreen;
 
 /// <summary>Downloading motions and offsets to the stand-in controller, and playing them there,
 /// with a packet controller and a text controller.</summary>
@@ -31,7 +32,7 @@ public class DownloadTests
             main.OnClickBucketTab();
             main.bucketWindow.bucketList.Pick(0);
             main.OnClickDownloadBucket();
-            RobotLink.Until(() => RobotLink.Logged(main, "Succeed to download."));
+            RobotLink.Until(() => Logged(main, "Succeed to download."));
             // Pages 1..3 at the controller's address (page 0 is the offsets'), whole and summed.
             Assert.Equal(0x200, robot.Downloads[0].Address);
             Assert.Equal(3 * 512, robot.Downloads[0].Length);
@@ -54,7 +55,7 @@ public class DownloadTests
             main.OnClickOffsetTab();
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             main.offsetWindow.OffsetDelta = new[] { 3f, -6f };
-            RobotLink.Click(main.offsetWindow.downloadButton);
+            Click(main.offsetWindow.downloadButton);
             RobotLink.Until(() => robot.Downloads.Count == 2 && !main.progressWindow.IsOpened);
             Assert.Equal(new[] { 10, -20 }, new[] { robot.GetOffset(1), robot.GetOffset(2) });
             Assert.Equal(new[] { 0, 512 }, new[] { robot.Downloads[1].Address, robot.Downloads[1].Length });
@@ -82,10 +83,10 @@ public class DownloadTests
             main.OnClickSwtichingSyncMode();
 
             // A page is downloaded to page 2 and played there; stop ends it.
-            RobotLink.Click(player.playPageButton);
+            Click(player.playPageButton);
             RobotLink.Until(() => robot.IsPlaying && player.stopPageButton.IsEnabled);
             Assert.Equal("wave", robot.ReadPage(2).Name);
-            RobotLink.Click(player.stopPageButton);
+            Click(player.stopPageButton);
             RobotLink.Until(() => !robot.IsPlaying && !player.IsPressedPlayButton);
             Assert.Equal(new[] { 2 }, Played(robot));
             Assert.Single(robot.Downloads);
@@ -94,17 +95,17 @@ public class DownloadTests
             // ends there.
             main.OnClickFlowTab();
             main.flowWindow.flowList.Pick(0);
-            RobotLink.Click(player.playFlowButton);
+            Click(player.playFlowButton);
             RobotLink.Until(() => robot.Downloads.Count == 2 && robot.IsPlaying && player.stopFlowButton.IsEnabled);
-            RobotLink.Click(player.stopFlowButton);
+            Click(player.stopFlowButton);
             RobotLink.Until(() => !robot.IsPlaying && !player.IsPressedPlayButton);
             Assert.Equal(new[] { 2, 2 }, Played(robot));
 
             // Played again unchanged, it is not downloaded again; exit leaves "wave" after its
             // first pass for its exit page ("stand", page 2).
-            RobotLink.Click(player.playFlowButton);
+            Click(player.playFlowButton);
             RobotLink.Until(() => robot.PlayingPage == 3);
-            RobotLink.Click(player.exitFlowButton);
+            Click(player.exitFlowButton);
             RobotLink.Until(() => !robot.IsPlaying && !player.IsPressedPlayButton);
             Assert.Equal(2, robot.Downloads.Count);
             Assert.Equal(new[] { 2, 2, 2, 3, 2 }, Played(robot).Take(5));
@@ -123,7 +124,7 @@ public class DownloadTests
             Assert.True(main.messageWindow.IsOpened);
             Assert.StartsWith("Cannot use controller with this firmware version. Update firmware of CM-530 from v 1.10 to v 1.2", main.messageWindow.textViewer.Text);
             Assert.Null(SerialPortCTRL.port);
-            RobotLink.Click(main.messageWindow.okButton);
+            Click(main.messageWindow.okButton);
 
             // A controller with room for one page: the bucket's three are refused.
             robot.FirmwareText = "1.20";
@@ -133,7 +134,7 @@ public class DownloadTests
             main.OnClickBucketTab();
             main.bucketWindow.bucketList.Pick(0);
             main.OnClickDownloadBucket();
-            RobotLink.Until(() => RobotLink.Logged(main, "Controller Memory capacity has been exceeded."));
+            RobotLink.Until(() => Logged(main, "Controller Memory capacity has been exceeded."));
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.Empty(robot.Downloads);
             TestScreen.NoExceptions();

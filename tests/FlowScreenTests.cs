@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>The flow screen (motions made of linked pages) and playing pages and flows on the 3D
 /// model, driven through GUIMain's handlers and the windows' buttons.</summary>
@@ -20,13 +20,6 @@ public class FlowScreenTests
         TestScreen.Frames(2);
         Assert.True(main.flowWindow.IsOpened);
         return main;
-    }
-
-    static void Prompt(GUIMain main, string text)
-    {
-        main.promptWindow.textEditor.SetText(text, 18);
-        main.promptWindow.okButton.onClick();
-        TestScreen.Frames(2);
     }
 
     static string[] FlowNames(GUIMain main)
@@ -53,27 +46,12 @@ public class FlowScreenTests
         return string.Join(" ", units);
     }
 
-    static void PickPage(UIList3 pages, string name)
-    {
-        pages.Pick(Array.IndexOf(pages.GetColumns<string>(0), name));
-    }
-
     /// <summary>Types a value into one of a unit editor's number boxes.</summary>
     static void Type(UIPageFlowWindow window, string controller, string value)
     {
         UIValueController control = Field<UIValueController>(window, controller);
         control.numericInput.text = value;
         control.numericInput.Submit();
-    }
-
-    static T Field<T>(UIPageFlowWindow window, string name)
-    {
-        return (T)typeof(UIPageFlowWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
-    }
-
-    static bool Logged(GUIMain main, string message)
-    {
-        return Array.IndexOf(main.logger.list.GetColumns<string>(2), message) >= 0;
     }
 
     [Fact]
@@ -135,7 +113,7 @@ public class FlowScreenTests
         UIFlowWindow flows = main.flowWindow;
         flows.flowDiagram.Pick(0);
         main.OnClickInsertUnit();
-        PickPage(flows.pageList, "wave");
+        Pick(flows.pageList, "wave");
         Type(flows.currentFlowEditWindow, "_speedController", "2");
         Type(flows.currentFlowEditWindow, "_loopController", "3");
         UICamera.Click(Field<UIToggleButton>(flows.currentFlowEditWindow, "_callSiteButton").gameObject, Vector2.zero);
@@ -146,7 +124,7 @@ public class FlowScreenTests
         // The editor opens on the unit's own page and values.
         main.OnClickEditCurrentPage();
         Assert.Equal("wave", flows.pageList.PickedItem.GetData<string>(0));
-        PickPage(flows.pageList, "stand");
+        Pick(flows.pageList, "stand");
         flows.currentFlowEditWindow.okButton.onClick();
         main.OnClickEditLinkedParameters();
         Type(flows.currentFlowEditWindow, "_loopController", "5");
@@ -168,14 +146,14 @@ public class FlowScreenTests
         UIFlowWindow flows = main.flowWindow;
         flows.flowDiagram.Pick(0);
         main.OnClickInsertOrRemoveExitPage();
-        PickPage(flows.pageList2, "wave");
+        Pick(flows.pageList2, "wave");
         Type(flows.exitFlowEditWindow, "_speedController", "2");
         flows.exitFlowEditWindow.okButton.onClick();
         Assert.Equal("stand*1*1>wave*2 wave*1.5*2>stand*1", Units(main));
 
         main.OnClickEditExitPage();
         Assert.Equal("wave", flows.pageList2.PickedItem.GetData<string>(0));
-        PickPage(flows.pageList2, "stand");
+        Pick(flows.pageList2, "stand");
         flows.exitFlowEditWindow.okButton.onClick();
         main.OnClickEditExitParameters();
         Type(flows.exitFlowEditWindow, "_speedController", "0.5");
@@ -286,7 +264,7 @@ public class FlowScreenTests
         GUIMain main = OpenFlowScreen();
         MotionPlayer player = main.player;
         main.OnClickPageTab();
-        PickPage(main.pageWindow.pageList3, "wave");
+        Pick(main.pageWindow.pageList3, "wave");
         main.OnClickPlay();
         Assert.InRange(Peak(PlayUntil(main, () => player.timeline.CursorFrame > 40)), 650, 666);
 

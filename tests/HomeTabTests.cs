@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>The home screen's jobs: tabs, a new project from a hand-made motor list, the design,
 /// offset and settings windows, and the web links.</summary>
@@ -18,21 +18,6 @@ public class HomeTabTests
         return main;
     }
 
-    /// <summary>The program started again in the same data folder, with no file.</summary>
-    static GUIMain Restart()
-    {
-        EngineHost.Reset();
-        Scenes.Register();
-        EngineHost.LoadLevel(0);
-        // What GUIMainBase.OnAwake took from the command line (the test runner's arguments).
-        foreach (string name in new[] { "_fileName", "_fileDirectory", "_fileFullPath" })
-            typeof(GUIMainBase).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, string.Empty);
-        typeof(GUIMainBase).GetField("_directlyLoading", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GUIMain.Main, false);
-        TestScreen.Frames(2);
-        TestScreen.Until(() => !GUIMain.Main.progressWindow.IsOpened);
-        return GUIMain.Main;
-    }
-
     static void Loaded(GUIMain main)
     {
         TestScreen.Frames(3);
@@ -40,23 +25,11 @@ public class HomeTabTests
         TestScreen.Frames(3);
     }
 
-    static void Click(UIButtonBase button)
-    {
-        UICamera.Click(button.gameObject, Vector2.zero);
-        TestScreen.Frames(2);
-    }
-
     static void Ok(Window window)
     {
         Assert.True(window.IsOpened);
         window.okButton.onClick();
         TestScreen.Frames(2);
-    }
-
-    static string LastLog(GUIMain main)
-    {
-        List<UIItemBase> lines = main.logger.list.items;
-        return lines[lines.Count - 1].GetData<string>(2);
     }
 
     static int[] Ids(GUIMain main)

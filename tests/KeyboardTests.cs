@@ -4,6 +4,7 @@ using System.IO;
 using RobotStandIn;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 public class KeyboardTests
 {
@@ -13,37 +14,6 @@ public class KeyboardTests
         main.OnClickPageTab();
         TestScreen.Frames(2);
         return main;
-    }
-
-    /// <summary>Presses the keys together for a frame, then lets them go.</summary>
-    static void Keys(params KeyCode[] keys)
-    {
-        foreach (KeyCode key in keys) Input.SetKey(key, true);
-        TestScreen.Frames(1);
-        foreach (KeyCode key in keys) Input.SetKey(key, false);
-        TestScreen.Frames(1);
-    }
-
-    static void Click(UIButtonBase button)
-    {
-        UICamera.Click(button.gameObject, Vector2.zero);
-        TestScreen.Frames(1);
-    }
-
-    static void Click(UIItemBase row)
-    {
-        Input.SetMouseButton(0, true);
-        UICamera.Hover(row.gameObject, Vector2.zero);
-        UICamera.Press(true);
-        Input.SetMouseButton(0, false);
-        UICamera.Press(false);
-        TestScreen.Frames(1);
-    }
-
-    static string LastLog(GUIMain main)
-    {
-        UIList3 lines = main.logger.list;
-        return lines.items[lines.ItemCount - 1].GetData<string>(2);
     }
 
     [Fact]
@@ -203,12 +173,12 @@ GUIMain main = RobotLink.Open(""CM-530"");
 main.OnClickOpenConnectWindow();
 RobotLink.Until(() => main.connectWindow.portList.ItemCount > 0);
 main.connectWindow.portList.Pick(System.Array.FindIndex(main.connectWindow.portList.GetColumns<string>(1), port => port.EndsWith(""\n" + robot.LinkPath + @""")));
-RobotLink.Click(main.connectWindow.connect);
+TestScreen.Click(main.connectWindow.connect);
 RobotLink.Until(() => !main.progressWindow.IsOpened);
 System.Console.WriteLine(""connected "" + main.CommanderIsReady);
 UnityEngine.Application.Quit();
 UnityEngine.EngineHost.RunFrame();
-RobotLink.Click(main.confirmWindow.okButton);
+TestScreen.Click(main.confirmWindow.okButton);
 RobotLink.Until(() => UnityEngine.EngineHost.HasQuit);
 System.Console.WriteLine(""still running"");
 ");

@@ -1,7 +1,7 @@
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>The page screen: pages, their steps on the timeline, poses, weight groups and control
 /// parameters, on a project opened from a file.</summary>
@@ -15,49 +15,12 @@ public class PageScreenTests
         return main;
     }
 
-    static void Click(UIButtonBase button)
-    {
-        UICamera.Click(button.gameObject, Vector2.zero);
-        TestScreen.Frames(1);
-    }
-
-    /// <summary>A click on a list's row (the lists read the mouse button: 0 left, 1 right).</summary>
-    static void Click(UIItemBase row, int button = 0)
-    {
-        Click(row.gameObject, button);
-    }
-
-    static void Click(GameObject target, int button)
-    {
-        Input.SetMouseButton(button, true);
-        UICamera.Hover(target, Vector2.zero);
-        UICamera.Press(true);
-        Input.SetMouseButton(button, false);
-        UICamera.Press(false);
-        TestScreen.Frames(1);
-    }
-
     /// <summary>Types text into the open prompt and presses its OK.</summary>
     static void Answer(GUIMain main, string text)
     {
         Assert.True(main.promptWindow.IsOpened);
         main.promptWindow.textEditor.SetText(text, 18);
         Click(main.promptWindow.okButton);
-    }
-
-    /// <summary>Presses the keys together for a frame, then lets them go.</summary>
-    static void Keys(params KeyCode[] keys)
-    {
-        foreach (KeyCode key in keys) Input.SetKey(key, true);
-        TestScreen.Frames(1);
-        foreach (KeyCode key in keys) Input.SetKey(key, false);
-        TestScreen.Frames(1);
-    }
-
-    static string LastLog(GUIMain main)
-    {
-        UIList3 lines = main.logger.list;
-        return lines.items[lines.ItemCount - 1].GetData<string>(2);
     }
 
     static int[] KeyFrames(UITimeline timeline)
@@ -389,8 +352,8 @@ public class PageScreenTests
         main.OnClickOpenParameterSettings();
         UIControlParamWindow parameters = main.controlParamWindow;
         Assert.Equal(new[] { 5, 6 }, parameters.complianceList.GetColumns<int>(1));
-        UIValueController softness = ParameterControl(parameters, "_softnessController");
-        UIValueController acceleration = ParameterControl(parameters, "_accelerationLevelController");
+        UIValueController softness = Field<UIValueController>(parameters, "_softnessController");
+        UIValueController acceleration = Field<UIValueController>(parameters, "_accelerationLevelController");
         Assert.Equal(32f, acceleration.CtrlValue.Value);
 
         Click(parameters.complianceList.items[1]);
@@ -405,10 +368,5 @@ public class PageScreenTests
         Assert.Equal(20, saved.accelerationLevel);
         Assert.False(main.IgnoredPageEvent);
         TestScreen.NoExceptions();
-    }
-
-    static UIValueController ParameterControl(UIControlParamWindow window, string field)
-    {
-        return (UIValueController)typeof(UIControlParamWindow).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>Project files through the main screen's file handlers, on the desktop branch that
 /// uses the in-app file window.</summary>
@@ -42,12 +43,6 @@ public class ProjectFileTests
         TestScreen.Frames(5);
     }
 
-    static string LastLog(GUIMain main)
-    {
-        UIList3 lines = main.logger.list;
-        return lines.items[lines.ItemCount - 1].GetData<string>(2);
-    }
-
     /// <summary>An edit: the first page renamed through the page list.</summary>
     static void RenameFirstPage(GUIMain main, string name)
     {
@@ -56,11 +51,6 @@ public class ProjectFileTests
         main.OnClickRenamePage3();
         main.promptWindow.textEditor.SetText(name, 18);
         Click(main.promptWindow.okButton);
-    }
-
-    static string[] Names(UIList3 list)
-    {
-        return list.GetColumns<string>(0);
     }
 
     [Fact]

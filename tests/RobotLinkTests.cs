@@ -6,6 +6,7 @@ using System.Threading;
 using RobotStandIn;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 /// <summary>The stand-in controller on a /dev/ttyUSB link (so port searches list it), and the
 /// screen's frames paced in real time: the robot link counts its timeouts in frames.</summary>
@@ -68,12 +69,6 @@ public static class RobotLink
         Until(() => !main.progressWindow.IsOpened);
     }
 
-    public static void Click(UIButtonBase button)
-    {
-        UICamera.Click(button.gameObject, Vector2.zero);
-        EngineHost.RunFrame();
-    }
-
     /// <summary>Runs frames at the program's frame rate until the condition holds.</summary>
     public static void Until(Func<bool> condition, double seconds = 20)
     {
@@ -88,10 +83,6 @@ public static class RobotLink
         }
     }
 
-    public static bool Logged(GUIMain main, string message)
-    {
-        return Array.IndexOf(main.logger.list.GetColumns<string>(2), message) >= 0;
-    }
 }
 
 /// <summary>Connecting to the stand-in controller through the connect window, and the pose
@@ -116,22 +107,22 @@ public class RobotLinkTests
             Assert.Equal(new[] { 29.3f, 0f }, main.poseWindow.VirtualPose);
 
             main.OnClickPageTab();
-            RobotLink.Click(main.poseWindow.torqueOffButton);
+            Click(main.poseWindow.torqueOffButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.False(robot.Servos[1].Torque || robot.Servos[2].Torque);
             Assert.Equal(new[] { "X", "X" }, joints.GetColumns<string>(3));
 
             // Moved by hand, then held: torque on reads the pose, get pose takes it.
             robot.SetPresent(1, 400);
-            RobotLink.Click(main.poseWindow.torqueOnButton);
+            Click(main.poseWindow.torqueOnButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.True(robot.Servos[1].Torque && robot.Servos[2].Torque);
             Assert.Equal(new[] { -32.81f, 0f }, joints.GetColumns<float>(2));
-            RobotLink.Click(main.poseWindow.getPoseButton);
+            Click(main.poseWindow.getPoseButton);
             Assert.Equal(new[] { -32.81f, 0f }, main.poseWindow.VirtualPose);
 
             main.poseWindow.VirtualPose = new[] { 20f, -15f };
-            RobotLink.Click(main.poseWindow.setPoseButton);
+            Click(main.poseWindow.setPoseButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.Equal(580, robot.Servos[1].Goal);
             Assert.Equal(461, robot.Servos[2].Goal);
@@ -154,7 +145,7 @@ public class RobotLinkTests
             main.OnClickSwtichingSyncMode();
 
             main.OnClickOpenConnectWindow();
-            RobotLink.Click(main.connectWindow.disconnect);
+            Click(main.connectWindow.disconnect);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.False(main.CommanderIsReady);
             Assert.Null(SerialPortCTRL.port);
@@ -169,14 +160,14 @@ public class RobotLinkTests
         using (RobotController robot = RobotLink.Start("CM-530", 2, 12, 1, 12)) {
             GUIMain main = RobotLink.Open("CM-530");
             main.OnClickOpenConnectWindow();
-            RobotLink.Click(main.connectWindow.autoConnect);
+            Click(main.connectWindow.autoConnect);
             RobotLink.Until(() => main.CommanderIsReady, 30);
             RobotLink.Until(() => main.poseWindow.jointList.GetColumns<string>(3)[1] == "O");
 
             main.OnClickHomeTab();
             main.OnClickNewTab();
             main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
-            RobotLink.Click(main.newWindow.gettingConnectedRobotButton);
+            Click(main.newWindow.gettingConnectedRobotButton);
             Assert.Equal(new[] { 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
             Assert.Equal(new[] { "AX-12A", "AX-12A" }, main.newWindow.motorList.GetColumns<string>(1));
             Assert.Equal("CM-530", main.newWindow.controllerList.PickedItem.GetData<string>(0));
@@ -185,11 +176,11 @@ public class RobotLinkTests
             // itself.
             robot.Silent = true;
             main.OnClickPageTab();
-            RobotLink.Click(main.poseWindow.torqueOnButton);
+            Click(main.poseWindow.torqueOnButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.True(main.CommanderIsReady);
-            RobotLink.Click(main.poseWindow.torqueOnButton);
-            RobotLink.Until(() => RobotLink.Logged(main, "Lost connection."));
+            Click(main.poseWindow.torqueOnButton);
+            RobotLink.Until(() => Logged(main, "Lost connection."));
             Assert.False(main.CommanderIsReady);
             Assert.True(main.connectWindow.IsOpened);
             TestScreen.NoExceptions();
@@ -204,7 +195,7 @@ public class RobotLinkTests
             GUIMain main = TestScreen.Start();
             RobotLink.Connect(main, robot);
             Assert.False(main.CommanderIsReady);
-            Assert.True(RobotLink.Logged(main, "UNKNOWN"));
+            Assert.True(Logged(main, "UNKNOWN"));
             Assert.Null(SerialPortCTRL.port);
             TestScreen.NoExceptions();
         }

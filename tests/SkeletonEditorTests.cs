@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestScreen;
 
 public class SkeletonEditorTests
 {
@@ -73,11 +74,6 @@ public class SkeletonEditorTests
     static string[] Lines(string file)
     {
         return File.ReadAllLines(file).OrderBy(line => line).ToArray();
-    }
-
-    static string LastLog(GUIMainBase main)
-    {
-        return main.logger.list.items.Last().GetData<string>(2);
     }
 
     [Fact]

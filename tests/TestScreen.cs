@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -24,6 +25,19 @@ public static class TestScreen
         Application.persistentDataPath = Path.Combine(Folder, "PersistentData");
         Application.platform = RuntimePlatform.OSXPlayer;
         Application.quitRequested = false;
+        return Launch(file);
+    }
+
+    /// <summary>The motion editor started again in the same data folder, as when the program is run
+    /// again (the errors logged so far are kept).</summary>
+    public static GUIMain Restart()
+    {
+        EngineHost.Reset();
+        return Launch(null);
+    }
+
+    static GUIMain Launch(string file)
+    {
         Scenes.Register();
         EngineHost.LoadLevel(0);
         GUIMain main = GUIMain.Main;
@@ -33,7 +47,7 @@ public static class TestScreen
         SetStatic("_fileDirectory", file == null ? string.Empty : Path.GetDirectoryName(file));
         SetStatic("_fileFullPath", file == null ? string.Empty : Path.GetFullPath(file));
         SetStatic("_selectedExtension", string.Empty);
-        typeof(GUIMainBase).GetField("_directlyLoading", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, file != null);
+        SetField(main, "_directlyLoading", file != null);
         Frames(2);
         Until(() => !main.progressWindow.IsOpened);
         return main;
@@ -63,5 +77,77 @@ public static class TestScreen
             Assert.True(Time.time < end, "timed out");
             EngineHost.RunFrame();
         }
+    }
+
+    public static void Click(UIButtonBase button)
+    {
+        UICamera.Click(button.gameObject, Vector2.zero);
+        Frames(1);
+    }
+
+    /// <summary>A click on a list's row (the lists read the mouse button: 0 left, 1 right).</summary>
+    public static void Click(UIItemBase row, int button = 0)
+    {
+        Click(row.gameObject, button);
+    }
+
+    public static void Click(GameObject target, int button)
+    {
+        Input.SetMouseButton(button, true);
+        UICamera.Hover(target, Vector2.zero);
+        UICamera.Press(true);
+        Input.SetMouseButton(button, false);
+        UICamera.Press(false);
+        Frames(1);
+    }
+
+    /// <summary>Presses the keys together for a frame, then lets them go.</summary>
+    public static void Keys(params KeyCode[] keys)
+    {
+        foreach (KeyCode key in keys) Input.SetKey(key, true);
+        Frames(1);
+        foreach (KeyCode key in keys) Input.SetKey(key, false);
+        Frames(1);
+    }
+
+    /// <summary>Answers the open prompt window.</summary>
+    public static void Prompt(GUIMain main, string text)
+    {
+        main.promptWindow.textEditor.SetText(text, 18);
+        main.promptWindow.okButton.onClick();
+        Frames(2);
+    }
+
+    public static string LastLog(GUIMainBase main)
+    {
+        List<UIItemBase> lines = main.logger.list.items;
+        return lines[lines.Count - 1].GetData<string>(2);
+    }
+
+    public static bool Logged(GUIMainBase main, string message)
+    {
+        return Array.IndexOf(main.logger.list.GetColumns<string>(2), message) >= 0;
+    }
+
+    /// <summary>The first column of a list.</summary>
+    public static string[] Names(UIList3 list)
+    {
+        return list.GetColumns<string>(0);
+    }
+
+    /// <summary>Picks the row whose first column is the name.</summary>
+    public static void Pick(UIList3 list, string name)
+    {
+        list.Pick(Array.IndexOf(Names(list), name));
+    }
+
+    public static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    public static void SetField(object target, string name, object value)
+    {
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
