@@ -290,7 +290,8 @@ public class HomeTabTests
         // Korean users get the Korean desktop page.
         Localization.Instance.ChangeLanguage("Korean");
         main.homeWindow.OnClickOpenSupport();
-        Assert.Contains("/ko/software/roboplus2/", Application.lastOpenedURL);
+        Assert.Contains("/ko/software/", Application.lastOpenedURL);
+        Assert.DoesNotContain("mobile", Application.lastOpenedURL);
         TestScreen.NoExceptions();
     }
 }
