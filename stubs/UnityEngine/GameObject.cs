@@ -294,19 +294,9 @@ namespace UnityEngine
             get { return GetComponent<Rigidbody>(); }
         }
 
-        public Camera camera
-        {
-            get { return GetComponent<Camera>(); }
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             Messages.SendTo(this, methodName, value, true, options);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            Messages.SendTo(this, methodName, value, true, SendMessageOptions.RequireReceiver);
         }
 
         public void SendMessage(string methodName, SendMessageOptions options)
@@ -319,16 +309,6 @@ namespace UnityEngine
             Messages.SendTo(this, methodName, null, false, SendMessageOptions.RequireReceiver);
         }
 
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            Messages.Broadcast(this, methodName, parameter, true, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            Messages.Broadcast(this, methodName, parameter, true, SendMessageOptions.RequireReceiver);
-        }
-
         public void BroadcastMessage(string methodName, SendMessageOptions options)
         {
             Messages.Broadcast(this, methodName, null, false, options);
@@ -337,21 +317,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName)
         {
             Messages.Broadcast(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            Messages.Upwards(this, methodName, value, true, options);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options)
-        {
-            Messages.Upwards(this, methodName, null, false, options);
-        }
-
-        public void SendMessageUpwards(string methodName)
-        {
-            Messages.Upwards(this, methodName, null, false, SendMessageOptions.RequireReceiver);
         }
 
         // Finds an active object by name, or by a path of names separated by '/'.

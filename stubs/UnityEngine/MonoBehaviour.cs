@@ -1,7 +1,7 @@
 // Stand-in for the engine's UnityEngine.MonoBehaviour (coroutines) and for the engine's message
 // dispatch: script methods called by name through reflection (public or not, found up the class
 // chain) -- Awake, OnEnable, OnDisable, OnDestroy when the active state changes, and
-// SendMessage / BroadcastMessage / SendMessageUpwards.
+// SendMessage / BroadcastMessage.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -314,17 +314,6 @@ namespace UnityEngine
                     received = true;
             }
             return received;
-        }
-
-        internal static void Upwards(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = go.transform; t != null; t = t.m_Parent)
-            {
-                if (Deliver(t.m_GameObject, name, value, hasValue))
-                    received = true;
-            }
-            NoReceiver(go, name, received, options);
         }
     }
 }
