@@ -70,6 +70,14 @@ public static partial class Scenes
         }
     }
 
+    /// <summary>A button the scene held in a window: a click on it calls the handler.</summary>
+    static UICommonButton Button(SceneBuilder scene, Component window, string name, Action onClick)
+    {
+        UICommonButton button = scene.AddChild<UICommonButton>(window, name);
+        button.onClick = onClick;
+        return button;
+    }
+
     // The row each list shows and its column count (what the list's code binds), where they are not
     // the plain row with two columns.
     static readonly Dictionary<string, KeyValuePair<Type, int>> _rows = new Dictionary<string, KeyValuePair<Type, int>> {

@@ -85,6 +85,15 @@ public static class TestScreen
         Frames(1);
     }
 
+    /// <summary>A click on the button of that name in the window, as a user can click it: shown.</summary>
+    public static void Click(Component window, string name)
+    {
+        UIButtonBase button = Array.Find(window.GetComponentsInChildren<UIButtonBase>(true), b => b.name == name);
+        Assert.True(button != null, "no button " + name);
+        Assert.True(button.gameObject.activeInHierarchy, name + " is not shown");
+        Click(button);
+    }
+
     /// <summary>A click on a list's row (the lists read the mouse button: 0 left, 1 right).</summary>
     public static void Click(UIItemBase row, int button = 0)
     {
