@@ -107,17 +107,6 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	protected abstract void OnAwakeEvent();
 	protected abstract void OnLoadUI();
 
-	private bool _isInitialized = false;
-
-	/// <summary>
-	/// One-time initialisation of an instance first reached through a static lookup (GUIMain.Main):
-	/// runs the awake steps now if Unity has not woken it yet, and the later Awake skips them.
-	/// </summary>
-	protected void OnInitialize()
-	{
-		OnAwake();
-	}
-
 	/// <summary>
 	/// The font callback flips forcedFullTexture on each call, so only every other rebuild requests
 	/// glyphs; calling it once here leaves the flag false, and the rebuild caused by that request
@@ -125,10 +114,6 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	/// </summary>
 	protected sealed override void OnAwake()
 	{
-		if( _isInitialized )
-			return;
-		_isInitialized = true;
-
 		bool forcedFullTexture = true;
 		Font.FontTextureRebuildCallback rebuildCallback = () =>
 		{

@@ -33,6 +33,20 @@ public class SingletonBase<T> : MonoBehaviour where T : MonoBehaviour
 		if( _instance == null )
 			_instance = this as T;
 
+		OnInitialize();
+	}
+
+	private bool _isInitialized = false;
+
+	/// <summary>
+	/// The one-time awake, run early for an instance first reached through a static lookup
+	/// (GUIMain.Main) before the scene woke it; the later Awake skips it.
+	/// </summary>
+	protected void OnInitialize()
+	{
+		if( _isInitialized )
+			return;
+		_isInitialized = true;
 		OnAwake();
 	}
 

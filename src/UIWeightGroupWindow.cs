@@ -185,7 +185,7 @@ public class UIWeightGroupWindow : MotionWindowBase
 			// Two or more weighted joints switch the pose window to angle positioning.
 			if (sum >= 2)
 			{
-				MotionGUI.poseWindow.SwitchPositioningMode((int)PositioningMode.Angle);
+				MotionGUI.poseWindow.SwitchPositioningMode(PositioningMode.Angle);
 			}
 
 			// Mirrors the forced pick states onto the 3D joint labels.

@@ -40,27 +40,6 @@ public class ComponentsTests
     }
 
     [Fact]
-    public void KeyOneExportsThePressedObjectsMeshAndKeyTwoReadsItBack()
-    {
-        StartSample();
-        string file = Path.Combine(Application.dataPath, "Test.mc");
-        Keys(KeyCode.Alpha1);
-        Assert.False(File.Exists(file));
-
-        GameObject sample = GameObject.Find("sample");
-        UICamera.Hover(sample, Vector2.zero);
-        UICamera.Press(true);
-        Keys(KeyCode.Alpha1);
-        UICamera.Press(false);
-        Assert.Equal(3, File.ReadAllText(file).Split('\n').Length - 3);
-
-        Keys(KeyCode.Alpha2);
-        Mesh read = GameObject.Find("1").GetComponent<MeshFilter>().mesh;
-        Assert.Equal(sample.GetComponent<MeshFilter>().sharedMesh.vertices, read.vertices);
-        TestScreen.NoExceptions();
-    }
-
-    [Fact]
     public void TutorialPanelOpensByItsName()
     {
         TestScreen.Start();

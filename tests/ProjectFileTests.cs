@@ -241,7 +241,7 @@ public class ProjectFileTests
     static void WriteOffsets(string path, params string[] jointsAndAngles)
     {
         string joints = string.Concat(Enumerable.Range(1, jointsAndAngles.Length - 1).Select(id => "<joint motor=\"AX-12A\" id=\"" + id + "\" id2=\"" + id + "\" />"));
-        File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\n<Root name=\"R+Motion Offset\" version=\"2.0.0\">"
+        File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\n<Root version=\"2.0.0\">"
             + "<DesignRoot name=\"Starter Arm\"><skeleton>" + joints + "</skeleton></DesignRoot>"
             + "<OffsetsRoot><offsets angle=\"" + jointsAndAngles[jointsAndAngles.Length - 1] + "\" /></OffsetsRoot></Root>\n");
     }

@@ -70,7 +70,7 @@ public static class TestProjects
     static string Project(string version, string design, string controller, string skeleton, string motor)
     {
         return "<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\n"
-            + "<Root name=\"R+Motion\" version=\"" + version + "\">\n"
+            + "<Root version=\"" + version + "\">\n"
             + "  <DesignRoot name=\"" + design + "\" controller=\"" + controller + "\">\n" + skeleton
             + "    <skeleton>\n"
             + "      <joint motor=\"" + motor + "\" id=\"1\" enable=\"True\" id2=\"1\" mirror=\"2\" />\n"

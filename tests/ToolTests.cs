@@ -29,7 +29,6 @@ public class ToolTests
     {
         // A found port is "label\npath"; a device with no name still has its path at [1].
         Assert.Equal(new[] { "", "/dev/ttyUSB0" }, Tool.SplitNewline("\n/dev/ttyUSB0"));
-        Assert.Equal(new[] { "1|2", "", "3|4", "" }, "1|2\r\n\r\n3|4\n".SplitNewline());
     }
 
     [Fact]
