@@ -1,7 +1,9 @@
 // The start (host): what the skeleton editor's screen (SkeletonEditorGUI and its windows) needs that
-// only its scene held: the tabs, the selectors on the windows, the billboard and mark prefabs, the
-// cameras on their layers, the rows of the part lists, the attach-type radio buttons and the horn
-// table of the servos' assembly angles.
+// only its scene held: the tabs and buttons, the selectors on the windows, the billboard and mark
+// prefabs, the cameras on their layers, the rows of the part lists, the attach-type radio buttons and
+// the horn table of the servos' assembly angles.
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 public static partial class Scenes
@@ -22,6 +24,28 @@ public static partial class Scenes
         idChange.mirrorWindow = scene.AddChild<Window>(idChange, "mirrorWindow");
         Tabs(scene, idChange.tab, idChange.idWindow, idChange.mirrorWindow);
         idChange.tab.defaultTabIndex = 0;
+        // A tab's click goes through the screen's handler; the tabs that work on a robot and the
+        // save buttons stay disabled until one is loaded.
+        List<UITabButton2> tabs = main.mainTabGroup.tabList;
+        tabs[(int)SkeletonEditorGUI.MainTab.Home].onClick = main.OnClickHomeTab;
+        tabs[(int)SkeletonEditorGUI.MainTab.IDSetup].onClick = main.OnClickIDSetupTab;
+        tabs[(int)SkeletonEditorGUI.MainTab.JointLink].onClick = main.OnClickJointLinkTab;
+        tabs[(int)SkeletonEditorGUI.MainTab.Skinning].onClick = main.OnClickSkinningTab;
+        tabs[(int)SkeletonEditorGUI.MainTab.PoseTest].onClick = main.OnClickPoseTestTab;
+        typeof(SkeletonEditorGUI).GetField("_unloadedDisableButtonList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main,
+            new UIStateButton[] { tabs[1], tabs[2], tabs[3], tabs[4],
+                Button(scene, main, "saveButton", main.OnClickSave), Button(scene, main, "saveAsButton", main.OnClickSaveAs) });
+        // The screen's tool bar, and the commands of the ID tab.
+        Button(scene, main, "openDGNButton", main.OnClickOpenDGN);
+        Button(scene, main, "openSKNButton", main.OnClickOpenSKN);
+        Button(scene, main, "openMotionEditorButton", main.OnClickOpenMotionEditor);
+        Button(scene, main.idSettingsWindow, "editIDButton", main.OnClickEditID);
+        // The skin, filter and sweep toggles switch through the screen's handlers; skins show from
+        // the start.
+        main.skinToggleButton.onClick = main.OnClickShowSkin;
+        main.skinToggleButton.IsChecked = true;
+        main.skinningWindow.partListWindow.filterButton.onClick = main.OnClickFilter;
+        main.supportPointWindow.testToggleButton.onClick = main.OnClickAutoTest;
 
         // The 3D view: the robot under the 3D root on the 3D layer, the UI camera on the GUI layer.
         Root3D root3D = scene.Add<Root3D>();
@@ -33,6 +57,8 @@ public static partial class Scenes
         root3D.cameraUI.nearClipPlane = -100f;
         root3D.cameraUI.gameObject.AddComponent<UICamera>();
         root3D.camera3DController.camera3D = root3D.camera3D;
+        CameraButtons(scene);
+        Button(scene, root3D.camera3DController, "reset3DCameraButton", main.Reset3DCamera);
         main.robot.transform.parent = root3D.object3D;
         main.robot.gameObject.layer = layer3D;
 

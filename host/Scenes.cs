@@ -7,11 +7,13 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-    /// <summary>Registers the motion editor (level 0) and the skeleton editor with the engine.</summary>
+    /// <summary>Registers the motion editor (level 0), the skeleton editor and the sample screen with
+    /// the engine.</summary>
     public static void Register()
     {
         EngineHost.RegisterLevel(0, "MotionEditor", () => BuildMotionEditor());
         EngineHost.RegisterLevel((int)Scene.SkeletonEditor, "SkeletonEditor", () => BuildSkeletonEditor());
+        EngineHost.RegisterLevel(2, "GUIExample", () => BuildGUIExample());
     }
 
     static readonly Type[] _sceneTypes = {
@@ -34,6 +36,7 @@ public static partial class Scenes
         SetUpRobotLink(scene, main);
         SetUpKeys(scene, main);
         SetUpLists(scene);
+        CameraButtons(scene);
         scene.Activate();
         return main;
     }
@@ -76,6 +79,16 @@ public static partial class Scenes
         UICommonButton button = scene.AddChild<UICommonButton>(window, name);
         button.onClick = onClick;
         return button;
+    }
+
+    /// <summary>The 3D view's camera buttons, beside its height and distance sliders.</summary>
+    static void CameraButtons(SceneBuilder scene)
+    {
+        UI3DCameraController camera = scene.Add<Root3D>().camera3DController;
+        Button(scene, camera, "cameraUpButton", camera.OnClickCameraUp);
+        Button(scene, camera, "cameraDownButton", camera.OnClickCameraDown);
+        Button(scene, camera, "zoomInButton", camera.OnClickZoomIn);
+        Button(scene, camera, "zoomOutButton", camera.OnClickZoomOut);
     }
 
     // The row each list shows and its column count (what the list's code binds), where they are not

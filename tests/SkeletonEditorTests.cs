@@ -39,6 +39,12 @@ public class SkeletonEditorTests
         UICamera.Press(false);
     }
 
+    /// <summary>A click on the screen's tab.</summary>
+    static void Tab(SkeletonEditorGUI editor, SkeletonEditorGUI.MainTab tab)
+    {
+        Click(editor.mainTabGroup.tabList[(int)tab]);
+    }
+
     /// <summary>Picks the file in the in-app file window, as a user does, and presses OK.</summary>
     static void ChooseFile(SkeletonEditorGUI editor, string fileName)
     {
@@ -65,7 +71,7 @@ public class SkeletonEditorTests
     {
         SkeletonEditorGUI editor = OpenSkeletonEditor();
         File.WriteAllText(Path.Combine(Application.dataPath, "arm.dgn"), Design(id1, id2));
-        editor.OnClickOpenDGN();
+        TestScreen.Click(editor, "openDGNButton");
         ChooseFile(editor, "arm.dgn");
         WaitForModel(editor);
         return editor;
@@ -81,28 +87,28 @@ public class SkeletonEditorTests
     {
         SkeletonEditorGUI editor = OpenSkeletonEditor();
         // Nothing loaded: the tabs stay on Home.
-        editor.OnClickPoseTestTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         Assert.True(editor.homeWindow.IsOpened);
         Assert.Equal("Home Menu", editor.subTitle.text);
 
         File.WriteAllText(Path.Combine(Application.dataPath, "arm.dgn"), Design(1, 2));
-        editor.OnClickOpenDGN();
+        TestScreen.Click(editor, "openDGNButton");
         ChooseFile(editor, "arm.dgn");
         WaitForModel(editor);
         Assert.True(editor.idSettingsWindow.IsOpened);
-        editor.OnClickJointLinkTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.JointLink);
         Assert.Equal("Joint Link", editor.subTitle.text);
-        editor.OnClickSkinningTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.Skinning);
         Assert.Equal("Skinning", editor.subTitle.text);
-        editor.OnClickPoseTestTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         Assert.True(editor.supportPointWindow.IsOpened);
         Assert.False(editor.skinningWindow.IsOpened);
-        editor.OnClickHomeTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.Home);
         Assert.Equal("Home Menu", editor.subTitle.text);
 
         TestScreen.NoExceptions();
 
-        editor.OnClickOpenMotionEditor();
+        TestScreen.Click(editor, "openMotionEditorButton");
         Click(editor.confirmWindow.okButton);
         TestScreen.Until(() => GUIMain.Main != null && Object.FindObjectOfType<SkeletonEditorGUI>() == null);
         TestScreen.Frames(5);
@@ -122,13 +128,13 @@ public class SkeletonEditorTests
         editor.robot.joints[0].MirrorID = 5;
 
         // A design has no skeleton file yet: Save asks for a name.
-        editor.OnClickSave();
+        TestScreen.Click(editor, "saveButton");
         SaveAs(editor, "arm");
         string skn = Path.Combine(Application.dataPath, "arm.skn");
         string[] saved = Lines(skn);
         Assert.Equal("Succeed to save file.", LastLog(editor));
 
-        editor.OnClickOpenSKN();
+        TestScreen.Click(editor, "openSKNButton");
         ChooseFile(editor, "arm.skn");
         TestScreen.Until(() => editor.progressWindow.IsOpened);
         WaitForModel(editor);
@@ -141,9 +147,9 @@ public class SkeletonEditorTests
         // Now Save writes the open skeleton in place, and Save As under a new name, as it was
         // (the skins in another order).
         File.Delete(skn);
-        editor.OnClickSave();
+        TestScreen.Click(editor, "saveButton");
         Assert.Equal(saved, Lines(skn));
-        editor.OnClickSaveAs();
+        TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "arm2");
         Assert.Equal(saved, Lines(Path.Combine(Application.dataPath, "arm2.skn")));
         TestScreen.NoExceptions();
@@ -165,7 +171,7 @@ public class SkeletonEditorTests
         Assert.Equal(SelectedState.Selected1, labels[0].button.SelectedState);
 
         // ID 1 becomes 2: the joint that had 2 takes 1.
-        editor.OnClickEditID();
+        TestScreen.Click(ids, "editIDButton");
         change.idInput.text = "2";
         Click(change.okButton);
         Assert.Equal(2, first.ID);
@@ -173,28 +179,28 @@ public class SkeletonEditorTests
         Assert.Equal(new[] { "1", "2" }, editor.idSettingsWindow.idList.items.Select(i => i.GetData<int>(0).ToString()));
         Assert.Equal("2", ids.idList.PickedItem.GetData<int>(0).ToString());
 
-        editor.OnClickEditID();
+        TestScreen.Click(ids, "editIDButton");
         change.idInput.text = "26";
         Click(change.okButton);
         Assert.Equal("Invalid ID!", LastLog(editor));
         Assert.Equal(2, first.ID);
 
         // Joint 2 mirrors joint 1, and joint 1 joint 2.
-        editor.OnClickEditID();
+        TestScreen.Click(ids, "editIDButton");
         Click(change.tab.tabList[1]);
         change.mirrorInput.text = "1";
         Click(change.okButton);
         Assert.Equal(new[] { 2, 1 }, editor.robot.joints.Select(j => j.MirrorID));
         Assert.Equal("Mirror ID has been changed.", LastLog(editor));
 
-        editor.OnClickEditID();
+        TestScreen.Click(ids, "editIDButton");
         Click(change.tab.tabList[1]);
         change.mirrorInput.text = "2";
         Click(change.okButton);
         Assert.Equal("Invalid Mirror ID!", LastLog(editor));
 
         ids.idList.ResetPickedItems();
-        editor.OnClickEditID();
+        TestScreen.Click(ids, "editIDButton");
         Assert.Equal("Please try again after selecting the joint.", LastLog(editor));
         Assert.False(change.IsOpened);
         TestScreen.NoExceptions();
@@ -204,7 +210,7 @@ public class SkeletonEditorTests
     public void JointsLinkToAnotherJointsHornOrBody()
     {
         SkeletonEditorGUI editor = OpenDesign();
-        editor.OnClickJointLinkTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.JointLink);
         SkeletonJoint joint1 = editor.robot.joints[0], joint2 = editor.robot.joints[1];
         UI3DButton[] billboards = editor.jointLinkWindow.billboardWindow.GetComponentsInChildren<UIJointBilboard>();
         Assert.Equal(3, billboards.Length);
@@ -235,7 +241,7 @@ public class SkeletonEditorTests
     public void PartsAttachToAJointsBodyOrTheRobot()
     {
         SkeletonEditorGUI editor = OpenDesign();
-        editor.OnClickSkinningTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.Skinning);
         PartListWindow parts = editor.skinningWindow.partListWindow;
         JointListWindow jointList = editor.skinningWindow.jointListWindow;
         // Only the base frame is free to link (the other frames are horns).
@@ -253,7 +259,7 @@ public class SkeletonEditorTests
         Assert.Same(editor.robot.joints[0].body.transform, baseFrame.transform.parent.parent);
 
         // The filter lists the picked joint's parts.
-        editor.OnClickFilter();
+        TestScreen.Click(parts, "filterButton");
         Assert.True(parts.remainedPartWindow.IsOpened);
         Assert.Equal(new[] { "F3" }, parts.remainedPartList.items.Select(i => i.GetData<string>(1)));
         TestScreen.NoExceptions();
@@ -263,7 +269,7 @@ public class SkeletonEditorTests
     public void PoseTestSetsSavesLoadsResetsAndSweepsJoints()
     {
         SkeletonEditorGUI editor = OpenDesign();
-        editor.OnClickPoseTestTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         SupportPointWindow pose = editor.supportPointWindow;
         SkeletonJoint joint = editor.robot.joints[0];
         Assert.True(pose.valueWindow.IsOpened);
@@ -279,7 +285,7 @@ public class SkeletonEditorTests
         Assert.Equal(600, joint.GoalPosition);
 
         // The sweep moves each joint and ends with the toggle off, back at the saved pose.
-        editor.OnClickAutoTest();
+        TestScreen.Click(pose, "testToggleButton");
         TestScreen.Frames(10);
         Assert.True(joint.GoalPosition < 512);
         TestScreen.Until(() => !pose.testToggleButton.IsChecked);
@@ -303,17 +309,17 @@ public class SkeletonEditorTests
         Assert.Equal("Quadruped Robot", pose.gaitTypeButton.label.text);
 
         // Leaving the tab puts the robot back into its assembly pose.
-        editor.OnClickHomeTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.Home);
         Assert.Equal(512, joint.GoalPosition);
 
         // The saved pose is kept in the skeleton file.
-        editor.OnClickSaveAs();
+        TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "posed");
-        editor.OnClickOpenSKN();
+        TestScreen.Click(editor, "openSKNButton");
         ChooseFile(editor, "posed.skn");
         TestScreen.Until(() => editor.progressWindow.IsOpened);
         WaitForModel(editor);
-        editor.OnClickPoseTestTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         Click(pose.loadPoseButton);
         Assert.Equal(600, editor.robot.joints[0].GoalPosition);
         TestScreen.NoExceptions();
@@ -325,18 +331,33 @@ public class SkeletonEditorTests
         SkeletonEditorGUI editor = OpenDesign();
         SkeletonSkin[] skins = editor.robot.GetComponentsInChildren<SkeletonSkin>();
         SkeletonSkin baseFrame = skins.Single(s => !s.isHorn);
-        editor.OnClickShowSkin();
-        Assert.Equal(!editor.skinToggleButton.IsChecked, !baseFrame.renderer.enabled);
+        // Skins show after a load; the skin toggle hides them (horns aside) and shows them again.
+        Assert.True(baseFrame.renderer.enabled);
+        TestScreen.Click(editor.skinToggleButton);
+        Assert.False(editor.skinToggleButton.IsChecked);
+        Assert.False(baseFrame.renderer.enabled);
         Assert.All(skins.Where(s => s.isHorn), s => Assert.True(s.renderer.enabled));
-        bool shown = baseFrame.renderer.enabled;
-        editor.OnClickShowSkin();
-        Assert.NotEqual(shown, baseFrame.renderer.enabled);
+        TestScreen.Click(editor.skinToggleButton);
+        Assert.True(baseFrame.renderer.enabled);
 
-        Camera camera = editor.root3D.camera3D;
-        camera.transform.position = Vector3.zero;
-        editor.Reset3DCamera();
-        Assert.Equal(editor.robot.CameraRadius, editor.root3D.camera3DController.radius);
-        Assert.NotEqual(Vector3.zero, camera.transform.position);
+        // The 3D view's buttons zoom and lift the camera; reset puts it back.
+        UI3DCameraController view = editor.root3D.camera3DController;
+        float height = view.heightSlider.sliderValue;
+        Vector3 position = editor.root3D.camera3D.transform.position;
+        TestScreen.Click(view, "zoomInButton");
+        TestScreen.Click(view, "cameraUpButton");
+        Assert.True(view.radius < editor.robot.CameraRadius);
+        Assert.True(view.heightSlider.sliderValue > height);
+        TestScreen.Click(view, "zoomOutButton");
+        TestScreen.Click(view, "zoomOutButton");
+        TestScreen.Click(view, "cameraDownButton");
+        TestScreen.Click(view, "cameraDownButton");
+        Assert.True(view.radius > editor.robot.CameraRadius);
+        Assert.True(view.heightSlider.sliderValue < height);
+        TestScreen.Click(view, "reset3DCameraButton");
+        Assert.Equal(editor.robot.CameraRadius, view.radius);
+        Assert.Equal(height, view.heightSlider.sliderValue);
+        Assert.Equal(position, editor.root3D.camera3D.transform.position);
         TestScreen.NoExceptions();
     }
 
@@ -344,16 +365,16 @@ public class SkeletonEditorTests
     public void GaitPointsComeFromTheSkeletonAndAMarkDoubleClickedGoes()
     {
         SkeletonEditorGUI editor = OpenDesign();
-        editor.OnClickSaveAs();
+        TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "arm");
         string skn = Path.Combine(Application.dataPath, "arm.skn");
         // The base frame and joint 1's horn frame are the robot's two feet.
         File.WriteAllText(skn, File.ReadAllText(skn).Replace("<gait />", "<gait><point guid=\"0\" /><point guid=\"2\" /></gait>"));
-        editor.OnClickOpenSKN();
+        TestScreen.Click(editor, "openSKNButton");
         ChooseFile(editor, "arm.skn");
         TestScreen.Until(() => editor.progressWindow.IsOpened);
         WaitForModel(editor);
-        editor.OnClickPoseTestTab();
+        Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         SupportPointWindow pose = editor.supportPointWindow;
         Assert.Equal("Biped Robot", pose.gaitTypeButton.label.text);
         UICommonButton[] marks = pose.gridWindow.GetComponentsInChildren<UICommonButton>()
@@ -365,7 +386,7 @@ public class SkeletonEditorTests
         Click(marks[0]);
         Click(marks[0]);
         Assert.Equal(new[] { 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
-        editor.OnClickSave();
+        TestScreen.Click(editor, "saveButton");
         Assert.Contains("<gait>\n    <point guid=\"2\" />\n  </gait>", File.ReadAllText(skn).Replace("\r", ""));
         TestScreen.NoExceptions();
     }
