@@ -13,7 +13,9 @@ public class ComponentsTests
         Application.dataPath = Path.Combine(Path.GetTempPath(), "motion-editor-sample-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Application.dataPath);
         Application.platform = RuntimePlatform.OSXPlayer;
-        GUIExample main = Scenes.BuildGUIExample();
+        Scenes.Register();
+        EngineHost.LoadLevel("GUIExample");
+        GUIExample main = Object.FindObjectOfType<GUIExample>();
         TestScreen.Frames(3);
         return main;
     }
