@@ -12,9 +12,13 @@ public static partial class Scenes
         player.diagram = main.flowWindow.flowDiagram;
         player.timeline = (UITimeline)typeof(UIPageWindow).GetField("_timeline", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main.pageWindow);
 
-        // Its play buttons toggle when clicked.
+        // Its play buttons toggle when clicked. Play, stop and exit act on the screen shown (the
+        // page or the flow).
         player.playPageButton.autoChangeState = true;
         player.playFlowButton.autoChangeState = true;
+        Button(scene, player, "playButton", main.OnClickPlay);
+        Button(scene, player, "stopButton", main.OnClickStop);
+        Button(scene, player, "exitButton", main.OnClickExit);
 
         // The unit editors: a tab for the page and one for the parameters (speed, loop, and the
         // call-site switch, which toggles when clicked).
@@ -32,6 +36,47 @@ public static partial class Scenes
         diagram.useCopyPaste = true;
         diagram.useCut = true;
         diagram.copiedFormat = "FlowUnit";
+        // The return marker's head is dragged: pressing it follows the pointer until released.
+        UICommonButton head = ((GameObject)PageScreenField(diagram.indicator, "_head")).AddComponent<UICommonButton>();
+        scene.Fill(head);
+        head.onPressDown = diagram.indicator.OnPressPoint;
+        head.onPressUp = diagram.indicator.OnReleasePoint;
+
+        // The flow window's buttons: the flow list window and in it a flow's new, rename, delete
+        // and duplicate; the list's sorts (the custom sort button is switched by its handler); a
+        // unit's insert, and the picked unit's remove, edit, parameters and exit page; the picked
+        // page of either page list edited on the page screen.
+        UIFlowWindow flows = main.flowWindow;
+        Button(scene, flows, "flowListWindowButton", main.OnClickFlowListWindow);
+        Button(scene, flows.flowEditWindow, "newFlowButton", main.OnClickNewFlow);
+        Button(scene, flows.flowEditWindow, "renameFlowButton", main.OnClickRenameFlow);
+        Button(scene, flows.flowEditWindow, "deleteFlowButton", main.OnClickDeleteFlow);
+        Button(scene, flows.flowEditWindow, "duplicateFlowButton", main.OnClickDuplicateFlow);
+        Button(scene, flows, "ascendingSortFlowListButton", main.OnClickAscendingSortFlowList);
+        Button(scene, flows, "descendingSortFlowListButton", main.OnClickDescendingSortFlowList);
+        flows.customSortButton.onClick = main.OnClickCustomSortFlowList;
+        Button(scene, flows, "insertUnitButton", main.OnClickInsertUnit);
+        flows.removeMainUnit.onClick = main.OnClickRemoveUnit;
+        flows.editMainUnit.onClick = main.OnClickEditCurrentPage;
+        Button(scene, flows, "editLinkedParametersButton", main.OnClickEditLinkedParameters);
+        flows.insertExitUnit.onClick = main.OnClickInsertOrRemoveExitPage;
+        flows.removeExitUnit.onClick = main.OnClickInsertOrRemoveExitPage;
+        flows.editExitUnit.onClick = main.OnClickEditExitPage;
+        Button(scene, flows, "editExitParametersButton", main.OnClickEditExitParameters);
+        Button(scene, flows, "editPageButton", main.OnClickEditPage);
+        Button(scene, flows, "editPage2Button", main.OnClickEditPage2);
+
+        // The bucket window's buttons: a motion group's new, edit, delete, duplicate and download
+        // to the robot; its editor's rename, and a flow added to it or removed.
+        UIBucketWindow buckets = main.bucketWindow;
+        Button(scene, buckets, "newBucketButton", main.OnClickNewBucket);
+        Button(scene, buckets, "editBucketButton", main.OnClickEditBucket);
+        Button(scene, buckets, "deleteBucketButton", main.OnClickDeleteBucket);
+        Button(scene, buckets, "duplicateBucketButton", main.OnClickDuplicateBucket);
+        Button(scene, buckets, "downloadBucketButton", main.OnClickDownloadBucket);
+        Button(scene, buckets.candidateFlowWindow, "renameBucketButton", main.OnClickRenameBucket);
+        Button(scene, buckets.candidateFlowWindow, "addFlowButton", main.OnClickAddFlow);
+        Button(scene, buckets.candidateFlowWindow, "removeFlowButton", main.OnClickRemoveFlow);
     }
 
     static FieldInfo _unitEditorField(string name)

@@ -28,12 +28,41 @@ public static partial class Scenes
         main.pageWindow.openWithWindows = new Window[] { pose };
         main.pageWindow.closeWithWindows = new Window[] { pose };
         UIAngleAdditionWindow addition = (UIAngleAdditionWindow)PageScreenField(pose, "_angleAdditionWindow");
-        Tabs(scene, (UITabButtonGroup)PageScreenField(pose, "_positioningTab"), pose.angleAssignmentWindow, addition);
+        UITabButtonGroup positioning = (UITabButtonGroup)PageScreenField(pose, "_positioningTab");
+        Tabs(scene, positioning, pose.angleAssignmentWindow, addition);
         TypedInto(addition);
         TypedInto(main.weightGroupWindow.weightControlWindow);
         pose.jointList.useMultiPicker = true;
         pose.jointList.useCopyPaste = true;
         pose.jointList.copiedFormat = "Joint";
+
+        // The page window's buttons: the page list window and in it a page's new, rename, delete
+        // and duplicate; the list's sorts (the custom sort button is switched by its handler); the
+        // picked page's control parameters.
+        UIPageWindow pages = main.pageWindow;
+        Button(scene, pages, "pageListWindowButton", main.OnClickPageListWindow);
+        Button(scene, pages.pageEditWindow, "newPageButton", main.OnClickNewPage);
+        Button(scene, pages.pageEditWindow, "renamePage3Button", main.OnClickRenamePage3);
+        Button(scene, pages.pageEditWindow, "deletePage3Button", main.OnClickDeletePage3);
+        Button(scene, pages.pageEditWindow, "duplicatePage3Button", main.OnClickDuplicatePage3);
+        Button(scene, pages, "ascendingSortPageListButton", main.OnClickAscendingSortPageList);
+        Button(scene, pages, "descendingSortPageListButton", main.OnClickDescendingSortPageList);
+        pages.customSortButton.onClick = main.OnClickCustomSortPageList;
+        Button(scene, pages, "openParameterSettingsButton", main.OnClickOpenParameterSettings);
+
+        // The pose window's buttons: mirror and the symmetries of the picked joints, the two
+        // positioning modes beside their tabs, and the weight groups' new, edit and delete; the
+        // weight group window names the group it edits.
+        Button(scene, pose, "mirrorButton", main.OnClickMirror);
+        Button(scene, pose, "symmetricalizeYButton", main.OnClickSymmetricalizeY);
+        Button(scene, pose, "symmetricalizeXButton", main.OnClickSymmetricalizeX);
+        Button(scene, pose, "symmetricalizeXYButton", main.OnClickSymmetricalizeXY);
+        Button(scene, positioning, "coarsePositioningModeButton", main.OnClickCoarsePositioningMode);
+        Button(scene, positioning, "finePositioningModeButton", main.OnClickFinePositioningMode);
+        Button(scene, pose, "newGroupButton", main.OnClickNewGroup);
+        Button(scene, pose, "editGroupButton", main.OnClickEditGroup);
+        Button(scene, pose, "deleteGroupButton", main.OnClickDeleteGroup);
+        Button(scene, main.weightGroupWindow, "editGroupNameButton", main.OnClickEditGroupName);
 
         // The robot's models sit on the 3D layer, where its joints keep their mirror partners.
         foreach (string root in new[] { "_mainBaseRoot", "_mainExtensionRoot", "_offsetBaseRoot", "_offsetExtensionRoot" })

@@ -15,8 +15,8 @@ public class BucketScreenTests
         GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "buckets-" + Guid.NewGuid().ToString("N") + ".mtnx")));
         TestScreen.Until(() => main.homeWindow.UiIsReady);
         main.OnClickFlowTab();
-        main.OnClickFlowListWindow();
-        main.OnClickNewFlow();
+        Click(main.flowWindow, "flowListWindowButton");
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "spin");
         main.flowWindow.flowEditWindow.cancelButton.onClick();
         main.OnClickBucketTab();
@@ -49,19 +49,19 @@ public class BucketScreenTests
         UIBucketWindow buckets = main.bucketWindow;
         Assert.Equal("greet:1/2", Calls(buckets));
 
-        main.OnClickNewBucket();
+        Click(buckets, "newBucketButton");
         Assert.Equal("motion group (1)", main.promptWindow.textEditor.Text);
         Prompt(main, "dance");
         Assert.Equal(new[] { "greet", "spin" }, Names(buckets.candidateFlowList));
         Pick(buckets.candidateFlowList, "greet");
-        main.OnClickAddFlow();
+        Click(buckets.candidateFlowWindow, "addFlowButton");
         Pick(buckets.candidateFlowList, "spin");
-        main.OnClickAddFlow();
+        Click(buckets.candidateFlowWindow, "addFlowButton");
         Assert.Empty(Names(buckets.candidateFlowList));
         Assert.Equal("greet:1/0 spin:2/0", Calls(buckets));
 
         buckets.addedFlowList.Pick(0);
-        main.OnClickRemoveFlow();
+        Click(buckets.candidateFlowWindow, "removeFlowButton");
         Assert.Equal("spin:2/0", Calls(buckets));
         Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList));
         buckets.candidateFlowWindow.okButton.onClick();
@@ -80,34 +80,34 @@ public class BucketScreenTests
     {
         GUIMain main = OpenBucketScreen();
         UIBucketWindow buckets = main.bucketWindow;
-        main.OnClickEditBucket();
-        main.OnClickRenameBucket();
+        Click(buckets, "editBucketButton");
+        Click(buckets.candidateFlowWindow, "renameBucketButton");
         Assert.Equal("show", main.promptWindow.textEditor.Text);
         Prompt(main, "party");
         Pick(buckets.candidateFlowList, "spin");
-        main.OnClickAddFlow();
+        Click(buckets.candidateFlowWindow, "addFlowButton");
         // Cancelling keeps the bucket as it was.
         buckets.candidateFlowWindow.cancelButton.onClick();
         Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2", Calls(buckets));
 
-        main.OnClickEditBucket();
-        main.OnClickRenameBucket();
+        Click(buckets, "editBucketButton");
+        Click(buckets.candidateFlowWindow, "renameBucketButton");
         Prompt(main, "party");
         Pick(buckets.candidateFlowList, "spin");
-        main.OnClickAddFlow();
+        Click(buckets.candidateFlowWindow, "addFlowButton");
         buckets.candidateFlowWindow.okButton.onClick();
         Assert.Equal(new[] { "party" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
 
-        main.OnClickDuplicateBucket();
+        Click(buckets, "duplicateBucketButton");
         Assert.Equal("party (1)", main.promptWindow.textEditor.Text);
         main.promptWindow.okButton.onClick();
         Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList));
         Assert.Equal(2, Saved(main, "party (1)").CallFlows.Count);
 
         buckets.bucketList.Pick(0);
-        main.OnClickDeleteBucket();
+        Click(buckets, "deleteBucketButton");
         main.confirmWindow.okButton.onClick();
         Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
@@ -123,12 +123,12 @@ public class BucketScreenTests
         main.OnClickFlowTab();
         main.flowWindow.flowList.Pick(main.FindFlow("greet"));
         main.flowWindow.flowDiagram.Pick(0);
-        main.OnClickInsertOrRemoveExitPage();
+        Click(main.flowWindow, "insertExitUnit");
         main.flowWindow.exitFlowEditWindow.okButton.onClick();
         main.OnClickBucketTab();
-        main.OnClickEditBucket();
+        Click(buckets, "editBucketButton");
         Pick(buckets.candidateFlowList, "spin");
-        main.OnClickAddFlow();
+        Click(buckets.candidateFlowWindow, "addFlowButton");
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
 
         // spin takes greet's call index 1, greet gets spin's 3.
@@ -173,7 +173,7 @@ public class BucketScreenTests
         main.OnClickFlowTab();
         flows.flowList.Pick(main.FindFlow("greet"));
         flows.flowDiagram.Pick(1);
-        main.OnClickEditLinkedParameters();
+        Click(flows, "editLinkedParametersButton");
         ClickCallSite(flows.currentFlowEditWindow);
         flows.currentFlowEditWindow.okButton.onClick();
         main.OnClickBucketTab();
@@ -183,7 +183,7 @@ public class BucketScreenTests
         Assert.Equal(new[] { 1, 3 }, Saved(main, "show").CallFlows[0].indices);
 
         main.OnClickFlowTab();
-        main.OnClickEditLinkedParameters();
+        Click(flows, "editLinkedParametersButton");
         ClickCallSite(flows.currentFlowEditWindow);
         flows.currentFlowEditWindow.okButton.onClick();
         main.OnClickBucketTab();
@@ -197,23 +197,23 @@ public class BucketScreenTests
     {
         GUIMain main = OpenBucketScreen();
         UIBucketWindow buckets = main.bucketWindow;
-        main.OnClickDuplicateBucket();
+        Click(buckets, "duplicateBucketButton");
         Prompt(main, "show");
         Assert.True(Logged(main, "A duplicated motion group name was specified."));
 
         // An empty name is reported and becomes "'".
-        main.OnClickNewBucket();
+        Click(buckets, "newBucketButton");
         Prompt(main, "");
         Assert.True(Logged(main, "Did not specify a motion group name."));
         Assert.Equal("'", buckets.NameInputText);
         buckets.candidateFlowWindow.cancelButton.onClick();
         Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
 
-        main.OnClickDeleteBucket();
+        Click(buckets, "deleteBucketButton");
         main.confirmWindow.okButton.onClick();
         Assert.Empty(Names(buckets.bucketList));
         Assert.Empty(buckets.addedFlowList.items);
-        main.OnClickEditBucket();
+        Click(buckets, "editBucketButton");
         Assert.True(Logged(main, "Please try again after selecting the motion group."));
         Assert.False(buckets.candidateFlowWindow.IsOpened);
         TestScreen.NoExceptions();

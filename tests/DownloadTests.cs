@@ -31,7 +31,7 @@ public class DownloadTests
             GUIMain main = Connected(robot, controller);
             main.OnClickBucketTab();
             main.bucketWindow.bucketList.Pick(0);
-            main.OnClickDownloadBucket();
+            Click(main.bucketWindow, "downloadBucketButton");
             RobotLink.Until(() => Logged(main, "Succeed to download."));
             // Pages 1..3 at the controller's address (page 0 is the offsets'), whole and summed.
             Assert.Equal(0x200, robot.Downloads[0].Address);
@@ -133,7 +133,7 @@ public class DownloadTests
             Assert.True(main.CommanderIsReady);
             main.OnClickBucketTab();
             main.bucketWindow.bucketList.Pick(0);
-            main.OnClickDownloadBucket();
+            Click(main.bucketWindow, "downloadBucketButton");
             RobotLink.Until(() => Logged(main, "Controller Memory capacity has been exceeded."));
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.Empty(robot.Downloads);

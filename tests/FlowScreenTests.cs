@@ -58,28 +58,28 @@ public class FlowScreenTests
     public void FlowsAreMadeRenamedDuplicatedSortedAndDeleted()
     {
         GUIMain main = OpenFlowScreen();
-        main.OnClickFlowListWindow();
-        main.OnClickNewFlow();
+        Click(main.flowWindow, "flowListWindowButton");
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "walk");
-        main.OnClickRenameFlow();
+        Click(main.flowWindow.flowEditWindow, "renameFlowButton");
         Prompt(main, "run");
         Assert.Equal(new[] { "greet", "run" }, FlowNames(main));
         Assert.Equal("run", PickedFlow(main).name);
 
         PickFlow(main, "greet");
-        main.OnClickDuplicateFlow();
+        Click(main.flowWindow.flowEditWindow, "duplicateFlowButton");
         Assert.Equal("greet (1)", main.promptWindow.textEditor.Text);
         main.promptWindow.okButton.onClick();
         Assert.Equal(new[] { "greet", "greet (1)", "run" }, FlowNames(main));
         Assert.Equal(2, PickedFlow(main).unitList.Count);
 
-        main.OnClickDescendingSortFlowList();
+        Click(main.flowWindow, "descendingSortFlowListButton");
         Assert.Equal(new[] { "run", "greet (1)", "greet" }, FlowNames(main));
-        main.OnClickAscendingSortFlowList();
+        Click(main.flowWindow, "ascendingSortFlowListButton");
         Assert.Equal(new[] { "greet", "greet (1)", "run" }, FlowNames(main));
 
         PickFlow(main, "run");
-        main.OnClickDeleteFlow();
+        Click(main.flowWindow.flowEditWindow, "deleteFlowButton");
         main.confirmWindow.okButton.onClick();
         Assert.Equal(new[] { "greet", "greet (1)" }, FlowNames(main));
         Assert.Equal(new[] { "greet", "greet (1)" }, main.CollectMotionData().flowData.ConvertAll(f => f.name).ToArray());
@@ -90,8 +90,8 @@ public class FlowScreenTests
     public void PickingAFlowShowsItsUnits()
     {
         GUIMain main = OpenFlowScreen();
-        main.OnClickFlowListWindow();
-        main.OnClickNewFlow();
+        Click(main.flowWindow, "flowListWindowButton");
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "empty");
         Assert.Equal(0, main.flowWindow.flowDiagram.ItemCount);
 
@@ -112,7 +112,7 @@ public class FlowScreenTests
         GUIMain main = OpenFlowScreen();
         UIFlowWindow flows = main.flowWindow;
         flows.flowDiagram.Pick(0);
-        main.OnClickInsertUnit();
+        Click(flows, "insertUnitButton");
         Pick(flows.pageList, "wave");
         Type(flows.currentFlowEditWindow, "_speedController", "2");
         Type(flows.currentFlowEditWindow, "_loopController", "3");
@@ -122,17 +122,17 @@ public class FlowScreenTests
         Assert.Equal(1, flows.flowDiagram.PickedItem.ItemIndex);
 
         // The editor opens on the unit's own page and values.
-        main.OnClickEditCurrentPage();
+        Click(flows, "editMainUnit");
         Assert.Equal("wave", flows.pageList.PickedItem.GetData<string>(0));
         Pick(flows.pageList, "stand");
         flows.currentFlowEditWindow.okButton.onClick();
-        main.OnClickEditLinkedParameters();
+        Click(flows, "editLinkedParametersButton");
         Type(flows.currentFlowEditWindow, "_loopController", "5");
         flows.currentFlowEditWindow.okButton.onClick();
         Assert.Equal("stand*1*1 stand*2*5+ wave*1.5*2>stand*1", Units(main));
         Assert.Equal("5", flows.flowDiagram.PickedItem.GetData().attributes[2].ToString());
 
-        main.OnClickRemoveUnit();
+        Click(flows, "removeMainUnit");
         main.confirmWindow.okButton.onClick();
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
         Assert.Equal(0, flows.flowDiagram.PickedItem.ItemIndex);
@@ -145,22 +145,22 @@ public class FlowScreenTests
         GUIMain main = OpenFlowScreen();
         UIFlowWindow flows = main.flowWindow;
         flows.flowDiagram.Pick(0);
-        main.OnClickInsertOrRemoveExitPage();
+        Click(flows, "insertExitUnit");
         Pick(flows.pageList2, "wave");
         Type(flows.exitFlowEditWindow, "_speedController", "2");
         flows.exitFlowEditWindow.okButton.onClick();
         Assert.Equal("stand*1*1>wave*2 wave*1.5*2>stand*1", Units(main));
 
-        main.OnClickEditExitPage();
+        Click(flows, "editExitUnit");
         Assert.Equal("wave", flows.pageList2.PickedItem.GetData<string>(0));
         Pick(flows.pageList2, "stand");
         flows.exitFlowEditWindow.okButton.onClick();
-        main.OnClickEditExitParameters();
+        Click(flows, "editExitParametersButton");
         Type(flows.exitFlowEditWindow, "_speedController", "0.5");
         flows.exitFlowEditWindow.okButton.onClick();
         Assert.Equal("stand*1*1>stand*0.5 wave*1.5*2>stand*1", Units(main));
 
-        main.OnClickInsertOrRemoveExitPage();
+        Click(flows, "removeExitUnit");
         main.confirmWindow.okButton.onClick();
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
         Assert.Null(flows.flowDiagram.items[0].GetData().attributes[3]);
@@ -176,12 +176,12 @@ public class FlowScreenTests
         float gap = diagram.items[1].transform.localPosition.x - diagram.items[0].transform.localPosition.x;
 
         // The marker's head is dragged from the last unit back onto the first.
-        UICamera.Hover(null, new Vector2(400f, 300f));
-        diagram.indicator.OnPressPoint();
+        UICamera.Hover(Field<GameObject>(diagram.indicator, "_head"), new Vector2(400f, 300f));
+        UICamera.Press(true);
         TestScreen.Frames(2);
         UICamera.Hover(null, new Vector2(400f - gap * ScreenResolution.HeightScale, 300f));
         TestScreen.Frames(2);
-        diagram.indicator.OnReleasePoint();
+        UICamera.Press(false);
         TestScreen.Frames(3);
         Assert.Equal(0, PickedFlow(main).returnIndex);
         Assert.Equal(0, diagram.indicator.GetTargetIndex());
@@ -216,22 +216,22 @@ public class FlowScreenTests
     public void WrongFlowNamesAndDeletingAFlowInUseEndInAMessage()
     {
         GUIMain main = OpenFlowScreen();
-        main.OnClickFlowListWindow();
-        main.OnClickNewFlow();
+        Click(main.flowWindow, "flowListWindowButton");
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "");
         Assert.True(Logged(main, "Did not specify a motion name."));
-        main.OnClickNewFlow();
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "greet");
         Assert.True(Logged(main, "A duplicated motion name was specified."));
-        main.OnClickDeleteFlow();
+        Click(main.flowWindow.flowEditWindow, "deleteFlowButton");
         Assert.True(Logged(main, "At least one item must exist."));
         Assert.Equal(new[] { "greet" }, FlowNames(main));
 
         // "greet" is called by the bucket "show".
-        main.OnClickNewFlow();
+        Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "spare");
         PickFlow(main, "greet");
-        main.OnClickDeleteFlow();
+        Click(main.flowWindow.flowEditWindow, "deleteFlowButton");
         main.confirmWindow.okButton.onClick();
         Assert.True(Logged(main, "This motion is in use."));
         Assert.Equal(new[] { "greet", "spare" }, FlowNames(main));
@@ -265,21 +265,21 @@ public class FlowScreenTests
         MotionPlayer player = main.player;
         main.OnClickPageTab();
         Pick(main.pageWindow.pageList3, "wave");
-        main.OnClickPlay();
+        Click(player, "playButton");
         Assert.InRange(Peak(PlayUntil(main, () => player.timeline.CursorFrame > 40)), 650, 666);
 
-        main.OnClickPlay();
+        Click(player, "playButton");
         int paused = player.timeline.CursorFrame;
         TestScreen.Frames(10);
         Assert.Equal(paused, player.timeline.CursorFrame);
-        main.OnClickPlay();
+        Click(player, "playButton");
         Assert.Equal("410 614", PlayUntil(main, () => !player.IsPressedPlayPageButton).FindLast(p => true));
         Assert.Equal(80, player.timeline.CursorFrame);
 
         // Played again from the start, and stopped where it is.
-        main.OnClickPlay();
+        Click(player, "playButton");
         TestScreen.Frames(5);
-        main.OnClickStop();
+        Click(player, "stopButton");
         int stopped = player.timeline.CursorFrame;
         TestScreen.Frames(10);
         Assert.False(player.IsPressedPlayPageButton);
@@ -294,26 +294,26 @@ public class FlowScreenTests
         GUIMain main = OpenFlowScreen();
         MotionPlayer player = main.player;
         UIFlowDiagram diagram = main.flowWindow.flowDiagram;
-        main.OnClickPlay();
+        Click(player, "playButton");
         TestScreen.Frames(5);
-        main.OnClickPlay();
+        Click(player, "playButton");
         int paused = player.timeline.CursorFrame;
         TestScreen.Frames(10);
         Assert.Equal(paused, player.timeline.CursorFrame);
-        main.OnClickPlay();
+        Click(player, "playButton");
         // "stand" ends at 10, -10 degrees, then "wave" plays.
         Assert.Contains("546 478", PlayUntil(main, () => diagram.PickedItem.ItemIndex == 1));
         Assert.InRange(Peak(PlayUntil(main, () => player.timeline.CursorFrame > 40)), 650, 666);
 
         // Exit: "wave" plays to its end, then its exit page "stand", and the flow ends.
-        main.OnClickExit();
+        Click(player, "exitButton");
         Assert.Equal("546 478", PlayUntil(main, () => !player.IsPressedPlayFlowButton).FindLast(p => true));
         Assert.False(player.stopFlowButton.IsEnabled);
 
         // Stop: the unit playing ends and the next does not start.
-        main.OnClickPlay();
+        Click(player, "playButton");
         TestScreen.Frames(5);
-        main.OnClickStop();
+        Click(player, "stopButton");
         PlayUntil(main, () => !player.IsPressedPlayFlowButton);
         Assert.Equal(0, diagram.PickedItem.ItemIndex);
         Assert.Equal(60, player.timeline.CursorFrame);

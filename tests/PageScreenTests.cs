@@ -54,26 +54,25 @@ public class PageScreenTests
     public void PagesAreMadeRenamedDuplicatedAndDeleted()
     {
         GUIMain main = Open();
-        main.OnClickPageListWindow();
-        TestScreen.Frames(1);
-        main.OnClickNewPage();
+        Click(main.pageWindow, "pageListWindowButton");
+        Click(main.pageWindow.pageEditWindow, "newPageButton");
         Answer(main, "kick");
         Assert.Equal(new[] { "stand", "wave", "kick" }, PageNames(main));
         Assert.Equal("kick", main.pageWindow.pageList3.PickedItem.GetData<Motion2.Page>(1).name);
 
-        main.OnClickRenamePage3();
+        Click(main.pageWindow.pageEditWindow, "renamePage3Button");
         Answer(main, "jump");
         Assert.Equal(new[] { "stand", "wave", "jump" }, PageNames(main));
 
         main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
-        main.OnClickDuplicatePage3();
+        Click(main.pageWindow.pageEditWindow, "duplicatePage3Button");
         Assert.Equal("wave (1)", main.promptWindow.textEditor.Text);
         Click(main.promptWindow.okButton);
         Assert.Equal(new[] { "stand", "wave", "wave (1)", "jump" }, PageNames(main));
         Motion2.Page copy = main.pageWindow.pageList3.PickedItem.GetData<Motion2.Page>(1);
         Assert.Equal(3, copy.stepList.Count);
 
-        main.OnClickDeletePage3();
+        Click(main.pageWindow.pageEditWindow, "deletePage3Button");
         Click(main.confirmWindow.okButton);
         Assert.Equal(new[] { "stand", "wave", "jump" }, PageNames(main));
         TestScreen.NoExceptions();
@@ -83,14 +82,14 @@ public class PageScreenTests
     public void ThePageListSortsByNameOrByHand()
     {
         GUIMain main = Open();
-        main.OnClickDescendingSortPageList();
+        Click(main.pageWindow, "descendingSortPageListButton");
         Assert.Equal(new[] { "wave", "stand" }, PageNames(main));
-        main.OnClickAscendingSortPageList();
+        Click(main.pageWindow, "ascendingSortPageListButton");
         Assert.Equal(new[] { "stand", "wave" }, PageNames(main));
-        main.OnClickCustomSortPageList();
+        Click(main.pageWindow, "customSortButton");
         Assert.True(main.pageWindow.customSortButton.IsChecked);
         Assert.True(main.pageWindow.pageList3.useDragdropOrScroll);
-        main.OnClickCustomSortPageList();
+        Click(main.pageWindow, "customSortButton");
         Assert.False(main.pageWindow.pageList3.useDragdropOrScroll);
         TestScreen.NoExceptions();
     }
@@ -99,15 +98,14 @@ public class PageScreenTests
     public void PageNameMistakesAndPagesInUseEndInTheCodesMessage()
     {
         GUIMain main = Open();
-        main.OnClickPageListWindow();
-        TestScreen.Frames(1);
-        main.OnClickNewPage();
+        Click(main.pageWindow, "pageListWindowButton");
+        Click(main.pageWindow.pageEditWindow, "newPageButton");
         Answer(main, "");
         Assert.Equal("Did not specify a motion unit name.", LastLog(main));
-        main.OnClickRenamePage3();
+        Click(main.pageWindow.pageEditWindow, "renamePage3Button");
         Answer(main, "wave");
         Assert.Equal("A duplicated motion unit name was specified.", LastLog(main));
-        main.OnClickDeletePage3();
+        Click(main.pageWindow.pageEditWindow, "deletePage3Button");
         Click(main.confirmWindow.okButton);
         Assert.Equal("This motion unit is in use.", LastLog(main));
         Assert.Equal(new[] { "stand", "wave" }, PageNames(main));
@@ -126,30 +124,30 @@ public class PageScreenTests
         timeline.CursorFrame = 20;
         Assert.Equal(new[] { 22.5f, -22.5f }, main.poseWindow.VirtualPose);
         Assert.InRange(ModelAngle(main, 0), 22.2f, 22.8f);
-        main.OnClickInsertStep();
+        Click(main.pageWindow, "_insertKeyButton");
         Assert.Equal(new[] { 0, 20, 40, 80 }, StepFrames(main));
         Assert.Equal(new[] { 22.5f, -22.5f }, PickedPage(main).stepList[1].pose.angleList.ToArray());
 
-        main.OnClickRemoveStep();
+        Click(main.pageWindow, "_removeKeyButton");
         Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
         Assert.Equal(3, PickedPage(main).stepList.Count);
-        main.OnClickRemoveStep();
-        Assert.Equal("Please try again after selecting the keyframe.", LastLog(main));
+        // With no key picked there is nothing to remove: the button is off.
+        Assert.False(Field<UICommonButton>(main.pageWindow, "_removeKeyButton").IsEnabled);
 
         timeline.SetCursor(40);
-        main.OnClickEditFrame();
+        Click(main.pageWindow, "_editFrameButton");
         main.pageWindow.valueEditWindow.numericInput.text = "50";
         main.pageWindow.valueEditWindow.numericInput.Submit();
         TestScreen.Frames(2);
         Assert.False(main.pageWindow.valueEditWindow.IsOpened);
         Assert.Equal(new[] { 0, 50, 80 }, StepFrames(main));
         // A frame holds one key.
-        main.OnClickEditFrame();
+        Click(main.pageWindow, "_editFrameButton");
         main.pageWindow.valueEditWindow.numericInput.text = "80";
         main.pageWindow.valueEditWindow.numericInput.Submit();
         Assert.Equal("Can not move to that position.", LastLog(main));
 
-        main.OnClickEditTime();
+        Click(main.pageWindow, "_editTimeButton");
         Assert.Equal("390", main.pageWindow.valueEditWindow.numericInput.text);
         main.pageWindow.valueEditWindow.numericInput.text = "500";
         main.pageWindow.valueEditWindow.numericInput.Submit();
@@ -170,7 +168,7 @@ public class PageScreenTests
         UINumericInput angle = main.poseWindow.angleAssignmentWindow.angleSlider.numericInput;
         angle.text = "90";
         angle.Submit();
-        main.OnClickInsertStep();
+        Click(main.pageWindow, "_insertKeyButton");
         Assert.True(main.confirmWindow.IsOpened);
         Assert.False(PickedPage(main).IsExitable);
         Click(main.confirmWindow.cancelButton);
@@ -259,13 +257,13 @@ public class PageScreenTests
         slider.slider.sliderValue = 0.75f;
         Assert.Equal(new[] { 75f, 0f }, main.poseWindow.VirtualPose);
 
-        main.OnClickMirror();
+        Click(main.poseWindow, "mirrorButton");
         Assert.Equal(new[] { 75f, -75f }, main.poseWindow.VirtualPose);
-        main.OnClickSymmetricalizeY();
+        Click(main.poseWindow, "symmetricalizeYButton");
         Assert.Equal(new[] { -75f, -75f }, main.poseWindow.VirtualPose);
-        main.OnClickSymmetricalizeX();
+        Click(main.poseWindow, "symmetricalizeXButton");
         Assert.Equal(new[] { -105f, -75f }, main.poseWindow.VirtualPose);
-        main.OnClickSymmetricalizeXY();
+        Click(main.poseWindow, "symmetricalizeXYButton");
         Assert.Equal(new[] { 75f, -75f }, main.poseWindow.VirtualPose);
         Assert.InRange(ModelAngle(main, 0), 74.7f, 75.3f);
 
@@ -283,9 +281,9 @@ public class PageScreenTests
         Assert.Equal(new[] { -75f, 75f }, main.poseWindow.VirtualPose);
         addition.slider.sliderValue = 0.5f;
         Assert.Equal(new[] { 0f, 0f }, main.poseWindow.VirtualPose);
-        main.OnClickCoarsePositioningMode();
+        Click(main.poseWindow, "coarsePositioningModeButton");
         Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
-        main.OnClickFinePositioningMode();
+        Click(main.poseWindow, "finePositioningModeButton");
         Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
         TestScreen.NoExceptions();
     }
@@ -308,7 +306,7 @@ public class PageScreenTests
         Input.SetKey(KeyCode.LeftControl, false);
 
         // A new group starts from the picked joints (the right-picked one weighs -1) and is named.
-        main.OnClickNewGroup();
+        Click(main.poseWindow, "newGroupButton");
         Answer(main, "legs");
         Assert.True(groups.IsOpened);
         Assert.Equal(new[] { 1f, -1f }, groups.jointList.GetColumns<float>(1));
@@ -321,24 +319,24 @@ public class PageScreenTests
         Assert.Equal(new[] { 5f, -5f }, Weights(groups.groupList.items[3]));
 
         // Alt+2 picks "arms": both joints move together by their weights.
-        main.OnClickSelectGroup2();
+        Keys(KeyCode.LeftAlt, KeyCode.Alpha2);
         Assert.Equal(2, joints.PickedItems.Count);
         UIAngleAdditionWindow addition = main.poseWindow.GetComponentInChildren<UIAngleAdditionWindow>();
         addition.slider.sliderValue += 20f / addition.SliderLength;
         Assert.Equal(new[] { 20f, 10f }, main.poseWindow.VirtualPose);
-        main.OnClickSelectGroup9();
+        Keys(KeyCode.LeftAlt, KeyCode.Alpha9);
         Assert.Equal("  Alt + 9", LastLog(main));
 
-        main.OnClickEditGroup();
+        Click(main.poseWindow, "editGroupButton");
         Click(groups.jointList.items[1], 1);
         groups.weightControlWindow.slider.sliderValue = 0.4f;
-        main.OnClickEditGroupName();
+        Click(groups, "editGroupNameButton");
         Answer(main, "hands");
         Click(groups.okButton);
         Assert.Equal("hands", groups.groupList.items[2].GetData<string>(0));
         Assert.Equal(new[] { 1f, 2f }, Weights(groups.groupList.items[2]));
 
-        main.OnClickDeleteGroup();
+        Click(main.poseWindow, "deleteGroupButton");
         Click(main.confirmWindow.okButton);
         Assert.Equal(new[] { "None", "All", "legs" }, groups.groupList.GetColumns<string>(0));
         TestScreen.NoExceptions();
@@ -349,7 +347,7 @@ public class PageScreenTests
     {
         GUIMain main = Open();
         main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
-        main.OnClickOpenParameterSettings();
+        Click(main.pageWindow, "openParameterSettingsButton");
         UIControlParamWindow parameters = main.controlParamWindow;
         Assert.Equal(new[] { 5, 6 }, parameters.complianceList.GetColumns<int>(1));
         UIValueController softness = Field<UIValueController>(parameters, "_softnessController");
