@@ -1,5 +1,5 @@
-// The start (host): what the home screen's windows (new, design, offset, settings) need that only
-// the scene held.
+// The start (host): what the home screen and its windows (new, design, offset, settings, about) need
+// that only the scene held.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -17,6 +17,38 @@ public static partial class Scenes
         List<UITabButton2> homeTabs = main.homeWindow.homeMenuTab.tabList;
         typeof(UIHomeWindow).GetField("_unloadedDisableButtonList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main.homeWindow,
             new UIStateButton[] { homeTabs[(int)GUIMain.HomeTab.Design], homeTabs[(int)GUIMain.HomeTab.Offset] });
+
+        // The menu's tabs are clicked through the screen's handlers, which check first.
+        Button(scene, homeMenu, "newTabButton", main.OnClickNewTab);
+        Button(scene, homeMenu, "importTabButton", main.OnClickImportTab);
+        Button(scene, homeMenu, "designTabButton", main.OnClickDesignTab);
+        Button(scene, homeMenu, "offsetTabButton", main.OnClickOffsetTab);
+        Button(scene, homeMenu, "settingsTabButton", main.OnClickSettingsTab);
+        Button(scene, homeMenu, "aboutTabButton", main.OnClickAboutTab);
+
+        // The tool bar's close button (open and save are keys); the home screen's buttons: start
+        // the skeleton editor, the web pages (the About tab's links to the maker's pages).
+        Button(scene, main, "closeButton", main.OnClickClose);
+        Button(scene, main.homeWindow, "openSkeletonEditorButton", main.OnClickOpenSkeletonEditor);
+        Button(scene, main.homeWindow, "openHomepageButton", main.homeWindow.OnClickOpenHomepage);
+        Button(scene, main.homeWindow, "openSupportButton", main.homeWindow.OnClickOpenSupport);
+        Window about = homeTabs[(int)GUIMain.HomeTab.About].targetWindow;
+        Button(scene, about, "openWebsiteHomeButton", main.OnClickOpenWebsiteHome);
+        Button(scene, about, "openWebsiteShopButton", main.OnClickOpenWebsiteShop);
+        Button(scene, about, "openWebsiteManualButton", main.OnClickOpenWebsiteManual);
+        Button(scene, about, "openWebsiteForumButton", main.OnClickOpenWebsiteForum);
+
+        // The New window: the skeleton tab's file button, and the motor list's add and remove.
+        Button(scene, main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.SkeletonModel].targetWindow, "openSKNButton", main.OnClickOpenSKN);
+        main.newWindow.addJointButton.onClick = main.OnClickAddMotor;
+        main.newWindow.removeJointButton.onClick = main.OnClickRemoveMotor;
+
+        // The design screen's buttons; changing the 3D robot goes back to the New window.
+        Button(scene, main.designWindow, "applyDesignButton", main.OnClickApplyDesign);
+        Button(scene, main.designWindow, "addJointDesignButton", main.OnClickAddJointDesign);
+        Button(scene, main.designWindow, "editJointDesignButton", main.OnClickEditJointDesign);
+        Button(scene, main.designWindow, "removeJointDesignButton", main.OnClickRemoveJointDesign);
+        Button(scene, main.designWindow, "change3DButton", main.OnClickChange3D);
 
         // The settings toggles switch themselves when clicked.
         UISettingsWindow settings = main.settingsWindow;

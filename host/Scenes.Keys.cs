@@ -40,6 +40,8 @@ public static partial class Scenes
         menu.openButton.transform.parent = main.transform;
 
         ScreenComponents(scene, main, scene.Add<Root3D>().cameraUI);
+        // The name the quit question shows.
+        main.applicationName = main is GUIMain ? "Motion Editor" : "Skeleton Editor";
         scene.AddChild<WindowMode>(main, "WindowMode").enabled = false;
         if (main is GUIMain) {
             scene.Add<WMPlayer>();

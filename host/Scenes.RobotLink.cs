@@ -12,5 +12,10 @@ public static partial class Scenes
         scene.Add<MotionStringCommander>();
         // The new-project window's button that takes the motor list from the connected robot.
         main.newWindow.gettingConnectedRobotButton.onClick = main.OnClickGettingDataFromConnectedRobot;
+        // The connection state button opens the connect window; the pose window's auto-sync button
+        // switches the sync mode, and its torque button toggles the joints' torque.
+        main.connectionStateButton.onClick = main.OnClickOpenConnectWindow;
+        main.poseWindow.autoSyncModeButton.onClick = main.OnClickSwtichingSyncMode;
+        Button(scene, main.poseWindow, "torqueButton", main.OnClickTorque);
     }
 }

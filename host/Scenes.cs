@@ -23,6 +23,12 @@ public static partial class Scenes
         SceneBuilder scene = new SceneBuilder("MotionEditor", _sceneTypes);
         GUIMain main = scene.Screen<GUIMain>();
         Tabs(scene, main.mainTabGroup, main.homeWindow, main.pageWindow, main.flowWindow, main.bucketWindow);
+        // The main tabs are clicked through the screen's handlers, which check first (a project
+        // open, no dialog open, nothing playing).
+        Button(scene, main.mainTabGroup, "homeTabButton", main.OnClickHomeTab);
+        Button(scene, main.mainTabGroup, "pageTabButton", main.OnClickPageTab);
+        Button(scene, main.mainTabGroup, "flowTabButton", main.OnClickFlowTab);
+        Button(scene, main.mainTabGroup, "bucketTabButton", main.OnClickBucketTab);
         Tabs(scene, main.homeWindow.homeMenuTab, main.newWindow, main.importWindow, main.designWindow,
             main.offsetWindow, main.settingsWindow, scene.AddChild<Window>(main.homeWindow, "aboutWindow"));
         Tabs(scene, main.newWindow.newMotionModeTab, scene.AddChild<Window>(main.newWindow, "builtInModelWindow"),

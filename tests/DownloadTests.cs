@@ -29,7 +29,7 @@ public class DownloadTests
     {
         using (RobotController robot = RobotLink.Start(controller, 1, servoModel, 2, servoModel)) {
             GUIMain main = Connected(robot, controller);
-            main.OnClickBucketTab();
+            Click(main.mainTabGroup, "bucketTabButton");
             main.bucketWindow.bucketList.Pick(0);
             main.OnClickDownloadBucket();
             RobotLink.Until(() => Logged(main, "Succeed to download."));
@@ -51,8 +51,8 @@ public class DownloadTests
             AssertStep(wave.Steps[1], 666, 358, 39);
             AssertStep(wave.Steps[2], 410, 614, 39);
 
-            main.OnClickHomeTab();
-            main.OnClickOffsetTab();
+            Click(main.mainTabGroup, "homeTabButton");
+            Click(main.homeWindow, "offsetTabButton");
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             main.offsetWindow.OffsetDelta = new[] { 3f, -6f };
             Click(main.offsetWindow.downloadButton);
@@ -78,9 +78,9 @@ public class DownloadTests
         using (RobotController robot = RobotLink.Start(controller, 1, servoModel, 2, servoModel)) {
             GUIMain main = Connected(robot, controller);
             MotionPlayer player = main.player;
-            main.OnClickPageTab();
+            Click(main.mainTabGroup, "pageTabButton");
             main.pageWindow.pageList3.Pick(1);
-            main.OnClickSwtichingSyncMode();
+            Click(main.poseWindow.autoSyncModeButton);
 
             // A page is downloaded to page 2 and played there; stop ends it.
             Click(player.playPageButton);
@@ -93,7 +93,7 @@ public class DownloadTests
 
             // A flow from page 2 on ("stand", then "wave" twice): stopped in its first page, it
             // ends there.
-            main.OnClickFlowTab();
+            Click(main.mainTabGroup, "flowTabButton");
             main.flowWindow.flowList.Pick(0);
             Click(player.playFlowButton);
             RobotLink.Until(() => robot.Downloads.Count == 2 && robot.IsPlaying && player.stopFlowButton.IsEnabled);
@@ -131,7 +131,7 @@ public class DownloadTests
             DesignDatabase.Instance.FindController("CM-530").storageCount = 1;
             RobotLink.Connect(main, robot);
             Assert.True(main.CommanderIsReady);
-            main.OnClickBucketTab();
+            Click(main.mainTabGroup, "bucketTabButton");
             main.bucketWindow.bucketList.Pick(0);
             main.OnClickDownloadBucket();
             RobotLink.Until(() => Logged(main, "Controller Memory capacity has been exceeded."));

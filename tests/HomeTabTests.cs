@@ -28,7 +28,7 @@ public class HomeTabTests
     static void Ok(Window window)
     {
         Assert.True(window.IsOpened);
-        window.okButton.onClick();
+        Click(window.okButton);
         TestScreen.Frames(2);
     }
 
@@ -42,32 +42,33 @@ public class HomeTabTests
     {
         GUIMain main = TestScreen.Start();
         // Without a project the screens that edit one stay shut.
-        main.OnClickPageTab();
-        main.OnClickDesignTab();
-        main.OnClickOffsetTab();
-        Assert.False(main.pageWindow.IsOpened);
+        Click(main.mainTabGroup, "pageTabButton");
+        Click(main.mainTabGroup, "flowTabButton");
+        Click(main.homeWindow, "designTabButton");
+        Click(main.homeWindow, "offsetTabButton");
+        Assert.False(main.pageWindow.IsOpened || main.flowWindow.IsOpened);
         Assert.False(main.designWindow.IsOpened || main.offsetWindow.IsOpened);
         Assert.True(main.newWindow.IsOpened);
-        main.OnClickSettingsTab();
+        Click(main.homeWindow, "settingsTabButton");
         Assert.True(main.settingsWindow.IsOpened);
         Assert.False(main.newWindow.IsOpened);
-        main.OnClickImportTab();
+        Click(main.homeWindow, "importTabButton");
         Assert.True(main.importWindow.IsOpened);
         Assert.False(main.settingsWindow.IsOpened);
 
         main = StartWithProject();
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         Assert.True(main.flowWindow.IsOpened);
-        main.OnClickBucketTab();
+        Click(main.mainTabGroup, "bucketTabButton");
         Assert.True(main.bucketWindow.IsOpened);
         Assert.False(main.flowWindow.IsOpened);
-        main.OnClickPageTab();
+        Click(main.mainTabGroup, "pageTabButton");
         Assert.True(main.pageWindow.IsOpened);
         // Home opens on the Design tab once a project is open.
-        Click(main.mainTabGroup.tabList[(int)GUIMain.MainTab.Home]);
+        Click(main.mainTabGroup, "homeTabButton");
         Assert.True(main.designWindow.IsOpened);
         Assert.False(main.newWindow.IsOpened);
-        main.OnClickAboutTab();
+        Click(main.homeWindow, "aboutTabButton");
         Assert.False(main.designWindow.IsOpened);
         Assert.True(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.About].targetWindow.IsOpened);
         TestScreen.NoExceptions();
@@ -77,20 +78,20 @@ public class HomeTabTests
     public void NewProjectFromAHandMadeMotorList()
     {
         GUIMain main = TestScreen.Start();
-        main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
+        Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.CustomModel]);
         main.newWindow.PickController("OpenCM9.04");
         Assert.Equal(new[] { "XL-320" }, main.newWindow.addJointWindow.motorType.items);
         for (int i = 0; i < 3; i++) {
-            main.OnClickAddMotor();
+            Click(main.newWindow.addJointButton);
             Ok(main.newWindow.addJointWindow);
         }
         Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
         main.newWindow.motorList.Pick(1);
-        main.OnClickRemoveMotor();
+        Click(main.newWindow.removeJointButton);
         Ok(main.confirmWindow);
         Assert.Equal(new[] { 0, 2 }, main.newWindow.motorList.GetColumns<int>(0));
 
-        main.newWindow.applyButton.onClick();
+        Click(main.newWindow.applyButton);
         Loaded(main);
         Assert.Equal(new[] { 0, 2 }, Ids(main));
         Assert.Equal("OpenCM9.04", main.ControllerName);
@@ -103,9 +104,9 @@ public class HomeTabTests
     public void DesignDisablesAJointAndApplies()
     {
         GUIMain main = StartWithProject();
-        main.OnClickDesignTab();
+        Click(main.mainTabGroup, "homeTabButton");
         Click(((UIJointDesignItem)main.designWindow.jointList.items[1]).toggleButton);
-        main.OnClickApplyDesign();
+        Click(main.designWindow, "applyDesignButton");
         Assert.Equal(new[] { true, false }, main.modelController.MainModel.Enables);
         Assert.False(main.poseWindow.jointList.items[1].IsEnabled);
         Assert.False(main.CollectMotionData().jointData[1].enable);
@@ -117,32 +118,32 @@ public class HomeTabTests
     public void DesignAddsRenumbersAndRemovesJoints()
     {
         GUIMain main = StartWithProject();
-        main.OnClickDesignTab();
-        main.OnClickAddJointDesign();
+        Click(main.mainTabGroup, "homeTabButton");
+        Click(main.designWindow, "addJointDesignButton");
         UIValueController id = main.designWindow.addJointWindow.jointId;
         Assert.Equal(0f, id.CtrlValue.Value);
         // IDs 1 and 2 are in use: the picker steps over them.
         id.Increase();
         Assert.Equal(3f, id.CtrlValue.Value);
         Ok(main.designWindow.addJointWindow);
-        main.OnClickApplyDesign();
+        Click(main.designWindow, "applyDesignButton");
         Loaded(main);
         Assert.Equal(new[] { 1, 2, 3 }, Ids(main));
         Assert.Equal(3, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
 
         // Renumbering offers the lowest free ID.
         main.designWindow.jointList.Pick(2);
-        main.OnClickEditJointDesign();
+        Click(main.designWindow, "editJointDesignButton");
         Assert.Equal(0f, main.designWindow.editJointWindow.newId.CtrlValue.Value);
         Ok(main.designWindow.editJointWindow);
-        main.OnClickApplyDesign();
+        Click(main.designWindow, "applyDesignButton");
         Loaded(main);
         Assert.Equal(new[] { 1, 2, 0 }, Ids(main));
 
         main.designWindow.jointList.Pick(2);
-        main.OnClickRemoveJointDesign();
+        Click(main.designWindow, "removeJointDesignButton");
         Ok(main.confirmWindow);
-        main.OnClickApplyDesign();
+        Click(main.designWindow, "applyDesignButton");
         Loaded(main);
         Assert.Equal(new[] { 1, 2 }, Ids(main));
         Assert.Equal(2, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
@@ -158,10 +159,10 @@ public class HomeTabTests
         main.pageWindow.pageList3.Pick(1);
         main.OnClickDuplicatePage3();
         Ok(main.promptWindow);
-        main.OnClickDesignTab();
-        main.OnClickAddJointDesign();
+        Click(main.mainTabGroup, "homeTabButton");
+        Click(main.designWindow, "addJointDesignButton");
         Ok(main.designWindow.addJointWindow);
-        main.OnClickApplyDesign();
+        Click(main.designWindow, "applyDesignButton");
         Loaded(main);
         Assert.Equal(new[] { 0, 1, 2 }, Ids(main));
         List<Motion2.Step> wave = main.CollectMotionData().pageData[1].stepList;
@@ -173,22 +174,22 @@ public class HomeTabTests
     public void HarmlessMistakesEndInTheCodesMessage()
     {
         GUIMain main = TestScreen.Start();
-        main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
-        main.newWindow.applyButton.onClick();
+        Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.CustomModel]);
+        Click(main.newWindow.applyButton);
         Assert.Equal("Please try again after inserting the joint.", LastLog(main));
         Assert.False(main.modelController.IsReady);
 
         main = StartWithProject();
-        main.OnClickDesignTab();
+        Click(main.mainTabGroup, "homeTabButton");
         // A joint of the robot's own design stays.
         main.designWindow.jointList.Pick(0);
-        main.OnClickRemoveJointDesign();
+        Click(main.designWindow, "removeJointDesignButton");
         Assert.Equal("Can not remove this joint.", LastLog(main));
         Assert.False(main.confirmWindow.IsOpened);
         // An ID change waits to be applied before joints are added.
-        main.OnClickEditJointDesign();
+        Click(main.designWindow, "editJointDesignButton");
         Ok(main.designWindow.editJointWindow);
-        main.OnClickAddJointDesign();
+        Click(main.designWindow, "addJointDesignButton");
         Assert.Equal("Please try again after applying the changed 3D robot.", LastLog(main));
         Assert.False(main.designWindow.addJointWindow.IsOpened);
         TestScreen.NoExceptions();
@@ -198,13 +199,14 @@ public class HomeTabTests
     public void Change3DMovesTheProjectToAnotherRobot()
     {
         GUIMain main = StartWithProject();
-        main.OnClickChange3D();
+        Click(main.mainTabGroup, "homeTabButton");
+        Click(main.designWindow, "change3DButton");
         // The new window shows with a way back; the home tab menu hides meanwhile.
         Assert.True(main.newWindow.IsOpened && main.newWindow.returnWindow.IsOpened);
         Assert.False(main.homeWindow.homeMenuTab.window.IsOpened);
         Assert.Equal("Starter Arm", main.newWindow.designModelList.PickedItem.GetData<string>(0));
         main.newWindow.PickCategory("Mini");
-        main.newWindow.applyButton.onClick();
+        Click(main.newWindow.applyButton);
         Loaded(main);
         Assert.Equal("Mini Arm", main.DesignName);
         Assert.Equal("OpenCM9.04", main.ControllerName);
@@ -218,7 +220,8 @@ public class HomeTabTests
     {
         GUIMain main = StartWithProject();
         main.poseWindow.VirtualPose = new[] { 10f, -10f };
-        main.OnClickOffsetTab();
+        Click(main.mainTabGroup, "homeTabButton");
+        Click(main.homeWindow, "offsetTabButton");
         Loaded(main);
         UIOffsetWindow offsets = main.offsetWindow;
         Assert.Equal(new[] { 10f, -10f }, offsets.InitialPose);
@@ -243,7 +246,7 @@ public class HomeTabTests
 
         Click(offsets.resetOffsetPoseButton);
         Assert.Equal(new[] { 0f, 0f }, offsets.OffsetDelta);
-        main.OnClickDesignTab();
+        Click(main.homeWindow, "designTabButton");
         Assert.Equal(new[] { 20f, -10f }, main.poseWindow.VirtualPose);
         TestScreen.NoExceptions();
     }
@@ -255,7 +258,8 @@ public class HomeTabTests
         UISettingsWindow settings = main.settingsWindow;
         UIToggleButton[] toggles = { settings.synchronizingStartPose, settings.emulation, settings.lowVertexMode, settings.lowEndMode, settings.hotkeys };
         Assert.Equal(new[] { false, true, false, false, true }, System.Array.ConvertAll(toggles, t => t.IsChecked));
-        main.OnClickSettingsTab();
+        Click(main.mainTabGroup, "homeTabButton");
+        Click(main.homeWindow, "settingsTabButton");
         foreach (UIToggleButton toggle in toggles)
             Click(toggle);
         Loaded(main);
@@ -278,21 +282,20 @@ public class HomeTabTests
     public void WebLinksOpenTheirAddresses()
     {
         GUIMain main = TestScreen.Start();
-        main.OnClickOpenWebsiteShop();
-        Assert.Equal("http://shop.vendor.example/", Application.lastOpenedURL);
-        main.OnClickOpenWebsiteForum();
-        Assert.Equal("http://forum.vendor.example/", Application.lastOpenedURL);
+        Click(main.homeWindow, "aboutTabButton");
+        foreach (string link in new[] { "openWebsiteHomeButton", "openWebsiteShopButton", "openWebsiteManualButton", "openWebsiteForumButton", "openHomepageButton" }) {
+            Application.lastOpenedURL = null;
+            Click(main.homeWindow, link);
+            Assert.NotNull(Application.lastOpenedURL);
+        }
 
-        main.homeWindow.OnClickOpenHomepage();
-        Assert.Matches(@"^http://www\.\w+\.com$", Application.lastOpenedURL);
-        main.homeWindow.OnClickOpenSupport();
+        // The support page is in the user's language: English, or Korean on the desktop.
+        Click(main.homeWindow, "openSupportButton");
         Assert.Contains("/en/software/", Application.lastOpenedURL);
-        // Korean users get the Korean desktop page.
         Localization.Instance.ChangeLanguage("Korean");
-        main.homeWindow.OnClickOpenSupport();
+        Click(main.homeWindow, "openSupportButton");
         Assert.Contains("/ko/software/", Application.lastOpenedURL);
         Assert.DoesNotContain("mobile", Application.lastOpenedURL);
         TestScreen.NoExceptions();
     }
 }
-

@@ -11,7 +11,7 @@ public class KeyboardTests
     static GUIMain Open()
     {
         GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "keys-" + System.Guid.NewGuid() + ".mtnx")));
-        main.OnClickPageTab();
+        Click(main.mainTabGroup, "pageTabButton");
         TestScreen.Frames(2);
         return main;
     }
@@ -34,7 +34,7 @@ public class KeyboardTests
         Assert.Equal("  Alt + 7", LastLog(main));
 
         // Not while a dialog is open.
-        main.OnClickOpenConnectWindow();
+        Click(main.connectionStateButton);
         Assert.True(main.connectWindow.IsOpened);
         Keys(KeyCode.LeftAlt, KeyCode.Alpha0);
         Assert.Equal(2, groups.PickedIndexes[0]);
@@ -145,13 +145,13 @@ public class KeyboardTests
 
         // A phone's Back key with no dialog to cancel asks too; then the program asks to quit.
         Application.platform = RuntimePlatform.Android;
-        main.OnClickHomeTab();
+        Click(main.mainTabGroup, "homeTabButton");
         TestScreen.Frames(1);
         Keys(KeyCode.Escape);
         Assert.Equal("Close this motion project file?", main.confirmWindow.textViewer.Text);
         Click(main.confirmWindow.okButton);
         Assert.True(main.confirmWindow.IsOpened);
-        Assert.Equal("Quit " + main.applicationName + " ?", main.confirmWindow.textViewer.Text);
+        Assert.Equal("Quit Motion Editor ?", main.confirmWindow.textViewer.Text);
         Keys(KeyCode.Escape);
         TestScreen.Frames(5);
         Assert.False(main.confirmWindow.IsOpened);
@@ -170,7 +170,7 @@ public class KeyboardTests
             string script = Path.Combine(Path.GetTempPath(), "quit-" + Guid.NewGuid().ToString("N") + ".cs");
             File.WriteAllText(script, @"
 GUIMain main = RobotLink.Open(""CM-530"");
-main.OnClickOpenConnectWindow();
+TestScreen.Click(main.connectionStateButton);
 RobotLink.Until(() => main.connectWindow.portList.ItemCount > 0);
 main.connectWindow.portList.Pick(System.Array.FindIndex(main.connectWindow.portList.GetColumns<string>(1), port => port.EndsWith(""\n" + robot.LinkPath + @""")));
 TestScreen.Click(main.connectWindow.connect);

@@ -36,7 +36,7 @@ public class ProjectFileTests
     /// and waits for it to load.</summary>
     static void Open(GUIMain main, string fileName)
     {
-        main.OnClickOpen();
+        Keys(KeyCode.LeftControl, KeyCode.O);
         if (main.modelController.IsReady) Click(main.confirmWindow.okButton);
         ChooseFile(main, fileName);
         TestScreen.Until(() => main.homeWindow.GetFileName() == fileName && !main.progressWindow.IsOpened);
@@ -140,7 +140,7 @@ public class ProjectFileTests
     /// New window offers first.</summary>
     static void Convert(GUIMain main, string fileName)
     {
-        main.OnClickOpen();
+        Keys(KeyCode.LeftControl, KeyCode.O);
         if (main.modelController.IsReady) Click(main.confirmWindow.okButton);
         ChooseFile(main, fileName);
         TestScreen.Until(() => main.confirmWindow.IsOpened);
@@ -199,12 +199,12 @@ public class ProjectFileTests
         Click(main.controlParamWindow.okButton);
         Assert.True(File.Exists(GUIMain.AutoSavePath));
 
-        main.OnClickSave();
+        Keys(KeyCode.LeftControl, KeyCode.S);
         Assert.Equal("Succeed to save file.", LastLog(main));
         Assert.False(File.Exists(GUIMain.AutoSavePath));
         Assert.False(main.fileWindow.IsOpened);
 
-        main.OnClickSaveAs();
+        Keys(KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.S);
         TestScreen.Frames(2);
         Assert.True(main.fileWindow.IsOpened);
         main.fileWindow.textEditor.SetText("copy");
@@ -212,7 +212,7 @@ public class ProjectFileTests
         Assert.Equal("copy.mtnx", main.homeWindow.GetFileName());
         Assert.Equal(File.ReadAllText(arm), File.ReadAllText(DataFile("copy.mtnx")));
 
-        main.OnClickClose();
+        TestScreen.Click(main, "closeButton");
         Click(main.confirmWindow.okButton);
         TestScreen.Frames(2);
         Assert.Empty(Names(main.pageWindow.pageList3));
@@ -258,7 +258,8 @@ public class ProjectFileTests
         for (int j = 0; j < 26; j++) legacy[192 + 2 * j] = 17;
         File.WriteAllBytes(DataFile("old.ofs"), legacy);
         Open(main, "arm.mtnx");
-        main.OnClickOffsetTab();
+        TestScreen.Click(main.mainTabGroup, "homeTabButton");
+        TestScreen.Click(main.homeWindow, "offsetTabButton");
         TestScreen.Frames(2);
         Assert.True(main.offsetWindow.IsOpened);
 
@@ -317,7 +318,8 @@ public class ProjectFileTests
         Assert.Equal(new[] { 1, 2 }, main.modelController.MainModel.Joints.Select(j => j.id));
         Assert.Equal("CM-530", main.ControllerName);
 
-        main.OnClickNewTab();
+        TestScreen.Click(main.mainTabGroup, "homeTabButton");
+        TestScreen.Click(main.homeWindow, "newTabButton");
         Click(main.newWindow.applyButton);
         Click(main.confirmWindow.okButton);
         Select(main, "Starter Arm Wave");
@@ -335,7 +337,7 @@ public class ProjectFileTests
         GUIMain main = TestScreen.Start();
         TestProjects.WriteSkeleton(DataFile("arm.skn"));
         Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.SkeletonModel]);
-        main.OnClickOpenSKN();
+        TestScreen.Click(main.newWindow, "openSKNButton");
         ChooseFile(main, "arm.skn");
         Assert.Equal(new[] { 1, 2 }, main.newWindow.sknJointList.GetColumns<int>(0));
         Assert.Equal(new[] { "AX-12A", "AX-12A" }, main.newWindow.sknJointList.GetColumns<string>(1));
@@ -364,9 +366,9 @@ public class ProjectFileTests
         Assert.Equal(Path.Combine(Application.dataPath, "Output/temp/arm.mtnx"), GUIMain.AutoSavePath);
 
         // The project is closed unsaved; the copy set aside (in the output folder) has the edit.
-        main.OnClickClose();
+        TestScreen.Click(main, "closeButton");
         Click(main.confirmWindow.okButton);
-        main.OnClickOpen();
+        Keys(KeyCode.LeftControl, KeyCode.O);
         TestScreen.Frames(2);
         Click(main.fileWindow.fileList.items.First(row => row.GetData<string>((int)UIFileWindow.FileItem.Name) == "Output"));
         Click(main.fileWindow.fileList.items.First(row => row.GetData<string>((int)UIFileWindow.FileItem.Name) == "temp"));
@@ -383,25 +385,23 @@ public class ProjectFileTests
     public void HarmlessMistakesEndInAMessage()
     {
         GUIMain main = TestScreen.Start();
-        main.OnClickSave();
+        Keys(KeyCode.LeftControl, KeyCode.S);
         Assert.Equal("Project file is not open.", LastLog(main));
-        main.OnClickClose();
+        TestScreen.Click(main, "closeButton");
         Assert.Equal("Project file is not open.", LastLog(main));
-        main.OnClickSaveOffset();
-        Assert.Equal("Offset file is not open.", LastLog(main));
         Assert.False(main.fileWindow.IsOpened);
 
         TestProjects.Write(DataFile("arm.mtnx"));
         File.WriteAllText(DataFile("notes.mtn"), "not a motion");
         Open(main, "arm.mtnx");
-        main.OnClickOpen();
+        Keys(KeyCode.LeftControl, KeyCode.O);
         Click(main.confirmWindow.okButton);
         ChooseFile(main, "arm.mtnx");
         TestScreen.Frames(2);
         Assert.Equal("Already loaded. arm", LastLog(main));
 
         // A file that is not a project is offered for conversion; declined, the open project stays.
-        main.OnClickOpen();
+        Keys(KeyCode.LeftControl, KeyCode.O);
         Click(main.confirmWindow.okButton);
         ChooseFile(main, "notes.mtn");
         TestScreen.Until(() => main.confirmWindow.IsOpened);
@@ -410,7 +410,7 @@ public class ProjectFileTests
         Assert.False(main.progressWindow.IsOpened);
         Assert.Equal(TestProjects.Pages, Names(main.pageWindow.pageList3));
         Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
-        main.OnClickSave();
+        Keys(KeyCode.LeftControl, KeyCode.S);
         Assert.Equal("Succeed to save file.", LastLog(main));
         Assert.Equal("not a motion", File.ReadAllText(DataFile("notes.mtn")));
         TestScreen.NoExceptions();

@@ -60,7 +60,7 @@ public static class RobotLink
     /// robot's port and presses Connect.</summary>
     public static void Connect(GUIMain main, RobotController robot)
     {
-        main.OnClickOpenConnectWindow();
+        Click(main.connectionStateButton);
         Click(main.connectWindow.refresh);
         int row = Array.FindIndex(main.connectWindow.portList.GetColumns<string>(1), port => port.EndsWith("\n" + robot.LinkPath));
         Assert.True(row >= 0, "the robot's port is listed");
@@ -106,7 +106,7 @@ public class RobotLinkTests
             Assert.Equal(new[] { 29.3f, 0f }, joints.GetColumns<float>(2));
             Assert.Equal(new[] { 29.3f, 0f }, main.poseWindow.VirtualPose);
 
-            main.OnClickPageTab();
+            Click(main.mainTabGroup, "pageTabButton");
             Click(main.poseWindow.torqueOffButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.False(robot.Servos[1].Torque || robot.Servos[2].Torque);
@@ -127,24 +127,25 @@ public class RobotLinkTests
             Assert.Equal(580, robot.Servos[1].Goal);
             Assert.Equal(461, robot.Servos[2].Goal);
 
-            // Toggling turns off the joints that hold; torque on and get pose in one.
-            main.OnClickTorque();
+            // Toggling turns off the joints that hold, then on again, reading the pose moved by hand.
+            Click(main.poseWindow, "torqueButton");
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.False(robot.Servos[1].Torque || robot.Servos[2].Torque);
             robot.SetPresent(2, 600);
-            main.OnClickTorqueOnAndGetPose();
+            Click(main.poseWindow, "torqueButton");
             RobotLink.Until(() => !main.progressWindow.IsOpened);
+            Click(main.poseWindow.getPoseButton);
             Assert.Equal(new[] { 19.92f, 25.78f }, main.poseWindow.VirtualPose);
 
             // Auto-sync takes torque back and sends each edit of the pose.
-            main.OnClickSwtichingSyncMode();
+            Click(main.poseWindow.autoSyncModeButton);
             Assert.True(main.IsAutoSyncMode);
             main.poseWindow.VirtualPose = new[] { -20f, 10f };
             RobotLink.Until(() => robot.Servos[1].Goal == 444 && robot.Servos[2].Goal == 546);
             Assert.True(robot.Servos[1].Torque && robot.Servos[2].Torque);
-            main.OnClickSwtichingSyncMode();
+            Click(main.poseWindow.autoSyncModeButton);
 
-            main.OnClickOpenConnectWindow();
+            Click(main.connectionStateButton);
             Click(main.connectWindow.disconnect);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.False(main.CommanderIsReady);
@@ -159,14 +160,14 @@ public class RobotLinkTests
     {
         using (RobotController robot = RobotLink.Start("CM-530", 2, 12, 1, 12)) {
             GUIMain main = RobotLink.Open("CM-530");
-            main.OnClickOpenConnectWindow();
+            Click(main.connectionStateButton);
             Click(main.connectWindow.autoConnect);
             RobotLink.Until(() => main.CommanderIsReady, 30);
             RobotLink.Until(() => main.poseWindow.jointList.GetColumns<string>(3)[1] == "O");
 
-            main.OnClickHomeTab();
-            main.OnClickNewTab();
-            main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
+            Click(main.mainTabGroup, "homeTabButton");
+            Click(main.homeWindow, "newTabButton");
+            Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.CustomModel]);
             Click(main.newWindow.gettingConnectedRobotButton);
             Assert.Equal(new[] { 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
             Assert.Equal(new[] { "AX-12A", "AX-12A" }, main.newWindow.motorList.GetColumns<string>(1));
@@ -175,7 +176,7 @@ public class RobotLinkTests
             // The robot stops answering: at the second reply missed the program disconnects by
             // itself.
             robot.Silent = true;
-            main.OnClickPageTab();
+            Click(main.mainTabGroup, "pageTabButton");
             Click(main.poseWindow.torqueOnButton);
             RobotLink.Until(() => !main.progressWindow.IsOpened);
             Assert.True(main.CommanderIsReady);

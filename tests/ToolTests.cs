@@ -52,7 +52,7 @@ public class ToolTests
         shortcut.AddComponent<UIShortcutLabel>();
         Assert.False(shortcut.activeInHierarchy);
 
-        main.OnClickSettingsTab();
+        TestScreen.Click(main.homeWindow, "settingsTabButton");
         TestScreen.Frames(2);
         UICamera.Click(main.settingsWindow.hotkeys.gameObject, Vector2.zero);
         TestScreen.Frames(2);
