@@ -14,12 +14,12 @@ public class BucketScreenTests
     {
         GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "buckets-" + Guid.NewGuid().ToString("N") + ".mtnx")));
         TestScreen.Until(() => main.homeWindow.UiIsReady);
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         Click(main.flowWindow, "flowListWindowButton");
         Click(main.flowWindow.flowEditWindow, "newFlowButton");
         Prompt(main, "spin");
-        main.flowWindow.flowEditWindow.cancelButton.onClick();
-        main.OnClickBucketTab();
+        Click(main.flowWindow.flowEditWindow.cancelButton);
+        Click(main.mainTabGroup, "bucketTabButton");
         TestScreen.Frames(2);
         Assert.True(main.bucketWindow.IsOpened);
         return main;
@@ -64,7 +64,7 @@ public class BucketScreenTests
         Click(buckets.candidateFlowWindow, "removeFlowButton");
         Assert.Equal("spin:2/0", Calls(buckets));
         Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList));
-        buckets.candidateFlowWindow.okButton.onClick();
+        Click(buckets.candidateFlowWindow.okButton);
 
         Assert.Equal(new[] { "show", "dance" }, Names(buckets.bucketList));
         Assert.Equal("dance", buckets.SelectedBucketName);
@@ -87,7 +87,7 @@ public class BucketScreenTests
         Pick(buckets.candidateFlowList, "spin");
         Click(buckets.candidateFlowWindow, "addFlowButton");
         // Cancelling keeps the bucket as it was.
-        buckets.candidateFlowWindow.cancelButton.onClick();
+        Click(buckets.candidateFlowWindow.cancelButton);
         Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2", Calls(buckets));
 
@@ -96,19 +96,19 @@ public class BucketScreenTests
         Prompt(main, "party");
         Pick(buckets.candidateFlowList, "spin");
         Click(buckets.candidateFlowWindow, "addFlowButton");
-        buckets.candidateFlowWindow.okButton.onClick();
+        Click(buckets.candidateFlowWindow.okButton);
         Assert.Equal(new[] { "party" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
 
         Click(buckets, "duplicateBucketButton");
         Assert.Equal("party (1)", main.promptWindow.textEditor.Text);
-        main.promptWindow.okButton.onClick();
+        Click(main.promptWindow.okButton);
         Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList));
         Assert.Equal(2, Saved(main, "party (1)").CallFlows.Count);
 
         buckets.bucketList.Pick(0);
         Click(buckets, "deleteBucketButton");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList));
         Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
         TestScreen.NoExceptions();
@@ -120,12 +120,12 @@ public class BucketScreenTests
         GUIMain main = OpenBucketScreen();
         UIBucketWindow buckets = main.bucketWindow;
         // greet's first unit gets an exit page, so its call has an exit index to set.
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         main.flowWindow.flowList.Pick(main.FindFlow("greet"));
         main.flowWindow.flowDiagram.Pick(0);
         Click(main.flowWindow, "insertExitUnit");
-        main.flowWindow.exitFlowEditWindow.okButton.onClick();
-        main.OnClickBucketTab();
+        Click(main.flowWindow.exitFlowEditWindow.okButton);
+        Click(main.mainTabGroup, "bucketTabButton");
         Click(buckets, "editBucketButton");
         Pick(buckets.candidateFlowList, "spin");
         Click(buckets.candidateFlowWindow, "addFlowButton");
@@ -133,7 +133,7 @@ public class BucketScreenTests
 
         // spin takes greet's call index 1, greet gets spin's 3.
         UICallFlowListItem2 spin = (UICallFlowListItem2)buckets.addedFlowList.items[1];
-        spin.indexButton.onClick();
+        Click(spin.indexButton);
         Assert.True(buckets.indexEditWindow.IsOpened);
         Assert.Equal("3", buckets.indexEditWindow.numericInput.text);
         buckets.indexEditWindow.numericInput.text = "1";
@@ -143,19 +143,19 @@ public class BucketScreenTests
         // A free index is taken as it is; an exit index takes another's place too.
         UICallFlowListItem2 greet = (UICallFlowListItem2)buckets.addedFlowList.items[0];
         Assert.Equal(Vector3.one, greet.exitIndexButton.transform.localScale);
-        greet.indexButton.onClick();
+        Click(greet.indexButton);
         buckets.indexEditWindow.numericInput.text = "7";
         buckets.indexEditWindow.numericInput.Submit();
-        greet.exitIndexButton.onClick();
+        Click(greet.exitIndexButton);
         buckets.indexEditWindow.numericInput.text = "1";
         buckets.indexEditWindow.numericInput.Submit();
         Assert.Equal("greet:7/1 spin:2/0", Calls(buckets));
 
-        greet.indexButton.onClick();
+        Click(greet.indexButton);
         buckets.indexEditWindow.numericInput.text = "0";
         buckets.indexEditWindow.numericInput.Submit();
         Assert.True(Logged(main, "The call index must be 1 or more."));
-        buckets.candidateFlowWindow.okButton.onClick();
+        Click(buckets.candidateFlowWindow.okButton);
         Motion2.Bucket saved = Saved(main, "show");
         Assert.Equal(new[] { 7 }, saved.CallFlows[0].indices);
         Assert.Equal(new[] { 1 }, saved.CallFlows[0].exitIndices);
@@ -170,23 +170,23 @@ public class BucketScreenTests
         UIBucketWindow buckets = main.bucketWindow;
         // greet's second unit becomes a call site, then stops being one.
         UIFlowWindow flows = main.flowWindow;
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         flows.flowList.Pick(main.FindFlow("greet"));
         flows.flowDiagram.Pick(1);
         Click(flows, "editLinkedParametersButton");
         ClickCallSite(flows.currentFlowEditWindow);
-        flows.currentFlowEditWindow.okButton.onClick();
-        main.OnClickBucketTab();
+        Click(flows.currentFlowEditWindow.okButton);
+        Click(main.mainTabGroup, "bucketTabButton");
         TestScreen.Frames(2);
         Assert.Equal("greet:1/2 greet:3/0", Calls(buckets));
         Assert.Equal(new[] { 0, 1 }, Array.ConvertAll(buckets.addedFlowList.items.ToArray(), row => row.GetData<int>((int)Index.CallFlow.SubIndex)));
         Assert.Equal(new[] { 1, 3 }, Saved(main, "show").CallFlows[0].indices);
 
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         Click(flows, "editLinkedParametersButton");
         ClickCallSite(flows.currentFlowEditWindow);
-        flows.currentFlowEditWindow.okButton.onClick();
-        main.OnClickBucketTab();
+        Click(flows.currentFlowEditWindow.okButton);
+        Click(main.mainTabGroup, "bucketTabButton");
         TestScreen.Frames(2);
         Assert.Equal("greet:1/2", Calls(buckets));
         TestScreen.NoExceptions();
@@ -206,11 +206,11 @@ public class BucketScreenTests
         Prompt(main, "");
         Assert.True(Logged(main, "Did not specify a motion group name."));
         Assert.Equal("'", buckets.NameInputText);
-        buckets.candidateFlowWindow.cancelButton.onClick();
+        Click(buckets.candidateFlowWindow.cancelButton);
         Assert.Equal(new[] { "show" }, Names(buckets.bucketList));
 
         Click(buckets, "deleteBucketButton");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.Empty(Names(buckets.bucketList));
         Assert.Empty(buckets.addedFlowList.items);
         Click(buckets, "editBucketButton");

@@ -16,7 +16,7 @@ public class FlowScreenTests
     {
         GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "flows-" + Guid.NewGuid().ToString("N") + ".mtnx")));
         TestScreen.Until(() => main.homeWindow.UiIsReady);
-        main.OnClickFlowTab();
+        Click(main.mainTabGroup, "flowTabButton");
         TestScreen.Frames(2);
         Assert.True(main.flowWindow.IsOpened);
         return main;
@@ -69,7 +69,7 @@ public class FlowScreenTests
         PickFlow(main, "greet");
         Click(main.flowWindow.flowEditWindow, "duplicateFlowButton");
         Assert.Equal("greet (1)", main.promptWindow.textEditor.Text);
-        main.promptWindow.okButton.onClick();
+        Click(main.promptWindow.okButton);
         Assert.Equal(new[] { "greet", "greet (1)", "run" }, FlowNames(main));
         Assert.Equal(2, PickedFlow(main).unitList.Count);
 
@@ -80,7 +80,7 @@ public class FlowScreenTests
 
         PickFlow(main, "run");
         Click(main.flowWindow.flowEditWindow, "deleteFlowButton");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.Equal(new[] { "greet", "greet (1)" }, FlowNames(main));
         Assert.Equal(new[] { "greet", "greet (1)" }, main.CollectMotionData().flowData.ConvertAll(f => f.name).ToArray());
         TestScreen.NoExceptions();
@@ -117,7 +117,7 @@ public class FlowScreenTests
         Type(flows.currentFlowEditWindow, "_speedController", "2");
         Type(flows.currentFlowEditWindow, "_loopController", "3");
         UICamera.Click(Field<UIToggleButton>(flows.currentFlowEditWindow, "_callSiteButton").gameObject, Vector2.zero);
-        flows.currentFlowEditWindow.okButton.onClick();
+        Click(flows.currentFlowEditWindow.okButton);
         Assert.Equal("stand*1*1 wave*2*3+ wave*1.5*2>stand*1", Units(main));
         Assert.Equal(1, flows.flowDiagram.PickedItem.ItemIndex);
 
@@ -125,15 +125,15 @@ public class FlowScreenTests
         Click(flows, "editMainUnit");
         Assert.Equal("wave", flows.pageList.PickedItem.GetData<string>(0));
         Pick(flows.pageList, "stand");
-        flows.currentFlowEditWindow.okButton.onClick();
+        Click(flows.currentFlowEditWindow.okButton);
         Click(flows, "editLinkedParametersButton");
         Type(flows.currentFlowEditWindow, "_loopController", "5");
-        flows.currentFlowEditWindow.okButton.onClick();
+        Click(flows.currentFlowEditWindow.okButton);
         Assert.Equal("stand*1*1 stand*2*5+ wave*1.5*2>stand*1", Units(main));
         Assert.Equal("5", flows.flowDiagram.PickedItem.GetData().attributes[2].ToString());
 
         Click(flows, "removeMainUnit");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
         Assert.Equal(0, flows.flowDiagram.PickedItem.ItemIndex);
         TestScreen.NoExceptions();
@@ -148,20 +148,20 @@ public class FlowScreenTests
         Click(flows, "insertExitUnit");
         Pick(flows.pageList2, "wave");
         Type(flows.exitFlowEditWindow, "_speedController", "2");
-        flows.exitFlowEditWindow.okButton.onClick();
+        Click(flows.exitFlowEditWindow.okButton);
         Assert.Equal("stand*1*1>wave*2 wave*1.5*2>stand*1", Units(main));
 
         Click(flows, "editExitUnit");
         Assert.Equal("wave", flows.pageList2.PickedItem.GetData<string>(0));
         Pick(flows.pageList2, "stand");
-        flows.exitFlowEditWindow.okButton.onClick();
+        Click(flows.exitFlowEditWindow.okButton);
         Click(flows, "editExitParametersButton");
         Type(flows.exitFlowEditWindow, "_speedController", "0.5");
-        flows.exitFlowEditWindow.okButton.onClick();
+        Click(flows.exitFlowEditWindow.okButton);
         Assert.Equal("stand*1*1>stand*0.5 wave*1.5*2>stand*1", Units(main));
 
         Click(flows, "removeExitUnit");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
         Assert.Null(flows.flowDiagram.items[0].GetData().attributes[3]);
         TestScreen.NoExceptions();
@@ -232,7 +232,7 @@ public class FlowScreenTests
         Prompt(main, "spare");
         PickFlow(main, "greet");
         Click(main.flowWindow.flowEditWindow, "deleteFlowButton");
-        main.confirmWindow.okButton.onClick();
+        Click(main.confirmWindow.okButton);
         Assert.True(Logged(main, "This motion is in use."));
         Assert.Equal(new[] { "greet", "spare" }, FlowNames(main));
         TestScreen.NoExceptions();
@@ -263,7 +263,7 @@ public class FlowScreenTests
     {
         GUIMain main = OpenFlowScreen();
         MotionPlayer player = main.player;
-        main.OnClickPageTab();
+        Click(main.mainTabGroup, "pageTabButton");
         Pick(main.pageWindow.pageList3, "wave");
         Click(player, "playButton");
         Assert.InRange(Peak(PlayUntil(main, () => player.timeline.CursorFrame > 40)), 650, 666);

@@ -154,10 +154,10 @@ public class HomeTabTests
     public void AJointAddedAfterAPageIsDuplicatedGetsOneSlotInEachPose()
     {
         GUIMain main = StartWithProject();
-        main.OnClickPageListWindow();
+        Click(main.pageWindow, "pageListWindowButton");
         TestScreen.Frames(1);
         main.pageWindow.pageList3.Pick(1);
-        main.OnClickDuplicatePage3();
+        Click(main.pageWindow, "duplicatePage3Button");
         Ok(main.promptWindow);
         Click(main.mainTabGroup, "homeTabButton");
         Click(main.designWindow, "addJointDesignButton");

@@ -75,7 +75,7 @@ public class KeyboardTests
         Click(menu.cancelButton);
 
         // A list that does not copy leaves the menu shut.
-        main.OnClickPageListWindow();
+        Click(main.pageWindow, "pageListWindowButton");
         TestScreen.Frames(1);
         Click(main.pageWindow.pageList3.items[0]);
         Assert.False(menu.openButton.IsEnabled);
@@ -92,7 +92,7 @@ public class KeyboardTests
         Assert.Equal(new[] { 1 }, joints.PickedIndexes);
 
         main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
-        main.OnClickOpenParameterSettings();
+        Click(main.pageWindow, "openParameterSettingsButton");
         TestScreen.Frames(1);
         UIValueController acceleration = null;
         foreach (UIValueController value in main.controlParamWindow.GetComponentsInChildren<UIValueController>())
@@ -114,12 +114,12 @@ public class KeyboardTests
         GUIMain main = Open();
         UIList3 groups = main.weightGroupWindow.groupList;
         Keys(KeyCode.LeftAlt, KeyCode.Alpha2);
-        main.OnClickDeleteGroup();
+        Click(main.poseWindow, "deleteGroupButton");
         Keys(KeyCode.Escape);
         Assert.False(main.confirmWindow.IsOpened);
         Assert.Equal(3, groups.ItemCount);
 
-        main.OnClickDeleteGroup();
+        Click(main.poseWindow, "deleteGroupButton");
         // Not while typing in an input.
         UICamera.selectedObject = main.weightGroupWindow.weightControlWindow.GetComponentInChildren<UIInput>().gameObject;
         Keys(KeyCode.Return);

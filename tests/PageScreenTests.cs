@@ -10,7 +10,7 @@ public class PageScreenTests
     static GUIMain Open()
     {
         GUIMain main = TestScreen.Start(TestProjects.Write(Path.Combine(Path.GetTempPath(), "pages-" + System.Guid.NewGuid().ToString("N") + ".mtnx")));
-        main.OnClickPageTab();
+        Click(main.mainTabGroup, "pageTabButton");
         TestScreen.Frames(2);
         return main;
     }

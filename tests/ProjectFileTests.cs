@@ -46,9 +46,9 @@ public class ProjectFileTests
     /// <summary>An edit: the first page renamed through the page list.</summary>
     static void RenameFirstPage(GUIMain main, string name)
     {
-        main.OnClickPageListWindow();
+        TestScreen.Click(main.pageWindow, "pageListWindowButton");
         main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
-        main.OnClickRenamePage3();
+        TestScreen.Click(main.pageWindow, "renamePage3Button");
         main.promptWindow.textEditor.SetText(name, 18);
         Click(main.promptWindow.okButton);
     }
@@ -195,7 +195,7 @@ public class ProjectFileTests
         Open(main, "arm.mtnx");
         RenameFirstPage(main, "rest");
         // The page parameters' OK saves a copy aside; a save in place removes it.
-        main.OnClickOpenParameterSettings();
+        TestScreen.Click(main.pageWindow, "openParameterSettingsButton");
         Click(main.controlParamWindow.okButton);
         Assert.True(File.Exists(GUIMain.AutoSavePath));
 
@@ -361,7 +361,7 @@ public class ProjectFileTests
         TestProjects.Write(DataFile("arm.mtnx"));
         Open(main, "arm.mtnx");
         RenameFirstPage(main, "rest");
-        main.OnClickOpenParameterSettings();
+        TestScreen.Click(main.pageWindow, "openParameterSettingsButton");
         Click(main.controlParamWindow.okButton);
         Assert.Equal(Path.Combine(Application.dataPath, "Output/temp/arm.mtnx"), GUIMain.AutoSavePath);
 

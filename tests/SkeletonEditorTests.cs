@@ -21,7 +21,7 @@ public class SkeletonEditorTests
     static SkeletonEditorGUI OpenSkeletonEditor()
     {
         GUIMain main = TestScreen.Start();
-        main.OnClickOpenSkeletonEditor();
+        TestScreen.Click(main.homeWindow, "openSkeletonEditorButton");
         Click(main.confirmWindow.okButton);
         TestScreen.Until(() => Object.FindObjectOfType<SkeletonEditorGUI>() != null);
         SkeletonEditorGUI editor = Object.FindObjectOfType<SkeletonEditorGUI>();

@@ -81,16 +81,16 @@ public static class TestScreen
 
     public static void Click(UIButtonBase button)
     {
+        Assert.True(button.gameObject.activeInHierarchy, button.name + " is not shown");
         UICamera.Click(button.gameObject, Vector2.zero);
         Frames(1);
     }
 
-    /// <summary>A click on the button of that name in the window, as a user can click it: shown.</summary>
+    /// <summary>A click on the button of that name in the window.</summary>
     public static void Click(Component window, string name)
     {
         UIButtonBase button = Array.Find(window.GetComponentsInChildren<UIButtonBase>(true), b => b.name == name);
         Assert.True(button != null, "no button " + name);
-        Assert.True(button.gameObject.activeInHierarchy, name + " is not shown");
         Click(button);
     }
 
@@ -123,7 +123,7 @@ public static class TestScreen
     public static void Prompt(GUIMain main, string text)
     {
         main.promptWindow.textEditor.SetText(text, 18);
-        main.promptWindow.okButton.onClick();
+        Click(main.promptWindow.okButton);
         Frames(2);
     }
 
