@@ -516,6 +516,7 @@ public class GUIMain : GUIMainBase
             Action action = delegate()
             {
                 newWindow.SknFileName = _fileFullPath;
+                _fileFullPath = _prevFileFullPath;
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
@@ -546,6 +547,7 @@ public class GUIMain : GUIMainBase
     {
         _fileName = string.Empty;
         _fileFullPath = string.Empty;
+        _prevFileFullPath = string.Empty;
         homeWindow.SetFileName(string.Empty);
     }
     public void OnClickApplyDesign()
@@ -3276,7 +3278,9 @@ public class GUIMain : GUIMainBase
     }
     void _LoadOffsetProcess()
     {
-        Motion2.Offset loadData = MotionXml.LoadOffset(_fileFullPath);
+        string offsetPath = _fileFullPath;
+        _fileFullPath = _prevFileFullPath;
+        Motion2.Offset loadData = MotionXml.LoadOffset(offsetPath);
         if (loadData != null)
         {
             Debug.Log(loadData.skeletonData.Count);
@@ -3293,7 +3297,7 @@ public class GUIMain : GUIMainBase
             confirmWindow.onOK = delegate()
             {
                 byte[] bytes = new byte[512];
-                using (var f = System.IO.File.OpenRead(_fileFullPath))
+                using (var f = System.IO.File.OpenRead(offsetPath))
                 {
                     f.Read(bytes, 0, 512);
                 }
@@ -3307,7 +3311,7 @@ public class GUIMain : GUIMainBase
                 }
                 Debug.Log(a);
 
-                float[] offsetData = MotionCompiler.Instance.ConvertPose(poseData);
+                float[] offsetData = MotionCompiler.Instance.ConvertPose(Array.ConvertAll(modelController.MainModel.ChangedIDs, id => poseData[id]));
                 for (int i = 0; i < offsetData.Length; i++)
                     offsetData[i] += 150;
 
@@ -3389,8 +3393,9 @@ public class GUIMain : GUIMainBase
         saveData.skeletonData = CollectJointData();
         saveData.offsetData = offsetWindow.OffsetDelta;
 
-        _fileFullPath = Path.ChangeExtension(_fileFullPath, _offsetFileExtension[0]);
-        if (MotionXml.SaveOffset(saveData, _fileFullPath))
+        string offsetPath = Path.ChangeExtension(_fileFullPath, _offsetFileExtension[0]);
+        _fileFullPath = _prevFileFullPath;
+        if (MotionXml.SaveOffset(saveData, offsetPath))
         {
             Log(LogType.Notice, "Succeed to save file.");
         }

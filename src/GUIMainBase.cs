@@ -821,10 +821,11 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 		if( result == WinForms.DialogResult.OK )
 		{
 			// The fields the in-app file window's branches set, and the chosen extension that the
-			// save-in-place checks read; an offset file leaves the project's name and extension alone.
+			// save-in-place checks read; an offset file, and the skeleton of a new motion project,
+			// leave the project's name and extension alone.
 			_fileFullPath = Path.GetFullPath( dialog.FileName );
 			_fileDirectory = Path.GetDirectoryName( _fileFullPath );
-			if( key.EndsWith( "Offset" ) == false )
+			if( key.EndsWith( "Offset" ) == false && !( key == "OpenSkeleton" && this is GUIMain ) )
 			{
 				_fileName = Path.GetFileNameWithoutExtension( _fileFullPath );
 				_selectedExtension = Path.GetExtension( _fileFullPath ).TrimStart( '.' );
@@ -865,7 +866,7 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 			}
 			_fileFullPath = Path.GetFullPath( save ? fw.CurrentSavePath : fw.CurrentOpenPath );
 			_fileDirectory = Path.GetDirectoryName( _fileFullPath );
-			if( key.EndsWith( "Offset" ) == false )
+			if( key.EndsWith( "Offset" ) == false && !( key == "OpenSkeleton" && this is GUIMain ) )
 			{
 				_fileName = Path.GetFileNameWithoutExtension( _fileFullPath );
 				_selectedExtension = Path.GetExtension( _fileFullPath ).TrimStart( '.' );

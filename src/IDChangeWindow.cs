@@ -26,7 +26,7 @@ public class IDChangeWindow : SkeletonWindowBase
         // Preview 설정
         int lastPickedID = currentID;
         idView.text = currentID.ToString();
-        mirrorView.text = currentID.ToString();
+        mirrorView.text = currentMirrorID.ToString();
         idWindow.onOpen = () =>
         {
             idInput.defaultText = currentID.ToString();

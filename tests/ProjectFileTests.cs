@@ -253,9 +253,9 @@ public class ProjectFileTests
         TestProjects.Write(DataFile("arm.mtnx"));
         WriteOffsets(DataFile("arm.ofsx"), "1", "2", "5.00 -3.50");
         WriteOffsets(DataFile("three.ofsx"), "1", "2", "3", "1.00 2.00 3.00");
-        // A legacy offset image: 26 offsets of 17 steps (4.98 degrees) from byte 192.
+        // A legacy offset image: from byte 192 a word per servo ID, ID n at 17n steps (4.98n degrees).
         byte[] legacy = new byte[512];
-        for (int j = 0; j < 26; j++) legacy[192 + 2 * j] = 17;
+        for (int j = 0; j < 26; j++) legacy[192 + 2 * j] = (byte)(17 * j);
         File.WriteAllBytes(DataFile("old.ofs"), legacy);
         Open(main, "arm.mtnx");
         main.OnClickOffsetTab();
@@ -287,7 +287,13 @@ public class ProjectFileTests
         ChooseFile(main, "old.ofs");
         Assert.True(main.confirmWindow.IsOpened);
         Click(main.confirmWindow.okButton);
-        Assert.Equal(new[] { 4.98, 4.98 }, main.offsetWindow.OffsetDelta.Select(angle => System.Math.Round(angle, 2)));
+        Assert.Equal(new[] { 4.98, 9.96 }, main.offsetWindow.OffsetDelta.Select(angle => System.Math.Round(angle, 2)));
+
+        // The project keeps its own file: Save writes it in place.
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        Assert.Equal("Succeed to save file.", LastLog(main));
+        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
+        Assert.False(File.Exists(DataFile("old.mtnx")));
         TestScreen.NoExceptions();
     }
 
@@ -349,6 +355,15 @@ public class ProjectFileTests
         Assert.Equal(new[] { 2, 1 }, main.modelController.MainModel.Joints.Select(j => j.mirrorID));
         Assert.Equal(new[] { "motion unit (1)" }, Names(main.pageWindow.pageList3));
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
+
+        // Saved as a project, Save writes it in place.
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        main.fileWindow.textEditor.SetText("arm");
+        Click(main.fileWindow.okButton);
+        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        Assert.False(main.fileWindow.IsOpened);
+        Assert.Equal("Succeed to save file.", LastLog(main));
         TestScreen.NoExceptions();
     }
 

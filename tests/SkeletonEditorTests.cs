@@ -188,6 +188,7 @@ public class SkeletonEditorTests
         Assert.Equal("Mirror ID has been changed.", LastLog(editor));
 
         editor.OnClickEditID();
+        Assert.Equal("1", change.mirrorView.text);
         Click(change.tab.tabList[1]);
         change.mirrorInput.text = "2";
         Click(change.okButton);
