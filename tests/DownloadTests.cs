@@ -38,18 +38,17 @@ public class DownloadTests
             Assert.Equal(3 * 512, robot.Downloads[0].Length);
             Assert.True(robot.Downloads[0].Stored);
             // The bucket calls flow "greet": "stand", then "wave" at speed 1.5 twice, leaving
-            // through "stand"; steps are 8 ms ticks (a frame each), the compiled text's seconds
-            // floored to whole ticks (MotionStep.Time: 0.48 s, parsed as a float, is 59 ticks).
+            // through "stand"; steps are 8 ms ticks (a frame each).
             PageImage stand = robot.ReadPage(1), exit = robot.ReadPage(2), wave = robot.ReadPage(3);
             Assert.Equal(new object[] { "stand", 1, 32, 3, 0 }, new object[] { stand.Name, stand.Repeat, stand.SpeedByte, stand.Next, stand.Exit });
             Assert.Equal(2, stand.Steps.Count);
             AssertStep(stand.Steps[0], 512, 512, 0);
-            AssertStep(stand.Steps[1], 546, 478, 59);
+            AssertStep(stand.Steps[1], 546, 478, 60);
             Assert.Equal(new object[] { "", true, 0 }, new object[] { exit.Name, exit.ChecksumOk, exit.StepCount });
             Assert.Equal(new object[] { "wave", 2, 21, 0, 1 }, new object[] { wave.Name, wave.Repeat, wave.SpeedByte, wave.Next, wave.Exit });
             Assert.Equal(3, wave.Steps.Count);
-            AssertStep(wave.Steps[1], 666, 358, 39);
-            AssertStep(wave.Steps[2], 410, 614, 39);
+            AssertStep(wave.Steps[1], 666, 358, 40);
+            AssertStep(wave.Steps[2], 410, 614, 40);
 
             main.OnClickHomeTab();
             main.OnClickOffsetTab();

@@ -79,7 +79,7 @@ public class ProjectFileTests
     }
 
     // A legacy motion (.mtn): one page "wave" of two steps on joints 1 and 2 (of 26; the others
-    // off), 0.4 s each, the second followed by a 0.2 s pause.
+    // off), 0.4 s each, the second followed by a 0.24 s pause.
     static readonly int[][] LegacySteps = { Legacy(512, 512), Legacy(614, 410) };
 
     static int[] Legacy(int joint1, int joint2)
@@ -98,7 +98,7 @@ public class ProjectFileTests
             + "page_begin\nname=wave\ncompliance=" + string.Join(" ", Enumerable.Repeat("5", 26)) + "\n"
             + "play_param=0 0 1 1.0 32\n"
             + "step=" + string.Join(" ", LegacySteps[0]) + " 0.000 0.400\n"
-            + "step=" + string.Join(" ", LegacySteps[1]) + " 0.200 0.400\n"
+            + "step=" + string.Join(" ", LegacySteps[1]) + " 0.240 0.400\n"
             + "page_end\n";
         byte[] bytes = Encoding.UTF8.GetBytes(text);
         ushort sum = 0;
@@ -126,7 +126,7 @@ public class ProjectFileTests
                 page[0x40 + 64 * i + 2 * j] = (byte)value;
                 page[0x40 + 64 * i + 2 * j + 1] = (byte)(value >> 8);
             }
-            page[0x40 + 64 * i + 62] = (byte)(i == 1 ? 25 : 0);
+            page[0x40 + 64 * i + 62] = (byte)(i == 1 ? 30 : 0);
             page[0x40 + 64 * i + 63] = 50;
         }
         byte sum = 0;
@@ -159,7 +159,7 @@ public class ProjectFileTests
         Assert.Equal(new[] { "motion group (1)" }, Names(main.bucketWindow.bucketList));
         Assert.Equal("Starter Arm", main.DesignName);
         Motion2.Page page = main.pageWindow.pageList3.items[0].GetData<Motion2.Page>(1);
-        Assert.Equal(new[] { 50, 100, 125 }, page.stepList.Select(s => s.frame));
+        Assert.Equal(new[] { 50, 100, 130 }, page.stepList.Select(s => s.frame));
         Assert.Equal(new[] { 29.88f, -29.88f }, page.stepList[1].pose.angleList);
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
     }

@@ -823,9 +823,8 @@ namespace NORSALIO.MotionEditor.Common
             }
             set
             {
-                // Rounds down to a whole tick, so 0.02 becomes 2 ticks, or 0.016 s. The cast
-                // truncates toward zero.
-                int t = (int)( value / MotionData.TimeUnit );
+                // Rounds to the nearest whole tick.
+                int t = (int)Math.Round( value / MotionData.TimeUnit );
                 _Pause = t * MotionData.TimeUnit;
             }
         }
@@ -839,7 +838,7 @@ namespace NORSALIO.MotionEditor.Common
             }
             set
             {
-                int t = (int)( value / MotionData.TimeUnit );
+                int t = (int)Math.Round( value / MotionData.TimeUnit );
                 _Time = t * MotionData.TimeUnit;
             }
         }
