@@ -504,7 +504,7 @@ public class UIFlowWindow : MotionWindowBase
 		{
 			for (int i = 0; i < currentPages.Length; i++)
 			{
-				if (currentPages[i] != filteredExitPages[i] || currentNames[i] != newNames[i])
+				if (currentPages[i] != filteredExitPages[i] || currentNames[i] != filteredExitPages[i].name)
 				{
 					needReload = true;
 					break;

@@ -164,6 +164,28 @@ public class FlowScreenTests
         main.confirmWindow.okButton.onClick();
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
         Assert.Null(flows.flowDiagram.items[0].GetData().attributes[3]);
+
+        // "stand" made of nine steps compiles to two pages and can't be an exit; the exit list
+        // shows the pages renamed since.
+        string path = TestProjects.Write(Path.Combine(Path.GetTempPath(), "flows-" + Guid.NewGuid().ToString("N") + ".mtnx"));
+        string steps = string.Concat(Enumerable.Range(1, 8).Select(n => "<step frame=\"" + 10 * n + "\" pose=\"" + n + " 0\" />"));
+        File.WriteAllText(path, File.ReadAllText(path).Replace("<step frame=\"60\" pose=\"10 -10\" />", steps)
+            .Replace("\"stand\"><param compileSize=\"1\"", "\"stand\"><param compileSize=\"2\""));
+        main = TestScreen.Start(path);
+        TestScreen.Until(() => main.homeWindow.UiIsReady);
+        flows = main.flowWindow;
+        main.OnClickFlowTab();
+        Assert.Equal(new[] { "wave" }, Names(flows.pageList2));
+        main.OnClickPageTab();
+        main.OnClickPageListWindow();
+        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        main.OnClickRenamePage3();
+        Prompt(main, "hello");
+        main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
+        main.OnClickRenamePage3();
+        Prompt(main, "wave");
+        main.OnClickFlowTab();
+        Assert.Equal(new[] { "hello" }, Names(flows.pageList2));
         TestScreen.NoExceptions();
     }
 
