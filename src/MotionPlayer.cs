@@ -515,6 +515,7 @@ public class MotionPlayer : MonoBehaviour {
 					
 					if (_exit) {
 						_exit = false;
+						timeline.SetCursor(lastFrame);
 						_StopPage3D();
 						if (_onExitPage != null) {
 							_onExitPage();

@@ -339,6 +339,14 @@ public class FlowScreenTests
         PlayUntil(main, () => !player.IsPressedPlayFlowButton);
         Assert.Equal(0, diagram.PickedItem.ItemIndex);
         Assert.Equal(60, player.timeline.CursorFrame);
+
+        // Exit in "stand", which has no exit page: it plays to its last key and the flow ends.
+        main.OnClickPlay();
+        TestScreen.Frames(5);
+        main.OnClickExit();
+        Assert.Equal("546 478", PlayUntil(main, () => !player.IsPressedPlayFlowButton).FindLast(p => true));
+        Assert.Equal(0, diagram.PickedItem.ItemIndex);
+        Assert.Equal(60, player.timeline.CursorFrame);
         TestScreen.NoExceptions();
     }
 }
