@@ -179,7 +179,8 @@ public class Motion2
         /// <summary>
         /// Reassigns the call index of the itemID-th exit slot, where itemID counts exit indices
         /// across all call flows in list order. If newIdx is already held by another slot, that
-        /// slot receives the old index, so the two swap. order is the flattened exit position of
+        /// slot receives the old index, so the two swap; a call slot displaced by an exit index of
+        /// 0 (no exit) takes a free index instead. order is the flattened exit position of
         /// the slot that held newIdx, and it stays 0 when newIdx was free because newX is then -1.
         /// </summary>
         public void ChangeExitIndex(int itemID, int newIdx, out int order, out bool isExit)
@@ -212,7 +213,7 @@ public class Motion2
             {
                 if (newZ == 0)
                 {
-                    _callFlowList[newX].indices[newY] = idx;
+                    _callFlowList[newX].indices[newY] = idx > 0 ? idx : _NewIndex();
                 }
                 else
                 {

@@ -151,6 +151,15 @@ public class BucketScreenTests
         buckets.indexEditWindow.numericInput.Submit();
         Assert.Equal("greet:7/1 spin:2/0", Calls(buckets));
 
+        // An exit index of 0 (none) that takes a call's index leaves that call a free index.
+        greet.exitIndexButton.onClick();
+        buckets.indexEditWindow.numericInput.text = "0";
+        buckets.indexEditWindow.numericInput.Submit();
+        greet.exitIndexButton.onClick();
+        buckets.indexEditWindow.numericInput.text = "2";
+        buckets.indexEditWindow.numericInput.Submit();
+        Assert.Equal("greet:7/2 spin:1/0", Calls(buckets));
+
         greet.indexButton.onClick();
         buckets.indexEditWindow.numericInput.text = "0";
         buckets.indexEditWindow.numericInput.Submit();
@@ -158,8 +167,8 @@ public class BucketScreenTests
         buckets.candidateFlowWindow.okButton.onClick();
         Motion2.Bucket saved = Saved(main, "show");
         Assert.Equal(new[] { 7 }, saved.CallFlows[0].indices);
-        Assert.Equal(new[] { 1 }, saved.CallFlows[0].exitIndices);
-        Assert.Equal(new[] { 2 }, saved.CallFlows[1].indices);
+        Assert.Equal(new[] { 2 }, saved.CallFlows[0].exitIndices);
+        Assert.Equal(new[] { 1 }, saved.CallFlows[1].indices);
         TestScreen.NoExceptions();
     }
 
