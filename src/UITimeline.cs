@@ -329,8 +329,10 @@ public class UITimeline : UIItemsRootControl
 
 		var dataList = data as List<DataListItem>;
 		Load(dataList);
-		// Load clears every item, so the cursor is set again to pick the key under it once more.
+		// Load clears every item, so the cursor is set again to pick the key under it once more,
+		// and forced so that listeners show the restored pose at the same frame.
 		SetCursor(CursorFrame);
+		_UpdateCursorFrame(CursorFrame, true);
 		
 		GUIMain.Main.AutoSave() ;
 	}
@@ -342,6 +344,7 @@ public class UITimeline : UIItemsRootControl
 		var dataList = data as List<DataListItem>;
 		Load(dataList);
 		SetCursor(CursorFrame);
+		_UpdateCursorFrame(CursorFrame, true);
 		
 		GUIMain.Main.AutoSave() ;
 	}

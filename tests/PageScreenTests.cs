@@ -196,8 +196,11 @@ public class PageScreenTests
         Assert.Equal(new[] { 45f, -45f }, PickedPage(main).stepList[2].pose.angleList.ToArray());
         Keys(KeyCode.LeftControl, KeyCode.Z);
         Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
+        Assert.Equal(new[] { 7.5f, -7.5f }, main.poseWindow.VirtualPose);
+        Assert.InRange(ModelAngle(main, 0), 7.2f, 7.8f);
         Keys(KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.Z);
         Assert.Equal(new[] { 0, 40, 60, 80 }, KeyFrames(timeline));
+        Assert.Equal(new[] { 45f, -45f }, main.poseWindow.VirtualPose);
 
         Click(timeline.items[0]);
         Keys(KeyCode.LeftControl, KeyCode.X);
