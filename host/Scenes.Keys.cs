@@ -1,7 +1,8 @@
 // The start (host): what the keyboard and the remaining components need that only the scenes held:
-// the key map (Shortcut units under the screen) with a hotkey label for each key, the edit menu,
-// the screen-level components (ScreenResolution, the toast window, WindowMode, UITutorial, WMPlayer,
-// ResourceManager), and the sample scene of GUIExample, UIList3Example, NGUIEventTest and Test1.
+// the key map (Shortcut units under the screen) with a hotkey label for each key, the dialogs that
+// keep the arrow keys, the edit menu, the screen-level components (ScreenResolution, the toast
+// window, WindowMode, UITutorial, WMPlayer, ResourceManager), and the sample scene of GUIExample,
+// UIList3Example, NGUIEventTest and Test1.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -29,6 +30,19 @@ public static partial class Scenes
             UIShortcutLabel label = scene.AddChild<UIShortcutLabel>(shortcut, unit.functionName + "Hotkey");
             label.gameObject.AddComponent<UILabel>().text = (unit.combineOption == KeyCombine.Ctrl_Shift ? "Ctrl + Shift" : unit.combineOption.ToString())
                 + " + " + unit.key.ToString().Replace("Alpha", "");
+        }
+
+        // The dialogs the scene marked: while one is open the arrow keys leave the list behind it.
+        main.confirmWindow.cancelListFocuser = main.messageWindow.cancelListFocuser = main.promptWindow.cancelListFocuser = true;
+        if (main is GUIMain) {
+            GUIMain motion = (GUIMain)main;
+            motion.newWindow.addJointWindow.cancelListFocuser = true;
+            motion.designWindow.addJointWindow.cancelListFocuser = true;
+            motion.designWindow.editJointWindow.cancelListFocuser = true;
+            motion.pageWindow.valueEditWindow.cancelListFocuser = true;
+            motion.bucketWindow.indexEditWindow.cancelListFocuser = true;
+        } else {
+            ((SkeletonEditorGUI)main).idSettingsWindow.idChangeWindow.cancelListFocuser = true;
         }
 
         // Enter and Escape act on dialogs: a tab's page has no OK or Cancel button.

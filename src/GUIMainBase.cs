@@ -366,7 +366,7 @@ public abstract class GUIMainBase : SingletonBase< GUIMainBase >
 	public static void ProcessArrowKey()
 	{
 		UIItemsRootBase rootFocused = UIItemsRootBase.GetActiveFocused();
-		if (rootFocused != null && rootFocused.useArrowKey)
+		if (rootFocused != null && rootFocused.useArrowKey && !UIItemsRootControl.focuserStop)
 			rootFocused.CheckPressArrowKey();
 	}
 

@@ -79,11 +79,18 @@ public class HomeTabTests
         GUIMain main = TestScreen.Start();
         main.newWindow.newMotionModeTab.Tab((int)GUIMain.NewTab.CustomModel);
         main.newWindow.PickController("OpenCM9.04");
+        Click(main.newWindow.controllerList.items[1]);
         Assert.Equal(new[] { "XL-320" }, main.newWindow.addJointWindow.motorType.items);
         for (int i = 0; i < 3; i++) {
             main.OnClickAddMotor();
             Ok(main.newWindow.addJointWindow);
         }
+        Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
+        // The arrow keys in the add-motor dialog leave the controller list behind it alone.
+        main.OnClickAddMotor();
+        Keys(KeyCode.UpArrow);
+        Click(main.newWindow.addJointWindow.cancelButton);
+        Assert.Equal("OpenCM9.04", main.newWindow.controllerList.PickedItem.GetData<string>(0));
         Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
         main.newWindow.motorList.Pick(1);
         main.OnClickRemoveMotor();
