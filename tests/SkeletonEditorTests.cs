@@ -146,6 +146,16 @@ public class SkeletonEditorTests
         editor.OnClickSaveAs();
         SaveAs(editor, "arm2");
         Assert.Equal(saved, Lines(Path.Combine(Application.dataPath, "arm2.skn")));
+
+        // A design's controller part names the skeleton's controller.
+        string controller = "<object type=\"part\" category=\"Controller\" key=\"OpenCM9.04\" guid=\"5\" position=\"0,0,0\" rotation=\"0,0,0,1\" />\n";
+        File.WriteAllText(Path.Combine(Application.dataPath, "mini.dgn"), Design(1, 2).Replace("<Objects>\n", "<Objects>\n" + controller));
+        editor.OnClickOpenDGN();
+        ChooseFile(editor, "mini.dgn");
+        WaitForModel(editor);
+        editor.OnClickSaveAs();
+        SaveAs(editor, "mini");
+        Assert.Contains("controller=\"OpenCM9.04\"", File.ReadAllText(Path.Combine(Application.dataPath, "mini.skn")));
         TestScreen.NoExceptions();
     }
 
