@@ -79,7 +79,7 @@ public class ProjectFileTests
     }
 
     // A legacy motion (.mtn): one page "wave" of two steps on joints 1 and 2 (of 26; the others
-    // off), 0.4 s each, the second followed by a 0.2 s pause.
+    // off), 0.4 s each, the second followed by a 0.24 s pause.
     static readonly int[][] LegacySteps = { Legacy(512, 512), Legacy(614, 410) };
 
     static int[] Legacy(int joint1, int joint2)
@@ -98,7 +98,7 @@ public class ProjectFileTests
             + "page_begin\nname=wave\ncompliance=" + string.Join(" ", Enumerable.Repeat("5", 26)) + "\n"
             + "play_param=0 0 1 1.0 32\n"
             + "step=" + string.Join(" ", LegacySteps[0]) + " 0.000 0.400\n"
-            + "step=" + string.Join(" ", LegacySteps[1]) + " 0.200 0.400\n"
+            + "step=" + string.Join(" ", LegacySteps[1]) + " 0.240 0.400\n"
             + "page_end\n";
         byte[] bytes = Encoding.UTF8.GetBytes(text);
         ushort sum = 0;
@@ -126,7 +126,7 @@ public class ProjectFileTests
                 page[0x40 + 64 * i + 2 * j] = (byte)value;
                 page[0x40 + 64 * i + 2 * j + 1] = (byte)(value >> 8);
             }
-            page[0x40 + 64 * i + 62] = (byte)(i == 1 ? 25 : 0);
+            page[0x40 + 64 * i + 62] = (byte)(i == 1 ? 30 : 0);
             page[0x40 + 64 * i + 63] = 50;
         }
         byte sum = 0;
@@ -159,7 +159,7 @@ public class ProjectFileTests
         Assert.Equal(new[] { "motion group (1)" }, Names(main.bucketWindow.bucketList));
         Assert.Equal("Starter Arm", main.DesignName);
         Motion2.Page page = main.pageWindow.pageList3.items[0].GetData<Motion2.Page>(1);
-        Assert.Equal(new[] { 50, 100, 125 }, page.stepList.Select(s => s.frame));
+        Assert.Equal(new[] { 50, 100, 130 }, page.stepList.Select(s => s.frame));
         Assert.Equal(new[] { 29.88f, -29.88f }, page.stepList[1].pose.angleList);
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
     }
@@ -253,9 +253,9 @@ public class ProjectFileTests
         TestProjects.Write(DataFile("arm.mtnx"));
         WriteOffsets(DataFile("arm.ofsx"), "1", "2", "5.00 -3.50");
         WriteOffsets(DataFile("three.ofsx"), "1", "2", "3", "1.00 2.00 3.00");
-        // A legacy offset image: 26 offsets of 17 steps (4.98 degrees) from byte 192.
+        // A legacy offset image: from byte 192 a word per servo ID, ID n at 17n steps (4.98n degrees).
         byte[] legacy = new byte[512];
-        for (int j = 0; j < 26; j++) legacy[192 + 2 * j] = 17;
+        for (int j = 0; j < 26; j++) legacy[192 + 2 * j] = (byte)(17 * j);
         File.WriteAllBytes(DataFile("old.ofs"), legacy);
         Open(main, "arm.mtnx");
         TestScreen.Click(main.mainTabGroup, "homeTabButton");
@@ -288,7 +288,13 @@ public class ProjectFileTests
         ChooseFile(main, "old.ofs");
         Assert.True(main.confirmWindow.IsOpened);
         Click(main.confirmWindow.okButton);
-        Assert.Equal(new[] { 4.98, 4.98 }, main.offsetWindow.OffsetDelta.Select(angle => System.Math.Round(angle, 2)));
+        Assert.Equal(new[] { 4.98, 9.96 }, main.offsetWindow.OffsetDelta.Select(angle => System.Math.Round(angle, 2)));
+
+        // The project keeps its own file: Save writes it in place.
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        Assert.Equal("Succeed to save file.", LastLog(main));
+        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
+        Assert.False(File.Exists(DataFile("old.mtnx")));
         TestScreen.NoExceptions();
     }
 
@@ -351,6 +357,15 @@ public class ProjectFileTests
         Assert.Equal(new[] { 2, 1 }, main.modelController.MainModel.Joints.Select(j => j.mirrorID));
         Assert.Equal(new[] { "motion unit (1)" }, Names(main.pageWindow.pageList3));
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
+
+        // Saved as a project, Save writes it in place.
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        main.fileWindow.textEditor.SetText("arm");
+        Click(main.fileWindow.okButton);
+        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        Assert.False(main.fileWindow.IsOpened);
+        Assert.Equal("Succeed to save file.", LastLog(main));
         TestScreen.NoExceptions();
     }
 

@@ -152,6 +152,16 @@ public class SkeletonEditorTests
         TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "arm2");
         Assert.Equal(saved, Lines(Path.Combine(Application.dataPath, "arm2.skn")));
+
+        // A design's controller part names the skeleton's controller.
+        string controller = "<object type=\"part\" category=\"Controller\" key=\"OpenCM9.04\" guid=\"5\" position=\"0,0,0\" rotation=\"0,0,0,1\" />\n";
+        File.WriteAllText(Path.Combine(Application.dataPath, "mini.dgn"), Design(1, 2).Replace("<Objects>\n", "<Objects>\n" + controller));
+        TestScreen.Click(editor, "openDGNButton");
+        ChooseFile(editor, "mini.dgn");
+        WaitForModel(editor);
+        TestScreen.Click(editor, "saveAsButton");
+        SaveAs(editor, "mini");
+        Assert.Contains("controller=\"OpenCM9.04\"", File.ReadAllText(Path.Combine(Application.dataPath, "mini.skn")));
         TestScreen.NoExceptions();
     }
 
@@ -194,6 +204,7 @@ public class SkeletonEditorTests
         Assert.Equal("Mirror ID has been changed.", LastLog(editor));
 
         TestScreen.Click(ids, "editIDButton");
+        Assert.Equal("1", change.mirrorView.text);
         Click(change.tab.tabList[1]);
         change.mirrorInput.text = "2";
         Click(change.okButton);
