@@ -1,8 +1,9 @@
 // Stand-in for the engine's UnityEngine.Resources: assets load from the files of a Resources
 // folder (Resources.rootPath, stand-in API). Text files (.txt .xml .bytes ...) become TextAssets
 // and images (.png .jpg) Texture2Ds. Meshes, textures, materials and prefabs the folder lacks are
-// blank placeholders of the asked type (the art is missing, not faked). Names are matched without
-// regard to case, and a path loads the same object each time.
+// blank placeholders of the asked type (the art is missing, not faked; a placeholder mesh has the
+// bounds of a small box, half a unit wide, so that a ray can hit what shows it). Names are matched
+// without regard to case, and a path loads the same object each time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -154,7 +155,7 @@ namespace UnityEngine
                 return go;
             }
             if (type == typeof(Mesh))
-                obj = new Mesh();
+                obj = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 0.5f) };
             else if (type == typeof(Material))
                 obj = new Material(Shader.Find(""));
             else

@@ -1,7 +1,8 @@
 // Stand-in for the NGUI 2 toolkit's UICamera: the static input state the scripts read (selected
 // and hovered object, current touch and camera, last touch position, input focus) and the event
 // messages it sends to objects (OnHover, OnPress, OnSelect, OnClick, OnDoubleClick, OnDrag,
-// OnScroll, OnKey). Nothing is ray-cast: the host or a test says which object the pointer is over
+// OnScroll, OnKey, and OnTooltip once the pointer has rested on an object for tooltipDelay seconds
+// of game time). Nothing is ray-cast: the host or a test says which object the pointer is over
 // through the stand-in methods Notify, Hover, Press, Click, Drag, Scroll and Key.
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,6 +31,13 @@ public class UICamera : MonoBehaviour
 	static float mLastClickTime = -1f;
 	static Vector2 mLastMouse = Vector2.zero;
 	static List<UICamera> mList = new List<UICamera>();
+	static GameObject mTooltip;
+	static float mHoverTime = -1f;
+
+	/// <summary>
+	/// Seconds the pointer rests on an object before the object is sent OnTooltip(true).
+	/// </summary>
+	public float tooltipDelay = 1f;
 
 	/// <summary>
 	/// The object that has the keyboard focus. Setting it sends OnSelect(false) to the old one and
@@ -86,6 +94,23 @@ public class UICamera : MonoBehaviour
 			mLastMouse = mouse;
 			SetPosition(mouse);
 		}
+
+		if (hoveredObject != null && mHoverTime >= 0f && Time.time - mHoverTime >= tooltipDelay)
+		{
+			mHoverTime = -1f;
+			mTooltip = hoveredObject;
+			Notify(mTooltip, "OnTooltip", true);
+		}
+	}
+
+	// Hides the tooltip shown, if any (OnTooltip(false)), and stops the wait for one.
+	static void HideTooltip()
+	{
+		mHoverTime = -1f;
+		GameObject go = mTooltip;
+		mTooltip = null;
+		if (go != null)
+			Notify(go, "OnTooltip", false);
 	}
 
 	/// <summary>
@@ -106,7 +131,7 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>
 	/// Moves the pointer to pos over go (null: over nothing), sending OnHover(false) to the object
-	/// left and OnHover(true) to go. Stand-in API.
+	/// left and OnHover(true) to go; a tooltip shown hides and go's tooltip waits. Stand-in API.
 	/// </summary>
 	public static void Hover(GameObject go, Vector2 pos)
 	{
@@ -114,6 +139,8 @@ public class UICamera : MonoBehaviour
 		if (hoveredObject == go)
 			return;
 
+		HideTooltip();
+		mHoverTime = Time.time;
 		GameObject old = hoveredObject;
 		hoveredObject = go;
 		if (old != null)
@@ -123,15 +150,16 @@ public class UICamera : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Presses or releases the pointer over the hovered object. A press sends OnPress(true) and
-	/// selects the object; a release sends OnPress(false) to the pressed object, then OnClick if
-	/// the pointer is still over it, and OnDoubleClick too when it is the second click on it within
-	/// a quarter second. Stand-in API.
+	/// Presses or releases the pointer over the hovered object. A press hides the tooltip, sends
+	/// OnPress(true) and selects the object; a release sends OnPress(false) to the pressed object,
+	/// then OnClick if the pointer is still over it, and OnDoubleClick too when it is the second
+	/// click on it within a quarter second. Stand-in API.
 	/// </summary>
 	public static void Press(bool pressed)
 	{
 		if (pressed)
 		{
+			HideTooltip();
 			mPressed = hoveredObject;
 			Notify(mPressed, "OnPress", true);
 			selectedObject = mPressed;
