@@ -32,6 +32,16 @@ public static partial class Scenes
         diagram.useCopyPaste = true;
         diagram.useCut = true;
         diagram.copiedFormat = "FlowUnit";
+
+        // Units are reordered by dragging them, as are the bucket editor's added flows; the return
+        // marker's head is pressed and dragged onto the unit the flow returns to.
+        diagram.useDragdropOrScroll = true;
+        main.bucketWindow.addedFlowList.useDragdropOrScroll = true;
+        GameObject head = (GameObject)typeof(UIDiagramIndicator).GetField("_head", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(diagram.indicator);
+        UICommonButton headButton = head.AddComponent<UICommonButton>();
+        scene.Fill(headButton);
+        headButton.onPressDown = diagram.indicator.OnPressPoint;
+        headButton.onPressUp = diagram.indicator.OnReleasePoint;
     }
 
     static FieldInfo _unitEditorField(string name)

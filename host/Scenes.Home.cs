@@ -48,6 +48,17 @@ public static partial class Scenes
 
         // The backdrop shown behind the offset models.
         main.root3D.offsetBackground.AddComponent<MeshRenderer>().enabled = false;
+
+        // The home screen's pages sit in it, so they close with it. The new window's mode tabs sit
+        // in a window that opens with it, on the built-in robot tab; the example list opens with
+        // its window.
+        foreach (Window page in new Window[] { main.newWindow, main.importWindow, main.designWindow, main.offsetWindow, main.settingsWindow })
+            page.transform.parent = main.homeWindow.transform;
+        UITabButtonGroup modeTabs = main.newWindow.newMotionModeTab;
+        Pane(modeTabs.gameObject);
+        modeTabs.gameObject.SetActive(false);
+        modeTabs.defaultTabIndex = (int)GUIMain.NewTab.BuiltInModel;
+        main.selectionWindow.list.gameObject.SetActive(false);
     }
 
     /// <summary>A window that only groups what it shows: no title, buttons or background.</summary>

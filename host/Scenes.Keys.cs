@@ -70,7 +70,7 @@ public static partial class Scenes
     }
 
     /// <summary>What every screen holds: the screen size keeper (on the scene's UI camera), the
-    /// 3D view ports' root and the toast window.</summary>
+    /// 3D view ports' root, the toast window and the tooltip.</summary>
     static void ScreenComponents(SceneBuilder scene, Component main, Camera cameraUI)
     {
         ScreenResolution resolution = scene.Add<ScreenResolution>();
@@ -78,6 +78,7 @@ public static partial class Scenes
         resolution.cameraUI = cameraUI.GetComponent<UICamera>() ?? cameraUI.gameObject.AddComponent<UICamera>();
         scene.Add<ViewPortRoot>();
         scene.AddChild<UIToastWindow>(main, "toastWindow");
+        scene.Add<UITooltip>();
     }
 
     /// <summary>The sample scene: GUIExample's screen with its 100-row list, UIList3Example

@@ -44,6 +44,23 @@ public static partial class Scenes
 
         // The weight shown under each joint's label.
         main.weightGroupWindow.jointWeightViewer.jointWeightPrefab.AddComponent<UILabel>();
+
+        // The timeline's keys are picked with Ctrl or Shift and dragged to other frames; its
+        // background, pressed or dragged, moves the cursor and, double-clicked, inserts a key.
+        timeline.useMultiPicker = true;
+        timeline.useDragdropOrScroll = true;
+        UITimelineBackground timelineBackground = timeline.background.gameObject.AddComponent<UITimelineBackground>();
+        timelineBackground.itemsRootControl = timeline;
+        scene.Fill(timelineBackground);
+        timeline.timelineBackgrounds = new[] { timelineBackground };
+
+        // The weight group list shows in the pose window, and the group editor's joint list in the
+        // editor: both start closed, so that opening their window shows their rows.
+        UIList3 groups = main.weightGroupWindow.groupList;
+        groups.transform.parent = pose.transform;
+        groups.window = pose;
+        groups.gameObject.SetActive(false);
+        main.weightGroupWindow.jointList.gameObject.SetActive(false);
     }
 
     static object PageScreenField(object owner, string field)

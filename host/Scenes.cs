@@ -29,6 +29,7 @@ public static partial class Scenes
             scene.AddChild<Window>(main.newWindow, "customModelWindow"), scene.AddChild<Window>(main.newWindow, "skeletonModelWindow"));
         SetUpDesigns(scene);
         SetUpPages(scene, main);
+        SetUpView3D(scene, main);
         SetUpFlows(scene, main);
         SetUpHome(scene, main);
         SetUpRobotLink(scene, main);
@@ -41,6 +42,7 @@ public static partial class Scenes
     // What each part of the screen needs that only the scene held (one file each).
     static partial void SetUpDesigns(SceneBuilder scene);
     static partial void SetUpPages(SceneBuilder scene, GUIMain main);
+    static partial void SetUpView3D(SceneBuilder scene, GUIMain main);
     static partial void SetUpFlows(SceneBuilder scene, GUIMain main);
     static partial void SetUpHome(SceneBuilder scene, GUIMain main);
     static partial void SetUpRobotLink(SceneBuilder scene, GUIMain main);

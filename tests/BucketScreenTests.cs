@@ -96,9 +96,12 @@ public class BucketScreenTests
         Prompt(main, "party");
         Pick(buckets.candidateFlowList, "spin");
         main.OnClickAddFlow();
+        // A flow dragged above the first moves to the top.
+        float gap = buckets.addedFlowList.items[0].transform.localPosition.y - buckets.addedFlowList.items[1].transform.localPosition.y;
+        Drag(buckets.addedFlowList.items[1].gameObject, new Vector2(0f, 1.5f * gap * ScreenResolution.HeightScale));
         buckets.candidateFlowWindow.okButton.onClick();
         Assert.Equal(new[] { "party" }, Names(buckets.bucketList));
-        Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
+        Assert.Equal("spin:3/0 greet:1/2", Calls(buckets));
 
         main.OnClickDuplicateBucket();
         Assert.Equal("party (1)", main.promptWindow.textEditor.Text);
@@ -110,7 +113,7 @@ public class BucketScreenTests
         main.OnClickDeleteBucket();
         main.confirmWindow.okButton.onClick();
         Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList));
-        Assert.Equal("greet:1/2 spin:3/0", Calls(buckets));
+        Assert.Equal("spin:3/0 greet:1/2", Calls(buckets));
         TestScreen.NoExceptions();
     }
 

@@ -176,12 +176,7 @@ public class FlowScreenTests
         float gap = diagram.items[1].transform.localPosition.x - diagram.items[0].transform.localPosition.x;
 
         // The marker's head is dragged from the last unit back onto the first.
-        UICamera.Hover(null, new Vector2(400f, 300f));
-        diagram.indicator.OnPressPoint();
-        TestScreen.Frames(2);
-        UICamera.Hover(null, new Vector2(400f - gap * ScreenResolution.HeightScale, 300f));
-        TestScreen.Frames(2);
-        diagram.indicator.OnReleasePoint();
+        Drag(Field<GameObject>(diagram.indicator, "_head"), new Vector2(-gap * ScreenResolution.HeightScale, 0f));
         TestScreen.Frames(3);
         Assert.Equal(0, PickedFlow(main).returnIndex);
         Assert.Equal(0, diagram.indicator.GetTargetIndex());
@@ -209,6 +204,11 @@ public class FlowScreenTests
         Assert.Equal("wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
         GUIMainBase.ProcessPaste();
         Assert.Equal("wave*1.5*2>stand*1 stand*1*1 wave*1.5*2>stand*1", Units(main));
+
+        // A unit dragged before the first moves to the front.
+        float gap = diagram.items[1].transform.localPosition.x - diagram.items[0].transform.localPosition.x;
+        Drag(diagram.items[1].gameObject, new Vector2(-1.5f * gap * ScreenResolution.HeightScale, 0f));
+        Assert.Equal("stand*1*1 wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
         TestScreen.NoExceptions();
     }
 

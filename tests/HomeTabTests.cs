@@ -245,6 +245,12 @@ public class HomeTabTests
         Assert.Equal(new[] { 0f, 0f }, offsets.OffsetDelta);
         main.OnClickDesignTab();
         Assert.Equal(new[] { 20f, -10f }, main.poseWindow.VirtualPose);
+
+        // Leaving the home screen from the Offset tab ends offset mode.
+        Click(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.Offset]);
+        Assert.True(offsets.IsOffsetMode);
+        Click(main.mainTabGroup.tabList[(int)GUIMain.MainTab.Page]);
+        Assert.False(offsets.IsOffsetMode);
         TestScreen.NoExceptions();
     }
 

@@ -23,6 +23,24 @@ public class PageScreenTests
         Click(main.promptWindow.okButton);
     }
 
+    /// <summary>The screen point over the timeline at the frame.</summary>
+    static Vector2 TimelinePoint(UITimeline timeline, int frame)
+    {
+        float x = timeline.itemsRoot.localPosition.x + timeline.itemsRoot.localScale.x * frame / timeline.framePerPixel;
+        return new Vector2(Screen.width * 0.5f + x * ScreenResolution.HeightScale, Screen.height * 0.5f);
+    }
+
+    static float PixelsPerFrame(UITimeline timeline)
+    {
+        return timeline.itemsRoot.localScale.x / timeline.framePerPixel * ScreenResolution.HeightScale;
+    }
+
+    /// <summary>A left click on the timeline at the frame.</summary>
+    static void ClickTimeline(UITimeline timeline, int frame)
+    {
+        ClickAt(timeline.timelineBackgrounds[0].gameObject, TimelinePoint(timeline, frame));
+    }
+
     static int[] KeyFrames(UITimeline timeline)
     {
         return timeline.items.ConvertAll(item => item.ItemID).ToArray();
@@ -155,6 +173,22 @@ public class PageScreenTests
         main.pageWindow.valueEditWindow.numericInput.Submit();
         TestScreen.Frames(2);
         Assert.Equal(new[] { 0, 64, 80 }, StepFrames(main));
+
+        // A key dragged ten frames on moves there; one dragged onto another key goes back.
+        Drag(timeline.items[1].gameObject, new Vector2(10 * PixelsPerFrame(timeline), 0f));
+        Assert.Equal(new[] { 0, 74, 80 }, StepFrames(main));
+        Drag(timeline.items[1].gameObject, new Vector2(6 * PixelsPerFrame(timeline), 0f));
+        Assert.Equal("Can not move to that position.", LastLog(main));
+        Assert.Equal(new[] { 0, 74, 80 }, KeyFrames(timeline));
+
+        // The timeline pressed at frame 10 and dragged along puts the cursor where it is let go;
+        // a double click there inserts a key.
+        UICamera.Hover(null, TimelinePoint(timeline, 10));
+        Drag(timeline.timelineBackgrounds[0].gameObject, new Vector2(20 * PixelsPerFrame(timeline), 0f));
+        Assert.Equal(30, timeline.CursorFrame);
+        ClickTimeline(timeline, 30);
+        ClickTimeline(timeline, 30);
+        Assert.Equal(new[] { 0, 30, 74, 80 }, StepFrames(main));
         TestScreen.NoExceptions();
     }
 
@@ -190,7 +224,7 @@ public class PageScreenTests
         Assert.Equal("Step", ClipboardHelper.GetFormat());
         Assert.Equal("Motion2+Step|<step frame=\"40\" pose=\"45 -45\" />\n\n", ClipboardHelper.GetContent());
 
-        timeline.CursorFrame = 60;
+        ClickTimeline(timeline, 60);
         Keys(KeyCode.LeftControl, KeyCode.V);
         Assert.Equal(new[] { 0, 40, 60, 80 }, StepFrames(main));
         Assert.Equal(new[] { 45f, -45f }, PickedPage(main).stepList[2].pose.angleList.ToArray());
@@ -202,6 +236,21 @@ public class PageScreenTests
         Click(timeline.items[0]);
         Keys(KeyCode.LeftControl, KeyCode.X);
         Assert.Equal(new[] { 40, 60, 80 }, StepFrames(main));
+
+        // Ctrl+click picks a second key: the two paste as a block at the cursor. Ctrl+A picks
+        // every key.
+        Click(timeline.items[0]);
+        Input.SetKey(KeyCode.LeftControl, true);
+        TestScreen.Frames(1);
+        Click(timeline.items[1]);
+        Input.SetKey(KeyCode.LeftControl, false);
+        Assert.Equal(2, timeline.PickedItems.Count);
+        Keys(KeyCode.LeftControl, KeyCode.C);
+        ClickTimeline(timeline, 100);
+        Keys(KeyCode.LeftControl, KeyCode.V);
+        Assert.Equal(new[] { 40, 60, 80, 100, 120 }, StepFrames(main));
+        Keys(KeyCode.LeftControl, KeyCode.A);
+        Assert.Equal(5, timeline.PickedItems.Count);
 
         // A joint's angle pastes onto another joint, which keeps its own ID.
         UIList3 joints = main.poseWindow.jointList;
@@ -248,7 +297,9 @@ public class PageScreenTests
         GUIMain main = Open();
         UIList3 joints = main.poseWindow.jointList;
         UIAngleSlider slider = main.poseWindow.angleAssignmentWindow.angleSlider;
-        // The joint's label over the 3D view picks it.
+        // A click on a motor in the 3D view picks its joint, as does the joint's label over it.
+        Click(main.modelController.MainModel.ControlTables[1].gameObject, 0);
+        Assert.Same(joints.items[1], joints.PickedItem);
         Click(main.weightGroupWindow.jointSelector.selectorList[0].gameObject, 0);
         Assert.Same(joints.items[0], joints.PickedItem);
         Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
@@ -287,6 +338,32 @@ public class PageScreenTests
         Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
         main.OnClickFinePositioningMode();
         Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
+
+        // The wheel over the 3D view brings its camera closer (the distance slider follows), a
+        // right-drag turns it, the height slider raises it; the roll and pitch sliders turn the
+        // model.
+        UI3DCameraController view = main.root3D.camera3DController;
+        Transform camera = main.root3D.camera3D.transform;
+        UICamera.Hover(null, Vector2.zero);
+        Input.SetAxis("Mouse ScrollWheel", 0.25f);
+        TestScreen.Frames(1);
+        Assert.Equal(4f, view.radius);
+        Assert.Equal(3f / 14f, view.distanceSlider.sliderValue, 3);
+        Input.mousePosition = new Vector3(600f, 400f, 0f);
+        Input.SetMouseButton(1, true);
+        TestScreen.Frames(1);
+        Input.mousePosition = new Vector3(900f, 400f, 0f);
+        TestScreen.Frames(1);
+        Input.SetMouseButton(1, false);
+        TestScreen.Frames(1);
+        Assert.InRange(Mathf.Abs(camera.position.x), 2f, 4f);
+        float y = camera.position.y;
+        view.heightSlider.sliderValue = 1f;
+        Assert.Equal(y + 10f, camera.position.y, 3);
+        UISlider[] sliders = view.GetComponentsInChildren<UISlider>();
+        System.Array.Find(sliders, s => s.name == "pitchSlider").sliderValue = 0.5f;
+        System.Array.Find(sliders, s => s.name == "rollSlider").sliderValue = 0.75f;
+        Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, Field<GameObject>(main.modelController, "_mainBaseRoot").transform.localRotation), 1);
         TestScreen.NoExceptions();
     }
 
@@ -319,9 +396,11 @@ public class PageScreenTests
         Click(groups.okButton);
         Assert.Equal(new[] { "None", "All", "arms", "legs" }, groups.groupList.GetColumns<string>(0));
         Assert.Equal(new[] { 5f, -5f }, Weights(groups.groupList.items[3]));
+        Assert.Same(groups.groupList.items[3], groups.groupList.PickedItem);
 
-        // Alt+2 picks "arms": both joints move together by their weights.
-        main.OnClickSelectGroup2();
+        // A click on "arms" in the group list picks it: both joints move together by their
+        // weights.
+        Click(groups.groupList.items[2]);
         Assert.Equal(2, joints.PickedItems.Count);
         UIAngleAdditionWindow addition = main.poseWindow.GetComponentInChildren<UIAngleAdditionWindow>();
         addition.slider.sliderValue += 20f / addition.SliderLength;

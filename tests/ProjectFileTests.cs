@@ -306,26 +306,27 @@ public class ProjectFileTests
     public void NewProjectsFromABuiltInDesignEmptyOrFromItsExample()
     {
         GUIMain main = TestScreen.Start();
-        Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.BuiltInModel]);
+        // The new window opens on its built-in robot tab.
+        Assert.Equal((int)GUIMain.NewTab.BuiltInModel, main.newWindow.newMotionModeTab.GetCurrentTabIndex());
         Assert.Equal("Starter Arm", main.newWindow.designModelList.PickedItem.GetData<string>(0));
         Click(main.newWindow.applyButton);
         Assert.Equal(new[] { "Empty File", "Starter Arm Wave" }, Names(main.selectionWindow.list));
-        Select(main, "Empty File");
-        Assert.Equal(new[] { "motion unit (1)" }, Names(main.pageWindow.pageList3));
-        Assert.Equal(new[] { "motion (1)" }, Names(main.flowWindow.flowList));
-        Assert.Equal(new[] { "None", "All" }, Names(main.weightGroupWindow.groupList));
-        Assert.Equal(new[] { 1, 2 }, main.modelController.MainModel.Joints.Select(j => j.id));
-        Assert.Equal("CM-530", main.ControllerName);
-
-        main.OnClickNewTab();
-        Click(main.newWindow.applyButton);
-        Click(main.confirmWindow.okButton);
         Select(main, "Starter Arm Wave");
         Assert.Equal(new[] { "wave" }, Names(main.pageWindow.pageList3));
         Assert.Equal(new[] { "wave" }, Names(main.flowWindow.flowList));
         Assert.Equal(new[] { "motion group (1)" }, Names(main.bucketWindow.bucketList));
         Assert.Equal("Starter Arm", main.DesignName);
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
+
+        main.OnClickNewTab();
+        Click(main.newWindow.applyButton);
+        Click(main.confirmWindow.okButton);
+        Select(main, "Empty File");
+        Assert.Equal(new[] { "motion unit (1)" }, Names(main.pageWindow.pageList3));
+        Assert.Equal(new[] { "motion (1)" }, Names(main.flowWindow.flowList));
+        Assert.Equal(new[] { "None", "All" }, Names(main.weightGroupWindow.groupList));
+        Assert.Equal(new[] { 1, 2 }, main.modelController.MainModel.Joints.Select(j => j.id));
+        Assert.Equal("CM-530", main.ControllerName);
         TestScreen.NoExceptions();
     }
 

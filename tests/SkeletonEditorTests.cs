@@ -29,7 +29,7 @@ public class SkeletonEditorTests
         return editor;
     }
 
-    /// <summary>A left click on the widget.</summary>
+    /// <summary>A left click on the widget, in a frame.</summary>
     static void Click(Component c)
     {
         UICamera.Hover(c.gameObject, Vector2.zero);
@@ -37,6 +37,7 @@ public class SkeletonEditorTests
         UICamera.Press(true);
         Input.SetMouseButton(0, false);
         UICamera.Press(false);
+        TestScreen.Frames(1);
     }
 
     /// <summary>Picks the file in the in-app file window, as a user does, and presses OK.</summary>
@@ -362,11 +363,28 @@ public class SkeletonEditorTests
         Assert.Equal(new[] { 0, 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
         Assert.Equal(2, editor.robot.GetComponent<MotionEmulator2>().transforms.Length);
 
+        Vector3 firstPoint = marks[0].transform.position;
         Click(marks[0]);
         Click(marks[0]);
         Assert.Equal(new[] { 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
         editor.OnClickSave();
         Assert.Contains("<gait>\n    <point guid=\"2\" />\n  </gait>", File.ReadAllText(skn).Replace("\r", ""));
+
+        // The base frame, grabbed in the 3D view and dropped on the map's first point, marks it
+        // again; the pointer resting on its mark shows the frame's name.
+        SkeletonSkin baseFrame = editor.robot.GetComponentsInChildren<SkeletonSkin>().Single(s => s.GetComponent<BaseComponent>().guid == 0);
+        Input.mousePosition = editor.root3D.camera3D.WorldToScreenPoint(baseFrame.transform.position);
+        Input.SetMouseButton(0, true);
+        TestScreen.Frames(1);
+        Input.mousePosition = editor.root3D.cameraUI.WorldToScreenPoint(firstPoint);
+        TestScreen.Frames(1);
+        Input.SetMouseButton(0, false);
+        TestScreen.Frames(1);
+        Assert.Equal(new[] { 0, 2 }, editor.robot.GetGait().Select(s => s.GetComponent<BaseComponent>().guid));
+        UICommonButton mark = pose.gridWindow.GetComponentsInChildren<UICommonButton>().Single(b => b.label.text == "0");
+        UILabel tooltip = Object.FindObjectOfType<UITooltip>().text;
+        UICamera.Hover(mark.gameObject, Vector2.zero);
+        TestScreen.Until(() => tooltip.text == "F3", 2f);
         TestScreen.NoExceptions();
     }
 }

@@ -102,12 +102,7 @@ public static class TestScreen
 
     public static void Click(GameObject target, int button)
     {
-        Input.SetMouseButton(button, true);
-        UICamera.Hover(target, Vector2.zero);
-        UICamera.Press(true);
-        Input.SetMouseButton(button, false);
-        UICamera.Press(false);
-        Frames(1);
+        ClickAt(target, Vector2.zero, button);
     }
 
     /// <summary>Presses the keys together for a frame, then lets them go.</summary>
@@ -158,5 +153,35 @@ public static class TestScreen
     public static void SetField(object target, string name, object value)
     {
         target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    /// <summary>A click on a shown object with the pointer at the screen point.</summary>
+    public static void ClickAt(GameObject target, Vector2 point, int button = 0)
+    {
+        Assert.True(target.activeInHierarchy, target.name + " is not shown");
+        Input.SetMouseButton(button, true);
+        UICamera.Hover(target, point);
+        UICamera.Press(true);
+        Input.SetMouseButton(button, false);
+        UICamera.Press(false);
+        Frames(1);
+    }
+
+    /// <summary>Presses on a shown object, holds it past a list's grab delay, moves the pointer by
+    /// the distance (screen pixels) and lets go there, off the object.</summary>
+    public static void Drag(GameObject target, Vector2 distance, int button = 0)
+    {
+        Assert.True(target.activeInHierarchy, target.name + " is not shown");
+        Input.SetMouseButton(button, true);
+        UICamera.Hover(target, UICamera.lastTouchPosition);
+        UICamera.Press(true);
+        float held = Time.time + 0.3f;
+        Until(() => Time.time >= held);
+        UICamera.Drag(distance);
+        Frames(1);
+        UICamera.Hover(null, UICamera.lastTouchPosition);
+        Input.SetMouseButton(button, false);
+        UICamera.Press(false);
+        Frames(1);
     }
 }

@@ -1,0 +1,26 @@
+// The start (host): what the motion editor's 3D view needs that only the scene held: the camera
+// the controller turns and its sliders, the model roots under the 3D root and the observer that
+// makes a click on a motor pick its joint.
+using UnityEngine;
+
+public static partial class Scenes
+{
+    static partial void SetUpView3D(SceneBuilder scene, GUIMain main)
+    {
+        // A right-drag and the wheel turn and zoom the 3D camera, as do the height and distance
+        // sliders; the roll and pitch sliders turn the model.
+        Root3D root3D = main.root3D;
+        UI3DCameraController camera = root3D.camera3DController;
+        camera.camera3D = root3D.camera3D;
+        camera.heightSlider.onValueChange = camera.ChangeCameraHeight;
+        camera.distanceSlider.onValueChange = camera.ChangeCameraZoom;
+        scene.AddChild<UISlider>(camera, "rollSlider").onValueChange = main.modelController.RotateRoll;
+        scene.AddChild<UISlider>(camera, "pitchSlider").onValueChange = main.modelController.RotatePitch;
+
+        // The robot's models sit under the 3D root, whose colliders report to the motor observer.
+        foreach (string root in new[] { "_mainBaseRoot", "_mainExtensionRoot", "_offsetBaseRoot", "_offsetExtensionRoot" })
+            ((GameObject)PageScreenField(main.modelController, root)).transform.parent = root3D.object3D;
+        Object.DestroyImmediate(root3D.object3DObserver.gameObject);
+        root3D.object3DObserver = scene.AddChild<MotorClickObserver>(root3D, "object3DObserver");
+    }
+}
