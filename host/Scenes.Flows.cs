@@ -36,7 +36,10 @@ public static partial class Scenes
         diagram.useCopyPaste = true;
         diagram.useCut = true;
         diagram.copiedFormat = "FlowUnit";
-        // The return marker's head is dragged: pressing it follows the pointer until released.
+        // Units are reordered by dragging them, as are the bucket editor's added flows; the return
+        // marker's head is pressed and dragged onto the unit the flow returns to.
+        diagram.useDragdropOrScroll = true;
+        main.bucketWindow.addedFlowList.useDragdropOrScroll = true;
         UICommonButton head = ((GameObject)PageScreenField(diagram.indicator, "_head")).AddComponent<UICommonButton>();
         scene.Fill(head);
         head.onPressDown = diagram.indicator.OnPressPoint;
