@@ -9,14 +9,6 @@ using static TestScreen;
 /// uses the in-app file window.</summary>
 public class ProjectFileTests
 {
-    /// <summary>A left click on the widget.</summary>
-    static void Click(Component c)
-    {
-        Input.SetMouseButton(0, true);
-        UICamera.Click(c.gameObject, Vector2.zero);
-        Input.SetMouseButton(0, false);
-    }
-
     /// <summary>Picks the file in the file window's list (it opens in the data folder, where the
     /// tests write their files), as a user does, and presses OK.</summary>
     static void ChooseFile(GUIMain main, string fileName)
@@ -51,6 +43,7 @@ public class ProjectFileTests
         TestScreen.Click(main.pageWindow, "renamePage3Button");
         main.promptWindow.textEditor.SetText(name, 18);
         Click(main.promptWindow.okButton);
+        Click(main.pageWindow.pageEditWindow.cancelButton);
     }
 
     [Fact]

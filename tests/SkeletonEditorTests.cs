@@ -29,17 +29,6 @@ public class SkeletonEditorTests
         return editor;
     }
 
-    /// <summary>A left click on the widget, in a frame.</summary>
-    static void Click(Component c)
-    {
-        UICamera.Hover(c.gameObject, Vector2.zero);
-        Input.SetMouseButton(0, true);
-        UICamera.Press(true);
-        Input.SetMouseButton(0, false);
-        UICamera.Press(false);
-        TestScreen.Frames(1);
-    }
-
     /// <summary>A click on the screen's tab.</summary>
     static void Tab(SkeletonEditorGUI editor, SkeletonEditorGUI.MainTab tab)
     {
@@ -176,7 +165,7 @@ public class SkeletonEditorTests
         // A joint's label over the 3D view picks its row, and back.
         UI3DButton[] labels = ids.billboardWindow.GetComponentsInChildren<UI3DButton>();
         Assert.Equal(new[] { "1", "2" }, labels.Select(l => l.button.label.text));
-        Click(labels[1].button);
+        Click(labels[1].button.gameObject, 0);
         Assert.Equal(1, ids.idList.PickedItem.ItemIndex);
         Click(ids.idList.items[0]);
         Assert.Equal(SelectedState.Selected1, labels[0].button.SelectedState);
