@@ -39,7 +39,7 @@ public class BucketScreenTests
 
     static void ClickCallSite(UIPageFlowWindow window)
     {
-        UICamera.Click(Field<UIToggleButton>(window, "_callSiteButton").gameObject, Vector2.zero);
+        Click(Field<UIToggleButton>(window, "_callSiteButton"));
     }
 
     [Fact]

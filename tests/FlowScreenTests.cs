@@ -116,7 +116,7 @@ public class FlowScreenTests
         Pick(flows.pageList, "wave");
         Type(flows.currentFlowEditWindow, "_speedController", "2");
         Type(flows.currentFlowEditWindow, "_loopController", "3");
-        UICamera.Click(Field<UIToggleButton>(flows.currentFlowEditWindow, "_callSiteButton").gameObject, Vector2.zero);
+        Click(Field<UIToggleButton>(flows.currentFlowEditWindow, "_callSiteButton"));
         Click(flows.currentFlowEditWindow.okButton);
         Assert.Equal("stand*1*1 wave*2*3+ wave*1.5*2>stand*1", Units(main));
         Assert.Equal(1, flows.flowDiagram.PickedItem.ItemIndex);

@@ -53,8 +53,8 @@ public class ToolTests
 
         TestScreen.Click(main.homeWindow, "settingsTabButton");
         TestScreen.Frames(2);
-        UICamera.Click(main.settingsWindow.hotkeys.gameObject, Vector2.zero);
-        TestScreen.Frames(2);
+        TestScreen.Click(main.settingsWindow.hotkeys);
+        TestScreen.Frames(1);
         Assert.False(main.settingsWindow.hotkeys.IsChecked);
         Assert.Equal(UIControlBase.hideSizeVector, shortcut.transform.localScale);
         TestScreen.NoExceptions();
