@@ -19,9 +19,6 @@ namespace UnityEngine
             _className = className;
         }
 
-        // Stand-in API: the Java class name given when the handle was made.
-        public string className { get { return _className; } }
-
         protected object Invoke(string member, object[] args)
         {
             if (javaSide == null)

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Application, RuntimePlatform and SystemLanguage (UnityEngine):
-// the running player. Stand-in API: platform and systemLanguage are settable (default OSXPlayer,
-// English); dataPath and persistentDataPath are settable and default to the folders "Data" and
+// the running player. Stand-in API: platform is settable (default OSXPlayer); systemLanguage is
+// English; dataPath and persistentDataPath are settable and default to the folders "Data" and
 // "PersistentData" under the current directory (the environment variables UNITY_DATA_PATH and
 // UNITY_PERSISTENT_DATA_PATH override the defaults); the folder is created when the path is read.
 // OpenURL prints the URL and keeps it in lastOpenedURL; Quit sets quitRequested, which the frame
@@ -77,8 +77,7 @@ namespace UnityEngine
         // Stand-in API: settable.
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.OSXPlayer;
 
-        // Stand-in API: settable.
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
 
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
@@ -137,16 +136,9 @@ namespace UnityEngine
             quitRequested = false;
         }
 
-        public static int loadedLevel { get { return EngineHost.loadedLevel; } }
-
         public static void LoadLevel(int index)
         {
             EngineHost.LoadLevel(index);
-        }
-
-        public static void LoadLevel(string name)
-        {
-            EngineHost.LoadLevel(name);
         }
     }
 }

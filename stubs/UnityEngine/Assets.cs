@@ -203,19 +203,9 @@ namespace UnityEngine
             color = Color.white;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            color = source.color;
-            mainTexture = source.mainTexture;
-            name = source.name;
-        }
-
         public Shader shader { get; set; }
 
         public Color color { get; set; }
-
-        public Texture mainTexture { get; set; }
 
         // Nothing is drawn; a pass is ready when there is a shader to draw with.
         public bool SetPass(int pass)
@@ -232,11 +222,6 @@ namespace UnityEngine
         public virtual int width
         {
             get { return m_Width; }
-        }
-
-        public virtual int height
-        {
-            get { return m_Height; }
         }
     }
 
@@ -255,10 +240,7 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            this.format = format;
         }
-
-        public TextureFormat format { get; private set; }
 
         Color[] Pixels
         {
@@ -308,7 +290,6 @@ namespace UnityEngine
             m_Height = h;
             m_Pixels = null;
             m_Image = (byte[])data.Clone();
-            format = TextureFormat.ARGB32;
             return true;
         }
 
@@ -437,10 +418,6 @@ namespace UnityEngine
         public FontTextureRebuildCallback textureRebuildCallback { get; set; }
 
         // Glyphs are never rendered into a texture here, so there is nothing to request.
-        public void RequestCharactersInTexture(string characters)
-        {
-        }
-
         public void RequestCharactersInTexture(string characters, int size)
         {
         }
@@ -449,24 +426,17 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly string m_Text;
-        readonly byte[] m_Bytes;
 
         // Stand-in API: Resources builds text assets from files; the host and tests may too.
-        public TextAsset(string text, byte[] bytes, string name)
+        public TextAsset(string text, string name)
         {
             m_Text = text;
-            m_Bytes = bytes;
             this.name = name;
         }
 
         public string text
         {
             get { return m_Text; }
-        }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
         }
 
         public override string ToString()

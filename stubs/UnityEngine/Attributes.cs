@@ -43,14 +43,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
+    // A script names this namespace in a using; nothing uses the attribute.
     public class FormerlySerializedAs : Attribute
     {
-        public FormerlySerializedAs(string oldName)
-        {
-            this.oldName = oldName;
-        }
-
-        public string oldName { get; private set; }
     }
 }

@@ -13,31 +13,12 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         // Normalized viewport rectangle.
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-
-        // The first enabled camera tagged "MainCamera" on an active object.
-        public static Camera main
-        {
-            get
-            {
-                foreach (GameObject go in EngineHost.s_GameObjects)
-                {
-                    if (go.m_Destroyed || go.tag != "MainCamera" || !go.activeInHierarchy)
-                        continue;
-                    Camera cam = go.GetComponent<Camera>();
-                    if (cam != null && cam.enabled)
-                        return cam;
-                }
-                return null;
-            }
-        }
 
         public Rect pixelRect
         {
             get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
-            set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
 
         public float aspect

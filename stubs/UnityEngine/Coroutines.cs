@@ -29,15 +29,6 @@ namespace UnityEngine
     // Operations here finish at once (Resources.UnloadUnusedAssets).
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone
-        {
-            get { return true; }
-        }
-
-        public float progress
-        {
-            get { return 1f; }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -46,7 +37,6 @@ namespace UnityEngine
 
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Routine;
-        internal readonly string m_MethodName;
         internal bool m_Done;
         internal Wait m_Wait;
         // Frame in which the routine last yielded: it resumes in a later frame.
@@ -57,11 +47,10 @@ namespace UnityEngine
         // Coroutines waiting for this one to end, resumed as soon as it does.
         readonly List<Coroutine> m_Waiters = new List<Coroutine>();
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
             m_Routine = routine;
-            m_MethodName = methodName;
         }
 
         internal void Stop()
@@ -126,7 +115,7 @@ namespace UnityEngine
                 IEnumerator nested = current as IEnumerator;
                 Coroutine other = current as Coroutine;
                 if (nested != null)
-                    other = m_Owner.StartCoroutine(nested, null);
+                    other = m_Owner.StartCoroutine(nested);
                 if (other != null)
                 {
                     if (other.m_Done)
@@ -152,7 +141,7 @@ namespace UnityEngine
                     m_Wait = Wait.EndOfFrame;
                     return;
                 }
-                // Anything with an isDone flag (a download, an async operation) is waited for.
+                // Anything with an isDone flag (a download) is waited for.
                 m_IsDone = current == null ? null : current.GetType().GetProperty("isDone", typeof(bool));
                 if (m_IsDone != null)
                 {

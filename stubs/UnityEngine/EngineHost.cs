@@ -29,10 +29,6 @@ namespace UnityEngine
         static readonly Dictionary<int, Level> s_Levels = new Dictionary<int, Level>();
         static int s_PendingLevel = -1;
 
-        public static int loadedLevel { get; private set; }
-
-        public static string loadedLevelName { get; private set; }
-
         public static bool HasQuit { get; private set; }
 
         internal static void QueueDestroy(Object obj)
@@ -209,8 +205,6 @@ namespace UnityEngine
                     Object.DestroyNow(go);
             }
             Compact();
-            loadedLevel = index;
-            loadedLevelName = level.name;
             Time.ResetLevelTime();
             level.build();
         }
@@ -243,8 +237,6 @@ namespace UnityEngine
             s_Levels.Clear();
             s_PendingLevel = -1;
             s_InFrame = false;
-            loadedLevel = 0;
-            loadedLevelName = null;
             HasQuit = false;
             Application.quitRequested = false;
             Resources.ClearCache();

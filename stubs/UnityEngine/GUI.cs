@@ -11,10 +11,9 @@ namespace UnityEngine
 {
     public class GUI
     {
-        static Color _color = Color.white;
         static GUISkin _skin;
 
-        public static Color color { get { return _color; } set { _color = value; } }
+        public static Color color { set { } }
 
         public static GUISkin skin
         {
@@ -24,7 +23,6 @@ namespace UnityEngine
                     _skin = new GUISkin();
                 return _skin;
             }
-            set { _skin = value; }
         }
 
         // Controls are not laid out, so the name only matters to FocusControl.

@@ -28,12 +28,6 @@ namespace UnityEngine
             EngineHost.s_GameObjects.Add(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
-        }
-
         public Transform transform
         {
             get { return m_Transform; }
@@ -131,39 +125,6 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        public Component AddComponent(string className)
-        {
-            Type t = FindType(className);
-            if (t == null)
-            {
-                Debug.LogError("AddComponent asking for invalid class name '" + className + "'");
-                return null;
-            }
-            return AddComponent(t);
-        }
-
-        static Type FindType(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(className);
-                if (t != null && typeof(Component).IsAssignableFrom(t))
-                    return t;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = a.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { types = e.Types; }
-                foreach (Type t in types)
-                {
-                    if (t != null && t.Name == className && typeof(Component).IsAssignableFrom(t))
-                        return t;
-                }
-            }
-            return null;
-        }
-
         public Component GetComponent(Type type)
         {
             foreach (Component c in m_Components)
@@ -177,32 +138,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return (T)(object)GetComponent(typeof(T));
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-            {
-                if (c.GetType().Name == type)
-                    return c;
-            }
-            return null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            foreach (Component c in m_Components)
-            {
-                if (type.IsInstanceOfType(c))
-                    list.Add(c);
-            }
-            return list.ToArray();
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return Cast<T>(GetComponents(typeof(T)));
         }
 
         public Component GetComponentInChildren(Type type)
@@ -239,11 +174,6 @@ namespace UnityEngine
             if (includeInactive || activeInOwnHierarchy)
                 CollectInChildren(this, type, includeInactive, list);
             return list.ToArray();
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
         }
 
         static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
@@ -317,31 +247,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName)
         {
             Messages.Broadcast(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-        }
-
-        // Finds an active object by name, or by a path of names separated by '/'.
-        public static GameObject Find(string name)
-        {
-            string[] parts = name.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0)
-                return null;
-            foreach (GameObject go in EngineHost.s_GameObjects)
-            {
-                if (go.m_Destroyed || !go.activeInHierarchy)
-                    continue;
-                if (parts.Length == 1)
-                {
-                    if (go.name == name)
-                        return go;
-                    continue;
-                }
-                if (go.name != parts[0] || (name[0] == '/' && go.m_Transform.m_Parent != null))
-                    continue;
-                Transform t = go.m_Transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-                if (t != null && t.m_GameObject.activeInHierarchy)
-                    return t.m_GameObject;
-            }
-            return null;
         }
     }
 }

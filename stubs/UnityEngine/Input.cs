@@ -78,13 +78,6 @@ namespace UnityEngine
         // Settable (stand-in API): the mouse position in pixels, origin at the bottom left.
         public static Vector3 mousePosition { get; set; }
 
-        // Settable (stand-in API): the current touches.
-        public static Touch[] touches
-        {
-            get { return (Touch[])_touches.Clone(); }
-            set { _touches = value != null ? (Touch[])value.Clone() : new Touch[0]; }
-        }
-
         public static int touchCount { get { return _touches.Length; } }
 
         public static Touch GetTouch(int index)
@@ -114,29 +107,24 @@ namespace UnityEngine
 
     public struct Touch
     {
-        // Settable (stand-in API): where the finger is, in pixels.
-        public Vector2 position { get; set; }
+        // Where the finger is, in pixels.
+        public Vector2 position { get; }
     }
 
-    // On a phone Open shows the system keyboard. Here nothing is shown: the host or a test plays the
-    // user by setting text and then done (stand-in API: done is settable).
+    // On a phone Open shows the system keyboard. Here nothing is shown, and typing is never done.
     public class TouchScreenKeyboard
     {
         public string text { get; set; }
         public bool active { get; set; }
-        public bool done { get; set; }
+        public bool done { get; }
 
         public static TouchScreenKeyboard Open(string text)
         {
             TouchScreenKeyboard keyboard = new TouchScreenKeyboard();
             keyboard.text = text ?? "";
             keyboard.active = true;
-            lastOpened = keyboard;
             return keyboard;
         }
-
-        // Stand-in API: the keyboard Open returned last.
-        public static TouchScreenKeyboard lastOpened;
     }
 
     public enum KeyCode

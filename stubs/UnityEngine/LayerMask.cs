@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's LayerMask (UnityEngine): a bit mask of the 32 layers, and the
 // layer names. The names live in the project's settings, which the repo lacks: the built-in layers
 // are 0 "Default", 1 "TransparentFX", 2 "Ignore Raycast", 4 "Water", and the scripts' own layers
-// "3D" and "2D GUI" are given 8 and 9 here. Stand-in API: SetLayerName changes the table.
+// "3D" and "2D GUI" are given 8 and 9 here.
 namespace UnityEngine
 {
     public struct LayerMask
@@ -20,7 +20,7 @@ namespace UnityEngine
 
         int _mask;
 
-        public int value { get { return _mask; } set { _mask = value; } }
+        public int value { get { return _mask; } }
 
         public static implicit operator int(LayerMask mask) { return mask._mask; }
 
@@ -38,12 +38,6 @@ namespace UnityEngine
                 if (_names[i] == layerName)
                     return i;
             return -1;
-        }
-
-        // Stand-in API: names (or, with null, unnames) a layer.
-        public static void SetLayerName(int layer, string layerName)
-        {
-            _names[layer] = layerName;
         }
     }
 }

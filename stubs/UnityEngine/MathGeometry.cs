@@ -25,41 +25,10 @@ namespace UnityEngine
         public float width { get { return _width; } set { _width = value; } }
         public float height { get { return _height; } set { _height = value; } }
 
-        // Setting xMin/yMin keeps the max edge where it was.
-        public float xMin
-        {
-            get { return _x; }
-            set { float max = xMax; _x = value; _width = max - _x; }
-        }
-
-        public float yMin
-        {
-            get { return _y; }
-            set { float max = yMax; _y = value; _height = max - _y; }
-        }
-
-        public float xMax
-        {
-            get { return _x + _width; }
-            set { _width = value - _x; }
-        }
-
-        public float yMax
-        {
-            get { return _y + _height; }
-            set { _height = value - _y; }
-        }
-
-        public Vector2 center
-        {
-            get { return new Vector2(_x + _width / 2f, _y + _height / 2f); }
-            set { _x = value.x - _width / 2f; _y = value.y - _height / 2f; }
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
+        public float xMin { get { return _x; } }
+        public float yMin { get { return _y; } }
+        public float xMax { get { return _x + _width; } }
+        public float yMax { get { return _y + _height; } }
 
         public bool Contains(Vector3 point)
         {
@@ -97,17 +66,6 @@ namespace UnityEngine
         public RectOffset()
         {
         }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 
     public struct Bounds
@@ -121,11 +79,11 @@ namespace UnityEngine
             _extents = size * 0.5f;
         }
 
-        public Vector3 center { get { return _center; } set { _center = value; } }
-        public Vector3 extents { get { return _extents; } set { _extents = value; } }
-        public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
-        public Vector3 min { get { return _center - _extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return _center + _extents; } set { SetMinMax(min, value); } }
+        public Vector3 center { get { return _center; } }
+        public Vector3 extents { get { return _extents; } }
+        public Vector3 size { get { return _extents * 2f; } }
+        public Vector3 min { get { return _center - _extents; } }
+        public Vector3 max { get { return _center + _extents; } }
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -139,20 +97,6 @@ namespace UnityEngine
             Vector3 lo = min, hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
-
-        public void Encapsulate(Vector3 point)
-        {
-            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs._center == rhs._center && lhs._extents == rhs._extents; }
-        public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other)
         {
@@ -182,8 +126,8 @@ namespace UnityEngine
             _direction = direction.normalized;
         }
 
-        public Vector3 origin { get { return _origin; } set { _origin = value; } }
-        public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
+        public Vector3 origin { get { return _origin; } }
+        public Vector3 direction { get { return _direction; } }
 
         public override string ToString()
         {
@@ -194,14 +138,7 @@ namespace UnityEngine
     // Filled in by Physics.Raycast (the collider is set there, inside this assembly).
     public struct RaycastHit
     {
-        Vector3 _point;
-        Vector3 _normal;
-        float _distance;
         Collider _collider;
-
-        public Vector3 point { get { return _point; } set { _point = value; } }
-        public Vector3 normal { get { return _normal; } set { _normal = value; } }
-        public float distance { get { return _distance; } set { _distance = value; } }
 
         public Collider collider
         {

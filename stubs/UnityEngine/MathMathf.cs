@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Mathf and Random (UnityEngine): float math with the engine's
-// semantics (Round and RoundToInt round halves to even, Lerp clamps t, Repeat/DeltaAngle wrap,
-// Min/Max of no values is 0, Random.Range(int, int) excludes max).
+// semantics (Round and RoundToInt round halves to even, Lerp clamps t, Repeat wraps, Min/Max of
+// no values is 0).
 using System;
 
 namespace UnityEngine
@@ -9,24 +9,18 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Asin(float f) { return (float)Math.Asin(f); }
         public static float Acos(float f) { return (float)Math.Acos(f); }
         public static float Atan(float f) { return (float)Math.Atan(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Exp(float power) { return (float)Math.Exp(power); }
-        public static float Log(float f) { return (float)Math.Log(f); }
-        public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-        public static float Log10(float f) { return (float)Math.Log10(f); }
 
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int value) { return Math.Abs(value); }
@@ -47,33 +41,11 @@ namespace UnityEngine
             return m;
         }
 
-        public static int Min(params int[] values)
-        {
-            if (values.Length == 0)
-                return 0;
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] < m)
-                    m = values[i];
-            return m;
-        }
-
         public static float Max(params float[] values)
         {
             if (values.Length == 0)
                 return 0f;
             float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] > m)
-                    m = values[i];
-            return m;
-        }
-
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0)
-                return 0;
-            int m = values[0];
             for (int i = 1; i < values.Length; i++)
                 if (values[i] > m)
                     m = values[i];
@@ -86,8 +58,6 @@ namespace UnityEngine
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-
-        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
 
         public static float Clamp(float value, float min, float max)
         {
@@ -118,43 +88,17 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta)
-                return target;
-            return current + Sign(target - current) * maxDelta;
-        }
-
         public static float Repeat(float t, float length) { return t - Floor(t / length) * length; }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f)
-                delta -= 360f;
-            return delta;
-        }
-
     }
 
     public sealed class Random
     {
         static System.Random _random = new System.Random();
 
-        public static float value { get { return (float)_random.NextDouble(); } }
-
         // A value from min up to max.
         public static float Range(float min, float max)
         {
             return min + (float)(_random.NextDouble() * (max - min));
-        }
-
-        // max excluded; min returned when max <= min.
-        public static int Range(int min, int max)
-        {
-            if (max <= min)
-                return min;
-            return _random.Next(min, max);
         }
     }
 }

@@ -36,56 +36,16 @@ namespace UnityEngine
         // Runs the routine at once up to its first yield; the frame loop resumes it.
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return StartCoroutine(routine, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = Messages.FindMethod(GetType(), methodName, value, value != null);
-            if (m == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            object[] args = m.GetParameters().Length == 1 ? new object[] { value } : null;
-            return StartCoroutine((IEnumerator)m.Invoke(this, args), methodName);
-        }
-
-        internal Coroutine StartCoroutine(IEnumerator routine, string methodName)
-        {
             if (!m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            Coroutine c = new Coroutine(this, routine, methodName);
+            Coroutine c = new Coroutine(this, routine);
             m_Coroutines.Add(c);
             EngineHost.s_Coroutines.Add(c);
             c.Step();
             return c;
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in m_Coroutines.ToArray())
-            {
-                if (c.m_MethodName == methodName)
-                    c.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_Coroutines.ToArray())
-            {
-                if (c.m_Routine == routine)
-                    c.Stop();
-            }
         }
 
         public void StopAllCoroutines()
@@ -175,11 +135,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool HasMethod(MonoBehaviour mb, string name)
-        {
-            return FindNoArgs(mb.GetType(), name) != null;
-        }
-
         // Calls a message without argument; false when the script has no such method.
         internal static bool Call(MonoBehaviour mb, string name)
         {
@@ -204,7 +159,7 @@ namespace UnityEngine
             }
             IEnumerator routine = result as IEnumerator;
             if (routine != null)
-                mb.StartCoroutine(routine, m.Name);
+                mb.StartCoroutine(routine);
         }
 
         // The engine logs an exception thrown by a script and carries on with the next one.

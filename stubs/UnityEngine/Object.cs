@@ -186,20 +186,15 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return Clone(original, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Clone(original, true, position, rotation);
+            return Clone(original);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original, false, Vector3.zero, Quaternion.identity);
+            return (T)Clone(original);
         }
 
-        static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
+        static Object Clone(Object original)
         {
             if (original == null)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -227,11 +222,6 @@ namespace UnityEngine
             {
                 if (pair.Key is Component && !(pair.Key is Transform))
                     FieldCopier.CopyFields(pair.Key, pair.Value, map, 0);
-            }
-            if (place)
-            {
-                copy.transform.m_LocalPosition = position;
-                copy.transform.m_LocalRotation = rotation;
             }
             if (copy.activeInHierarchy)
                 Messages.Activate(copy);
@@ -305,14 +295,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)FindObjectOfType(typeof(T));
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            Object[] found = FindObjectsOfType(typeof(T));
-            T[] result = new T[found.Length];
-            Array.Copy(found, result, found.Length);
-            return result;
         }
     }
 

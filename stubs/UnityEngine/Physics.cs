@@ -16,17 +16,6 @@ namespace UnityEngine
             box = new Bounds(Vector3.zero, Vector3.zero);
             return false;
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds box;
-                if (!LocalBox(out box))
-                    return new Bounds(transform.position, Vector3.zero);
-                return Mesh.TransformBounds(transform.localToWorldMatrix, box);
-            }
-        }
     }
 
     public class BoxCollider : Collider
@@ -95,11 +84,6 @@ namespace UnityEngine
             return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-        {
-            return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers);
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
         {
             hitInfo = new RaycastHit();
@@ -119,14 +103,10 @@ namespace UnityEngine
                         continue;
                     Bounds world = Mesh.TransformBounds(go.transform.localToWorldMatrix, box);
                     float t;
-                    Vector3 normal;
-                    if (Slab(origin, direction, world, out t, out normal) && t <= nearest)
+                    if (Slab(origin, direction, world, out t) && t <= nearest)
                     {
                         nearest = t;
                         hit = true;
-                        hitInfo.point = origin + direction * t;
-                        hitInfo.normal = normal;
-                        hitInfo.distance = t;
                         hitInfo.collider = col;
                     }
                 }
@@ -135,7 +115,7 @@ namespace UnityEngine
         }
 
         // Where a ray starting outside the box enters it (a ray starting inside does not hit).
-        static bool Slab(Vector3 origin, Vector3 direction, Bounds box, out float enter, out Vector3 normal)
+        static bool Slab(Vector3 origin, Vector3 direction, Bounds box, out float enter)
         {
             Vector3 min = box.min;
             Vector3 max = box.max;
@@ -145,7 +125,6 @@ namespace UnityEngine
             float[] hi = { max.x, max.y, max.z };
             enter = float.NegativeInfinity;
             float exit = float.PositiveInfinity;
-            normal = Vector3.zero;
             for (int axis = 0; axis < 3; axis++)
             {
                 if (Math.Abs(d[axis]) < 1e-12f)
@@ -155,20 +134,8 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (lo[axis] - o[axis]) / d[axis], t2 = (hi[axis] - o[axis]) / d[axis];
-                float sign = -1f;
-                if (t1 > t2)
-                {
-                    float tmp = t1;
-                    t1 = t2;
-                    t2 = tmp;
-                    sign = 1f;
-                }
-                if (t1 > enter)
-                {
-                    enter = t1;
-                    normal = new Vector3(axis == 0 ? sign : 0f, axis == 1 ? sign : 0f, axis == 2 ? sign : 0f);
-                }
-                exit = Math.Min(exit, t2);
+                enter = Math.Max(enter, Math.Min(t1, t2));
+                exit = Math.Min(exit, Math.Max(t1, t2));
                 if (enter > exit)
                     return false;
             }

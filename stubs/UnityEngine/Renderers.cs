@@ -1,7 +1,6 @@
 // Stand-in for the engine's MeshFilter, Renderer, MeshRenderer and LineRenderer: they hold the
 // mesh, materials and line points the scripts give them; nothing is drawn.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -50,8 +49,6 @@ namespace UnityEngine
         public bool enabled = true;
         [SerializeField]
         Material[] m_Materials = new Material[0];
-        // Copies made by reading .material / .materials, owned by this renderer.
-        readonly List<Material> m_Instances = new List<Material>();
 
         public Material sharedMaterial
         {
@@ -70,47 +67,9 @@ namespace UnityEngine
             set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
 
-        Material Instance(int index)
-        {
-            Material m = m_Materials[index];
-            if (m != null && !m_Instances.Contains(m))
-            {
-                m = new Material(m);
-                m.name = m_Materials[index].name + " (Instance)";
-                m_Materials[index] = m;
-                m_Instances.Add(m);
-            }
-            return m;
-        }
-
-        // Reading it gives this renderer its own copy of the shared material.
         public Material material
         {
-            get { return m_Materials.Length > 0 ? Instance(0) : null; }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++)
-                    Instance(i);
-                return (Material[])m_Materials.Clone();
-            }
-            set { sharedMaterials = value; }
-        }
-
-        // World-space box around the mesh of the object's MeshFilter.
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter filter = GetComponent<MeshFilter>();
-                if (filter == null || filter.sharedMesh == null)
-                    return new Bounds(transform.position, Vector3.zero);
-                return Mesh.TransformBounds(transform.localToWorldMatrix, filter.sharedMesh.bounds);
-            }
         }
     }
 

@@ -21,8 +21,8 @@ namespace UnityEngine
         static bool s_RootSet;
         static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
-        // Stand-in API. Default: the first "src/Resources" found walking up from the current
-        // directory, else from the directory of this assembly.
+        // Stand-in API: the first "src/Resources" found walking up from the current directory, else
+        // from the directory of this assembly.
         public static string rootPath
         {
             get
@@ -33,12 +33,6 @@ namespace UnityEngine
                     s_RootSet = true;
                 }
                 return s_RootPath;
-            }
-            set
-            {
-                s_RootPath = value;
-                s_RootSet = true;
-                ClearCache();
             }
         }
 
@@ -56,11 +50,6 @@ namespace UnityEngine
         internal static void ClearCache()
         {
             s_Cache.Clear();
-        }
-
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
         }
 
         public static T Load<T>(string path) where T : Object
@@ -101,11 +90,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
         }
 
         // Every object of the type, inactive ones and loaded assets included.
@@ -237,7 +221,7 @@ namespace UnityEngine
                 string text;
                 using (StreamReader reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true))
                     text = reader.ReadToEnd();
-                asset = new TextAsset(text, bytes, name);
+                asset = new TextAsset(text, name);
             }
             else
             {

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Screen, SystemInfo and QualitySettings (UnityEngine): the display
-// the player runs on. Stand-in API: width, height and dpi are settable (default 1280 x 800 at 96
-// dpi); SetResolution sets them. No window is opened.
+// the player runs on. Stand-in API: width and height are settable (default 1280 x 800, at 96 dpi);
+// SetResolution sets them. No window is opened.
 namespace UnityEngine
 {
     public sealed class Screen
@@ -8,7 +8,6 @@ namespace UnityEngine
         static int _width = 1280;
         static int _height = 800;
         static float _dpi = 96f;
-        static bool _fullScreen;
 
         // Stand-in API: settable.
         public static int width { get { return _width; } set { _width = value; } }
@@ -16,23 +15,18 @@ namespace UnityEngine
         // Stand-in API: settable.
         public static int height { get { return _height; } set { _height = value; } }
 
-        // Stand-in API: settable.
-        public static float dpi { get { return _dpi; } set { _dpi = value; } }
-
-        public static bool fullScreen { get { return _fullScreen; } set { _fullScreen = value; } }
+        public static float dpi { get { return _dpi; } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             _width = width;
             _height = height;
-            _fullScreen = fullscreen;
         }
     }
 
     public sealed class SystemInfo
     {
-        // Stand-in API: settable (default 4096).
-        public static int maxTextureSize { get; set; } = 4096;
+        public static int maxTextureSize { get; } = 4096;
     }
 
     public sealed class QualitySettings

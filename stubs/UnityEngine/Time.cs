@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public static float time { get { return _time; } }
         public static float deltaTime { get { return _deltaTime; } }
-        public static float fixedDeltaTime { get { return _fixedDeltaTime; } set { _fixedDeltaTime = value; } }
+        public static float fixedDeltaTime { get { return _fixedDeltaTime; } }
         public static float timeSinceLevelLoad { get { return _timeSinceLevelLoad; } }
         public static int frameCount { get { return _frameCount; } }
         public static float realtimeSinceStartup { get { return (float)_clock.Elapsed.TotalSeconds; } }

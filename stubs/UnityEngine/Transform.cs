@@ -13,24 +13,23 @@ namespace UnityEngine
         internal Vector3 m_LocalScale = Vector3.one;
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
-        bool m_HasChanged = true;
 
         public Vector3 localPosition
         {
             get { return m_LocalPosition; }
-            set { m_LocalPosition = value; m_HasChanged = true; }
+            set { m_LocalPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value; m_HasChanged = true; }
+            set { m_LocalRotation = value; }
         }
 
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; m_HasChanged = true; }
+            set { m_LocalScale = value; }
         }
 
         public Vector3 localEulerAngles
@@ -53,7 +52,6 @@ namespace UnityEngine
 
         public Vector3 eulerAngles
         {
-            get { return rotation.eulerAngles; }
             set { rotation = Quaternion.Euler(value); }
         }
 
@@ -88,20 +86,10 @@ namespace UnityEngine
             get { return rotation * Vector3.forward; }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
+        // Nothing here watches for changes.
         public bool hasChanged
         {
-            get { return m_HasChanged; }
-            set { m_HasChanged = value; }
+            set { }
         }
 
         // Setting the parent keeps the world position, rotation and (as far as it can) scale.
@@ -140,24 +128,12 @@ namespace UnityEngine
                     s.y != 0f ? worldScale.y / s.y : worldScale.y,
                     s.z != 0f ? worldScale.z / s.z : worldScale.z);
             }
-            m_HasChanged = true;
 
             bool isActive = m_GameObject.activeInHierarchy;
             if (!wasActive && isActive)
                 Messages.Activate(m_GameObject);
             else if (wasActive && !isActive)
                 Messages.Deactivate(m_GameObject);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.m_Parent != null)
-                    t = t.m_Parent;
-                return t;
-            }
         }
 
         public int childCount

@@ -8,13 +8,11 @@ namespace UnityEngine
 {
     public sealed class WWW : IDisposable
     {
-        readonly string _url;
         readonly byte[] _bytes;
         readonly string _error;
 
         public WWW(string url)
         {
-            _url = url;
             const string scheme = "file://";
             if (url != null && url.StartsWith(scheme, StringComparison.OrdinalIgnoreCase))
             {
@@ -31,10 +29,9 @@ namespace UnityEngine
                 _error = "Cannot connect to destination host";
         }
 
-        public string url { get { return _url; } }
+        // Read by name when a coroutine yields the WWW.
         public bool isDone { get { return true; } }
         public string error { get { return _error; } }
-        public byte[] bytes { get { return _bytes ?? new byte[0]; } }
 
         // A new texture each time, as in the engine; the data must be a PNG or JPEG image.
         public Texture2D texture

@@ -1,9 +1,9 @@
 // Stand-in for the NGUI 2 toolkit's UICamera: the static input state the scripts read (selected
 // and hovered object, current touch and camera, last touch position, input focus) and the event
-// messages it sends to objects (OnHover, OnPress, OnSelect, OnClick, OnDoubleClick, OnDrag,
-// OnScroll, OnKey, and OnTooltip once the pointer has rested on an object for tooltipDelay seconds
-// of game time). Nothing is ray-cast: the host or a test says which object the pointer is over
-// through the stand-in methods Notify, Hover, Press, Click, Drag, Scroll and Key.
+// messages it sends to objects (OnHover, OnPress, OnSelect, OnClick, OnDoubleClick, OnDrag, and
+// OnTooltip once the pointer has rested on an object for tooltipDelay seconds of game time).
+// Nothing is ray-cast: the host or a test says which object the pointer is over through the
+// stand-in methods Notify, Hover, Press, Click and Drag.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -207,22 +207,6 @@ public class UICamera : MonoBehaviour
 	{
 		SetPosition(lastTouchPosition + delta);
 		Notify(mPressed != null ? mPressed : hoveredObject, "OnDrag", delta);
-	}
-
-	/// <summary>
-	/// Sends OnScroll(delta) to the hovered object, as the mouse wheel does. Stand-in API.
-	/// </summary>
-	public static void Scroll(float delta)
-	{
-		Notify(hoveredObject, "OnScroll", delta);
-	}
-
-	/// <summary>
-	/// Sends OnKey(key) to the selected object. Stand-in API.
-	/// </summary>
-	public static void Key(KeyCode key)
-	{
-		Notify(mSelected, "OnKey", key);
 	}
 
 	static void SetPosition(Vector2 pos)

@@ -193,7 +193,6 @@ public class UIScrollBar : MonoBehaviour
 	/// </summary>
 	public float barSize
 	{
-		get { return mSize; }
 		set
 		{
 			float val = Mathf.Clamp01(value);

@@ -51,7 +51,6 @@ public abstract class UIWidget : MonoBehaviour
 
 	public virtual Texture mainTexture
 	{
-		get { return mTexture; }
 		set { mTexture = value; }
 	}
 
@@ -112,7 +111,6 @@ public class UILabel : UIWidget
 	/// </summary>
 	public int lineHeight
 	{
-		get { return mMaxLineHeight; }
 		set { mMaxLineHeight = value; }
 	}
 
@@ -280,7 +278,6 @@ public class UISprite : UIWidget
 
 	public string spriteName
 	{
-		get { return mSpriteName; }
 		set { mSpriteName = value ?? ""; }
 	}
 
@@ -320,7 +317,6 @@ public class UIFont : MonoBehaviour
 	public Font dynamicFont
 	{
 		get { return mDynamicFont; }
-		set { mDynamicFont = value; }
 	}
 
 	/// <summary>
