@@ -60,7 +60,7 @@ public class BucketScreenTests
         Assert.Empty(Names(buckets.candidateFlowList));
         Assert.Equal("greet:1/0 spin:2/0", Calls(buckets));
 
-        buckets.addedFlowList.Pick(0);
+        Click(buckets.addedFlowList.items[0]);
         Click(buckets.candidateFlowWindow, "removeFlowButton");
         Assert.Equal("spin:2/0", Calls(buckets));
         Assert.Equal(new[] { "greet" }, Names(buckets.candidateFlowList));
@@ -109,7 +109,7 @@ public class BucketScreenTests
         Assert.Equal(new[] { "party", "party (1)" }, Names(buckets.bucketList));
         Assert.Equal(2, Saved(main, "party (1)").CallFlows.Count);
 
-        buckets.bucketList.Pick(0);
+        Click(buckets.bucketList.items[0]);
         Click(buckets, "deleteBucketButton");
         Click(main.confirmWindow.okButton);
         Assert.Equal(new[] { "party (1)" }, Names(buckets.bucketList));
@@ -124,8 +124,8 @@ public class BucketScreenTests
         UIBucketWindow buckets = main.bucketWindow;
         // greet's first unit gets an exit page, so its call has an exit index to set.
         Click(main.mainTabGroup, "flowTabButton");
-        main.flowWindow.flowList.Pick(main.FindFlow("greet"));
-        main.flowWindow.flowDiagram.Pick(0);
+        Click(main.FindFlow("greet"));
+        Click(main.flowWindow.flowDiagram.items[0]);
         Click(main.flowWindow, "insertExitUnit");
         Click(main.flowWindow.exitFlowEditWindow.okButton);
         Click(main.mainTabGroup, "bucketTabButton");
@@ -183,8 +183,8 @@ public class BucketScreenTests
         // greet's second unit becomes a call site, then stops being one.
         UIFlowWindow flows = main.flowWindow;
         Click(main.mainTabGroup, "flowTabButton");
-        flows.flowList.Pick(main.FindFlow("greet"));
-        flows.flowDiagram.Pick(1);
+        Click(main.FindFlow("greet"));
+        Click(flows.flowDiagram.items[1]);
         Click(flows, "editLinkedParametersButton");
         ClickCallSite(flows.currentFlowEditWindow);
         Click(flows.currentFlowEditWindow.okButton);

@@ -30,7 +30,7 @@ public class DownloadTests
         using (RobotController robot = RobotLink.Start(controller, 1, servoModel, 2, servoModel)) {
             GUIMain main = Connected(robot, controller);
             Click(main.mainTabGroup, "bucketTabButton");
-            main.bucketWindow.bucketList.Pick(0);
+            Click(main.bucketWindow.bucketList.items[0]);
             Click(main.bucketWindow, "downloadBucketButton");
             RobotLink.Until(() => Logged(main, "Succeed to download."));
             // Pages 1..3 at the controller's address (page 0 is the offsets'), whole and summed.
@@ -78,7 +78,7 @@ public class DownloadTests
             GUIMain main = Connected(robot, controller);
             MotionPlayer player = main.player;
             Click(main.mainTabGroup, "pageTabButton");
-            main.pageWindow.pageList3.Pick(1);
+            Click(main.pageWindow.pageList3.items[1]);
             Click(main.poseWindow.autoSyncModeButton);
 
             // A page is downloaded to page 2 and played there; stop ends it.
@@ -93,7 +93,7 @@ public class DownloadTests
             // A flow from page 2 on ("stand", then "wave" twice): stopped in its first page, it
             // ends there.
             Click(main.mainTabGroup, "flowTabButton");
-            main.flowWindow.flowList.Pick(0);
+            Click(main.flowWindow.flowList.items[0]);
             Click(player.playFlowButton);
             RobotLink.Until(() => robot.Downloads.Count == 2 && robot.IsPlaying && player.stopFlowButton.IsEnabled);
             Click(player.stopFlowButton);
@@ -131,7 +131,7 @@ public class DownloadTests
             RobotLink.Connect(main, robot);
             Assert.True(main.CommanderIsReady);
             Click(main.mainTabGroup, "bucketTabButton");
-            main.bucketWindow.bucketList.Pick(0);
+            Click(main.bucketWindow.bucketList.items[0]);
             Click(main.bucketWindow, "downloadBucketButton");
             RobotLink.Until(() => Logged(main, "Controller Memory capacity has been exceeded."));
             RobotLink.Until(() => !main.progressWindow.IsOpened);

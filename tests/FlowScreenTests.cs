@@ -34,7 +34,7 @@ public class FlowScreenTests
 
     static void PickFlow(GUIMain main, string name)
     {
-        main.flowWindow.flowList.Pick(main.FindFlow(name));
+        Click(main.FindFlow(name));
         TestScreen.Frames(1);
     }
 
@@ -101,7 +101,7 @@ public class FlowScreenTests
         Assert.Equal(new object[] { null, "stand" }, Array.ConvertAll(diagram.items.ToArray(), i => i.GetData().attributes[3]));
 
         // Picking a unit shows its page on the page screen.
-        diagram.Pick(1);
+        Click(diagram.items[1]);
         Assert.Equal("wave", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
         TestScreen.NoExceptions();
     }
@@ -111,7 +111,7 @@ public class FlowScreenTests
     {
         GUIMain main = OpenFlowScreen();
         UIFlowWindow flows = main.flowWindow;
-        flows.flowDiagram.Pick(0);
+        Click(flows.flowDiagram.items[0]);
         Click(flows, "insertUnitButton");
         Pick(flows.pageList, "wave");
         Type(flows.currentFlowEditWindow, "_speedController", "2");
@@ -144,7 +144,7 @@ public class FlowScreenTests
     {
         GUIMain main = OpenFlowScreen();
         UIFlowWindow flows = main.flowWindow;
-        flows.flowDiagram.Pick(0);
+        Click(flows.flowDiagram.items[0]);
         Click(flows, "insertExitUnit");
         Pick(flows.pageList2, "wave");
         Type(flows.exitFlowEditWindow, "_speedController", "2");
@@ -178,10 +178,10 @@ public class FlowScreenTests
         Assert.Equal(new[] { "wave" }, Names(flows.pageList2));
         Click(main.mainTabGroup, "pageTabButton");
         Click(main.pageWindow, "pageListWindowButton");
-        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[1]);
         Click(main.pageWindow, "renamePage3Button");
         Prompt(main, "hello");
-        main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[0]);
         Click(main.pageWindow, "renamePage3Button");
         Prompt(main, "wave");
         Click(main.mainTabGroup, "flowTabButton");
@@ -210,9 +210,9 @@ public class FlowScreenTests
     {
         GUIMain main = OpenFlowScreen();
         UIFlowDiagram diagram = main.flowWindow.flowDiagram;
-        diagram.Pick(1, SelectedState.Selected1, true);
+        Click(diagram.items[1]);
         GUIMainBase.ProcessCopy();
-        diagram.Pick(0, SelectedState.Selected1, true);
+        Click(diagram.items[0]);
         GUIMainBase.ProcessPaste();
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
 
@@ -221,7 +221,7 @@ public class FlowScreenTests
         GUIMainBase.ProcessRedo();
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
 
-        diagram.Pick(0, SelectedState.Selected1, true);
+        Click(diagram.items[0]);
         GUIMainBase.ProcessCut();
         Assert.Equal("wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
         GUIMainBase.ProcessPaste();

@@ -93,7 +93,7 @@ public class HomeTabTests
         Click(main.newWindow.addJointWindow.cancelButton);
         Assert.Equal("OpenCM9.04", main.newWindow.controllerList.PickedItem.GetData<string>(0));
         Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
-        main.newWindow.motorList.Pick(1);
+        Click(main.newWindow.motorList.items[1]);
         Click(main.newWindow.removeJointButton);
         Ok(main.confirmWindow);
         Assert.Equal(new[] { 0, 2 }, main.newWindow.motorList.GetColumns<int>(0));
@@ -139,7 +139,7 @@ public class HomeTabTests
         Assert.Equal(3, main.CollectMotionData().pageData[0].stepList[1].pose.angleList.Count);
 
         // Renumbering offers the lowest free ID.
-        main.designWindow.jointList.Pick(2);
+        Click(main.designWindow.jointList.items[2]);
         Click(main.designWindow, "editJointDesignButton");
         Assert.Equal(0f, main.designWindow.editJointWindow.newId.CtrlValue.Value);
         Ok(main.designWindow.editJointWindow);
@@ -147,7 +147,7 @@ public class HomeTabTests
         Loaded(main);
         Assert.Equal(new[] { 1, 2, 0 }, Ids(main));
 
-        main.designWindow.jointList.Pick(2);
+        Click(main.designWindow.jointList.items[2]);
         Click(main.designWindow, "removeJointDesignButton");
         Ok(main.confirmWindow);
         Click(main.designWindow, "applyDesignButton");
@@ -163,7 +163,7 @@ public class HomeTabTests
         GUIMain main = StartWithProject();
         Click(main.pageWindow, "pageListWindowButton");
         TestScreen.Frames(1);
-        main.pageWindow.pageList3.Pick(1);
+        Click(main.pageWindow.pageList3.items[1]);
         Click(main.pageWindow, "duplicatePage3Button");
         Ok(main.promptWindow);
         Click(main.mainTabGroup, "homeTabButton");
@@ -189,7 +189,7 @@ public class HomeTabTests
         main = StartWithProject();
         Click(main.mainTabGroup, "homeTabButton");
         // A joint of the robot's own design stays.
-        main.designWindow.jointList.Pick(0);
+        Click(main.designWindow.jointList.items[0]);
         Click(main.designWindow, "removeJointDesignButton");
         Assert.Equal("Can not remove this joint.", LastLog(main));
         Assert.False(main.confirmWindow.IsOpened);
@@ -237,12 +237,12 @@ public class HomeTabTests
         UINumericInput angle = offsets.GetComponentInChildren<UIAngleSlider>().numericInput;
         UITabButtonGroup poseTabs = offsets.GetComponentInChildren<UITabButtonGroup>();
         Click(poseTabs.tabList[1]);
-        offsets.offsetJointList.Pick(0);
+        Click(offsets.offsetJointList.items[0]);
         angle.onSubmit("15");
         Assert.Equal(new[] { 5f, 0f }, offsets.OffsetDelta);
         // Moving the initial pose keeps the offset.
         Click(poseTabs.tabList[0]);
-        offsets.initialJointList.Pick(0);
+        Click(offsets.initialJointList.items[0]);
         angle.onSubmit("20");
         Assert.Equal(new[] { 20f, -10f }, offsets.InitialPose);
         Assert.Equal(new[] { 25f, -10f }, offsets.OffsetPose);

@@ -91,7 +91,7 @@ public class KeyboardTests
         Keys(KeyCode.DownArrow);
         Assert.Equal(new[] { 1 }, joints.PickedIndexes);
 
-        main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[0]);
         Click(main.pageWindow, "openParameterSettingsButton");
         TestScreen.Frames(1);
         UIValueController acceleration = null;

@@ -82,7 +82,7 @@ public class PageScreenTests
         Answer(main, "jump");
         Assert.Equal(new[] { "stand", "wave", "jump" }, PageNames(main));
 
-        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[1]);
         Click(main.pageWindow.pageEditWindow, "duplicatePage3Button");
         Assert.Equal("wave (1)", main.promptWindow.textEditor.Text);
         Click(main.promptWindow.okButton);
@@ -135,7 +135,7 @@ public class PageScreenTests
     {
         GUIMain main = Open();
         UITimeline timeline = main.player.timeline;
-        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[1]);
         Assert.Equal(new[] { 0, 40, 80 }, KeyFrames(timeline));
 
         // Between two steps the model takes the pose between them.
@@ -216,7 +216,7 @@ public class PageScreenTests
     {
         GUIMain main = Open();
         UITimeline timeline = main.player.timeline;
-        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[1]);
         Click(timeline.items[1]);
         Keys(KeyCode.LeftControl, KeyCode.C);
         Assert.Equal("Step", ClipboardHelper.GetFormat());
@@ -428,7 +428,7 @@ public class PageScreenTests
     public void APagesComplianceAndAccelerationAreSetInItsParameterWindow()
     {
         GUIMain main = Open();
-        main.pageWindow.pageList3.Pick(1, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[1]);
         Click(main.pageWindow, "openParameterSettingsButton");
         UIControlParamWindow parameters = main.controlParamWindow;
         Assert.Equal(new[] { 5, 6 }, parameters.complianceList.GetColumns<int>(1));

@@ -39,7 +39,7 @@ public class ProjectFileTests
     static void RenameFirstPage(GUIMain main, string name)
     {
         TestScreen.Click(main.pageWindow, "pageListWindowButton");
-        main.pageWindow.pageList3.Pick(0, SelectedState.Selected1);
+        Click(main.pageWindow.pageList3.items[0]);
         TestScreen.Click(main.pageWindow, "renamePage3Button");
         main.promptWindow.textEditor.SetText(name, 18);
         Click(main.promptWindow.okButton);

@@ -64,7 +64,7 @@ public static class RobotLink
         Click(main.connectWindow.refresh);
         int row = Array.FindIndex(main.connectWindow.portList.GetColumns<string>(1), port => port.EndsWith("\n" + robot.LinkPath));
         Assert.True(row >= 0, "the robot's port is listed");
-        main.connectWindow.portList.Pick(row);
+        Click(main.connectWindow.portList.items[row]);
         Click(main.connectWindow.connect);
         Until(() => !main.progressWindow.IsOpened);
     }

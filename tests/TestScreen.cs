@@ -139,10 +139,10 @@ public static class TestScreen
         return list.GetColumns<string>(0);
     }
 
-    /// <summary>Picks the row whose first column is the name.</summary>
+    /// <summary>A click on the row whose first column is the name.</summary>
     public static void Pick(UIList3 list, string name)
     {
-        list.Pick(Array.IndexOf(Names(list), name));
+        Click(list.items[Array.IndexOf(Names(list), name)]);
     }
 
     public static T Field<T>(object target, string name)
