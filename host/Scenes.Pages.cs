@@ -30,8 +30,8 @@ public static partial class Scenes
         UIAngleAdditionWindow addition = (UIAngleAdditionWindow)PageScreenField(pose, "_angleAdditionWindow");
         UITabButtonGroup positioning = (UITabButtonGroup)PageScreenField(pose, "_positioningTab");
         Tabs(scene, positioning, pose.angleAssignmentWindow, addition);
-        TypedInto(addition);
-        TypedInto(main.weightGroupWindow.weightControlWindow);
+        TypedInto(addition, scene);
+        TypedInto(main.weightGroupWindow.weightControlWindow, scene);
         pose.jointList.useMultiPicker = true;
         pose.jointList.useCopyPaste = true;
         pose.jointList.copiedFormat = "Joint";
@@ -97,10 +97,20 @@ public static partial class Scenes
         return owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
     }
 
-    /// <summary>The slider window takes what is typed into its number field.</summary>
-    static void TypedInto(UISliderWindow window)
+    /// <summary>The slider window takes what is typed into its number field; its + and - buttons
+    /// step while held, and three buttons set its minimum, center and maximum.</summary>
+    static void TypedInto(UISliderWindow window, SceneBuilder scene)
     {
         UINumericInput input = (UINumericInput)typeof(UISliderWindow).GetField("_numericInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
         input.eventReceiver = window.gameObject;
+        UICommonButton increase = Button(scene, window, "increaseButton", null);
+        increase.onPressDown = window.PressIncreaseButton;
+        increase.onPressUp = window.ReleaseIncreaseButton;
+        UICommonButton decrease = Button(scene, window, "decreaseButton", null);
+        decrease.onPressDown = window.PressDecreaseButton;
+        decrease.onPressUp = window.ReleaseDecreaseButton;
+        Button(scene, window, "setMinButton", window.SetMin);
+        Button(scene, window, "setCenterButton", window.SetCenter);
+        Button(scene, window, "setMaxButton", window.SetMax);
     }
 }

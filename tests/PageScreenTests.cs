@@ -333,8 +333,12 @@ public class PageScreenTests
         typed.text = "-50";
         typed.Submit();
         Assert.Equal(new[] { -75f, 75f }, main.poseWindow.VirtualPose);
-        addition.slider.sliderValue = 0.5f;
+        // Its center button takes the addition back; a press on + steps it up once until held.
+        Click(addition, "setCenterButton");
         Assert.Equal(new[] { 0f, 0f }, main.poseWindow.VirtualPose);
+        Click(addition, "increaseButton");
+        Assert.True(main.poseWindow.VirtualPose[0] > 0f && main.poseWindow.VirtualPose[1] < 0f);
+        Click(addition, "setCenterButton");
         Click(main.poseWindow, "coarsePositioningModeButton");
         Assert.True(main.poseWindow.angleAssignmentWindow.IsOpened);
         Click(main.poseWindow, "finePositioningModeButton");
