@@ -12,8 +12,6 @@ public static partial class Scenes
         Root3D root3D = main.root3D;
         UI3DCameraController camera = root3D.camera3DController;
         camera.camera3D = root3D.camera3D;
-        camera.heightSlider.onValueChange = camera.ChangeCameraHeight;
-        camera.distanceSlider.onValueChange = camera.ChangeCameraZoom;
         scene.AddChild<UISlider>(camera, "rollSlider").onValueChange = main.modelController.RotateRoll;
         scene.AddChild<UISlider>(camera, "pitchSlider").onValueChange = main.modelController.RotatePitch;
 

@@ -89,10 +89,13 @@ public static partial class Scenes
         return button;
     }
 
-    /// <summary>The 3D view's camera buttons, beside its height and distance sliders.</summary>
+    /// <summary>The 3D view's camera buttons, beside its height and distance sliders, which move
+    /// the camera.</summary>
     static void CameraButtons(SceneBuilder scene)
     {
         UI3DCameraController camera = scene.Add<Root3D>().camera3DController;
+        camera.heightSlider.onValueChange = camera.ChangeCameraHeight;
+        camera.distanceSlider.onValueChange = camera.ChangeCameraZoom;
         Button(scene, camera, "cameraUpButton", camera.OnClickCameraUp);
         Button(scene, camera, "cameraDownButton", camera.OnClickCameraDown);
         Button(scene, camera, "zoomInButton", camera.OnClickZoomIn);

@@ -343,12 +343,13 @@ public class SkeletonEditorTests
 
         // The 3D view's buttons zoom and lift the camera; reset puts it back.
         UI3DCameraController view = editor.root3D.camera3DController;
-        float height = view.heightSlider.sliderValue;
+        float height = view.heightSlider.sliderValue, cameraHeight = view.height;
         Vector3 position = editor.root3D.camera3D.transform.position;
         TestScreen.Click(view, "zoomInButton");
         TestScreen.Click(view, "cameraUpButton");
         Assert.True(view.radius < editor.robot.CameraRadius);
         Assert.True(view.heightSlider.sliderValue > height);
+        Assert.True(view.height > cameraHeight);
         TestScreen.Click(view, "zoomOutButton");
         TestScreen.Click(view, "zoomOutButton");
         TestScreen.Click(view, "cameraDownButton");
