@@ -7,8 +7,8 @@ public static partial class Scenes
 {
     static partial void SetUpView3D(SceneBuilder scene, GUIMain main)
     {
-        // A right-drag and the wheel turn and zoom the 3D camera, as do the height and distance
-        // sliders; the roll and pitch sliders turn the model.
+        // A right-drag and the wheel turn and zoom the 3D camera (its height and distance sliders:
+        // CameraButtons); the roll and pitch sliders turn the model.
         Root3D root3D = main.root3D;
         UI3DCameraController camera = root3D.camera3DController;
         camera.camera3D = root3D.camera3D;
