@@ -31,6 +31,8 @@ public static partial class Scenes
         Button(scene, main.mainTabGroup, "pageTabButton", main.OnClickPageTab);
         Button(scene, main.mainTabGroup, "flowTabButton", main.OnClickFlowTab);
         Button(scene, main.mainTabGroup, "bucketTabButton", main.OnClickBucketTab);
+        // The group's own tabs would switch without those checks: they keep the tab state, unshown.
+        foreach (UITabButton2 tab in main.mainTabGroup.tabList) tab.gameObject.SetActive(false);
         Tabs(scene, main.homeWindow.homeMenuTab, main.newWindow, main.importWindow, main.designWindow,
             main.offsetWindow, main.settingsWindow, scene.AddChild<Window>(main.homeWindow, "aboutWindow"));
         Tabs(scene, main.newWindow.newMotionModeTab, scene.AddChild<Window>(main.newWindow, "builtInModelWindow"),

@@ -259,7 +259,7 @@ public class HomeTabTests
         // Leaving the home screen from the Offset tab ends offset mode.
         Click(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.Offset]);
         Assert.True(offsets.IsOffsetMode);
-        Click(main.mainTabGroup.tabList[(int)GUIMain.MainTab.Page]);
+        Click(main.mainTabGroup, "pageTabButton");
         Assert.False(offsets.IsOffsetMode);
         TestScreen.NoExceptions();
     }
