@@ -103,6 +103,11 @@ public class FlowScreenTests
         // Picking a unit shows its page on the page screen.
         Click(diagram.items[1]);
         Assert.Equal("wave", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
+        // A page picked in the flow screen's page list is edited on the page screen.
+        Pick(main.flowWindow.pageList, "wave");
+        Click(main.flowWindow, "editPageButton");
+        Assert.True(main.pageWindow.IsOpened);
+        Assert.Equal("wave", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
         TestScreen.NoExceptions();
     }
 
@@ -186,6 +191,10 @@ public class FlowScreenTests
         Prompt(main, "wave");
         Click(main.mainTabGroup, "flowTabButton");
         Assert.Equal(new[] { "hello" }, Names(flows.pageList2));
+        Pick(flows.pageList2, "hello");
+        Click(flows, "editPage2Button");
+        Assert.True(main.pageWindow.IsOpened);
+        Assert.Equal("hello", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
         TestScreen.NoExceptions();
     }
 
