@@ -18,13 +18,15 @@ public static partial class Scenes
         typeof(UIHomeWindow).GetField("_unloadedDisableButtonList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main.homeWindow,
             new UIStateButton[] { homeTabs[(int)GUIMain.HomeTab.Design], homeTabs[(int)GUIMain.HomeTab.Offset] });
 
-        // The menu's tabs are clicked through the screen's handlers, which check first.
+        // The menu's tabs are clicked through the screen's handlers, which check first; the group's own
+        // tabs keep the tab state, unshown.
         Button(scene, homeMenu, "newTabButton", main.OnClickNewTab);
         Button(scene, homeMenu, "importTabButton", main.OnClickImportTab);
         Button(scene, homeMenu, "designTabButton", main.OnClickDesignTab);
         Button(scene, homeMenu, "offsetTabButton", main.OnClickOffsetTab);
         Button(scene, homeMenu, "settingsTabButton", main.OnClickSettingsTab);
         Button(scene, homeMenu, "aboutTabButton", main.OnClickAboutTab);
+        foreach (UITabButton2 tab in homeTabs) tab.gameObject.SetActive(false);
 
         // The tool bar's close button (open and save are keys); the home screen's buttons: start
         // the skeleton editor, the web pages (the About tab's links to the maker's pages).

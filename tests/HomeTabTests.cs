@@ -257,7 +257,7 @@ public class HomeTabTests
         Assert.Equal(new[] { 20f, -10f }, main.poseWindow.VirtualPose);
 
         // Leaving the home screen from the Offset tab ends offset mode.
-        Click(main.homeWindow.homeMenuTab.tabList[(int)GUIMain.HomeTab.Offset]);
+        Click(main.homeWindow, "offsetTabButton");
         Assert.True(offsets.IsOffsetMode);
         Click(main.mainTabGroup, "pageTabButton");
         Assert.False(offsets.IsOffsetMode);
