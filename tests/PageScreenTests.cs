@@ -345,8 +345,8 @@ public class PageScreenTests
         Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
 
         // The wheel over the 3D view brings its camera closer (the distance slider follows), a
-        // right-drag turns it, the height slider raises it; the roll and pitch sliders turn the
-        // model.
+        // right-drag turns it, the height slider raises it and the distance slider brings it in;
+        // the roll and pitch sliders turn the model.
         UI3DCameraController view = main.root3D.camera3DController;
         Transform camera = main.root3D.camera3D.transform;
         UICamera.Hover(null, Vector2.zero);
@@ -365,6 +365,8 @@ public class PageScreenTests
         float y = camera.position.y;
         view.heightSlider.sliderValue = 1f;
         Assert.Equal(y + 10f, camera.position.y, 3);
+        view.distanceSlider.sliderValue = 0f;
+        Assert.Equal(view.radiusMin, view.radius);
         UISlider[] sliders = view.GetComponentsInChildren<UISlider>();
         System.Array.Find(sliders, s => s.name == "pitchSlider").sliderValue = 0.5f;
         System.Array.Find(sliders, s => s.name == "rollSlider").sliderValue = 0.75f;
