@@ -220,20 +220,20 @@ public class FlowScreenTests
         GUIMain main = OpenFlowScreen();
         UIFlowDiagram diagram = main.flowWindow.flowDiagram;
         Click(diagram.items[1]);
-        GUIMainBase.ProcessCopy();
+        Keys(KeyCode.LeftControl, KeyCode.C);
         Click(diagram.items[0]);
-        GUIMainBase.ProcessPaste();
+        Keys(KeyCode.LeftControl, KeyCode.V);
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
 
-        GUIMainBase.ProcessUndo();
+        Keys(KeyCode.LeftControl, KeyCode.Z);
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1", Units(main));
-        GUIMainBase.ProcessRedo();
+        Keys(KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.Z);
         Assert.Equal("stand*1*1 wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
 
         Click(diagram.items[0]);
-        GUIMainBase.ProcessCut();
+        Keys(KeyCode.LeftControl, KeyCode.X);
         Assert.Equal("wave*1.5*2>stand*1 wave*1.5*2>stand*1", Units(main));
-        GUIMainBase.ProcessPaste();
+        Keys(KeyCode.LeftControl, KeyCode.V);
         Assert.Equal("wave*1.5*2>stand*1 stand*1*1 wave*1.5*2>stand*1", Units(main));
 
         // A unit dragged before the first moves to the front.
