@@ -93,6 +93,10 @@ public class HomeTabTests
         Click(main.newWindow.addJointWindow.cancelButton);
         Assert.Equal("OpenCM9.04", main.newWindow.controllerList.PickedItem.GetData<string>(0));
         Assert.Equal(new[] { 0, 1, 2 }, main.newWindow.motorList.GetColumns<int>(0));
+        // Once it is closed they move on the list again.
+        Click(main.newWindow.motorList.items[2]);
+        Keys(KeyCode.UpArrow);
+        Assert.Equal(1, main.newWindow.motorList.PickedItem.ItemIndex);
         Click(main.newWindow.motorList.items[1]);
         Click(main.newWindow.removeJointButton);
         Ok(main.confirmWindow);

@@ -265,6 +265,8 @@ public class ProjectFileTests
         main.fileWindow.textEditor.SetText("saved");
         Click(main.fileWindow.okButton);
         Assert.Equal("Succeed to save file.", LastLog(main));
+        Keys(KeyCode.LeftControl, KeyCode.S);
+        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
         Click(main.offsetWindow.resetOffsetPoseButton);
         Assert.Equal(new[] { 0f, 0f }, main.offsetWindow.OffsetDelta);
         Click(main.offsetWindow.loadFromButton);
@@ -288,6 +290,17 @@ public class ProjectFileTests
         Assert.Equal("Succeed to save file.", LastLog(main));
         Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
         Assert.False(File.Exists(DataFile("old.mtnx")));
+
+        // A new project not saved yet keeps no file: the earlier project opens again.
+        TestScreen.Click(main.homeWindow, "newTabButton");
+        Click(main.newWindow.applyButton);
+        Click(main.confirmWindow.okButton);
+        Select(main, "Empty File");
+        TestScreen.Click(main.mainTabGroup, "homeTabButton");
+        TestScreen.Click(main.homeWindow, "offsetTabButton");
+        Click(main.offsetWindow.loadFromButton);
+        ChooseFile(main, "arm.ofsx");
+        Open(main, "arm.mtnx");
         TestScreen.NoExceptions();
     }
 
@@ -352,14 +365,20 @@ public class ProjectFileTests
         Assert.Equal(new[] { "motion unit (1)" }, Names(main.pageWindow.pageList3));
         Assert.Equal(string.Empty, main.homeWindow.GetFileName());
 
-        // Saved as a project, Save writes it in place.
+        // Saved as a project, Save writes it in place, also after a skeleton file is picked again.
         Keys(KeyCode.LeftControl, KeyCode.S);
-        main.fileWindow.textEditor.SetText("arm");
+        main.fileWindow.textEditor.SetText("robot");
         Click(main.fileWindow.okButton);
-        Assert.Equal("arm.mtnx", main.homeWindow.GetFileName());
+        Assert.Equal("robot.mtnx", main.homeWindow.GetFileName());
+        TestScreen.Click(main.mainTabGroup, "homeTabButton");
+        TestScreen.Click(main.homeWindow, "newTabButton");
+        Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.SkeletonModel]);
+        TestScreen.Click(main.newWindow, "openSKNButton");
+        ChooseFile(main, "arm.skn");
         Keys(KeyCode.LeftControl, KeyCode.S);
         Assert.False(main.fileWindow.IsOpened);
         Assert.Equal("Succeed to save file.", LastLog(main));
+        Assert.Equal("robot.mtnx", main.homeWindow.GetFileName());
         TestScreen.NoExceptions();
     }
 
