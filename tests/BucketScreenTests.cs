@@ -37,6 +37,14 @@ public class BucketScreenTests
         return main.CollectMotionData().bucketData.Find(b => b.name == name);
     }
 
+    /// <summary>Types an index into the editor that the row's index button opens.</summary>
+    static void EditIndex(UIBucketWindow buckets, UIButtonBase indexButton, string index)
+    {
+        Click(indexButton);
+        buckets.indexEditWindow.numericInput.text = index;
+        buckets.indexEditWindow.numericInput.Submit();
+    }
+
     static void ClickCallSite(UIPageFlowWindow window)
     {
         Click(Field<UIToggleButton>(window, "_callSiteButton"));
@@ -146,26 +154,16 @@ public class BucketScreenTests
         // A free index is taken as it is; an exit index takes another's place too.
         UICallFlowListItem2 greet = (UICallFlowListItem2)buckets.addedFlowList.items[0];
         Assert.Equal(Vector3.one, greet.exitIndexButton.transform.localScale);
-        Click(greet.indexButton);
-        buckets.indexEditWindow.numericInput.text = "7";
-        buckets.indexEditWindow.numericInput.Submit();
-        Click(greet.exitIndexButton);
-        buckets.indexEditWindow.numericInput.text = "1";
-        buckets.indexEditWindow.numericInput.Submit();
+        EditIndex(buckets, greet.indexButton, "7");
+        EditIndex(buckets, greet.exitIndexButton, "1");
         Assert.Equal("greet:7/1 spin:2/0", Calls(buckets));
 
         // An exit index of 0 (none) that takes a call's index leaves that call a free index.
-        Click(greet.exitIndexButton);
-        buckets.indexEditWindow.numericInput.text = "0";
-        buckets.indexEditWindow.numericInput.Submit();
-        Click(greet.exitIndexButton);
-        buckets.indexEditWindow.numericInput.text = "2";
-        buckets.indexEditWindow.numericInput.Submit();
+        EditIndex(buckets, greet.exitIndexButton, "0");
+        EditIndex(buckets, greet.exitIndexButton, "2");
         Assert.Equal("greet:7/2 spin:1/0", Calls(buckets));
 
-        Click(greet.indexButton);
-        buckets.indexEditWindow.numericInput.text = "0";
-        buckets.indexEditWindow.numericInput.Submit();
+        EditIndex(buckets, greet.indexButton, "0");
         Assert.True(Logged(main, "The call index must be 1 or more."));
         Click(buckets.candidateFlowWindow.okButton);
         Motion2.Bucket saved = Saved(main, "show");
