@@ -71,6 +71,9 @@ public static partial class Scenes
         // The control parameter window starts closed (its parts inactive): opening it shows its list.
         foreach (Transform part in main.controlParamWindow.transform) part.gameObject.SetActive(false);
 
+        // The group editor opens with its weight field and slider.
+        main.weightGroupWindow.openWithWindows = new Window[] { main.weightGroupWindow.weightControlWindow };
+
         // The weight shown under each joint's label.
         main.weightGroupWindow.jointWeightViewer.jointWeightPrefab.AddComponent<UILabel>();
 

@@ -275,7 +275,15 @@ public class PageScreenTests
         UITimeline timeline = main.player.timeline;
         Assert.Equal(0.5f, timeline.itemsRoot.localScale.x);
         Assert.False(timeline.zoomOutButton.IsEnabled);
-        Click(timeline.zoomInButton);
+        // Ctrl and the wheel over the timeline zoom it by half the wheel's turn.
+        GameObject background = timeline.timelineBackgrounds[0].gameObject;
+        UICamera.Hover(background, TimelinePoint(timeline, 10));
+        Input.SetKey(KeyCode.LeftControl, true);
+        TestScreen.Frames(1);
+        Input.SetAxis("Mouse ScrollWheel", 0.2f);
+        TestScreen.Frames(1);
+        Input.SetKey(KeyCode.LeftControl, false);
+        Assert.Equal(0.6f, timeline.itemsRoot.localScale.x, 3);
         Click(timeline.zoomInButton);
         Assert.Equal(0.7f, timeline.itemsRoot.localScale.x, 3);
         Assert.True(timeline.zoomOutButton.IsEnabled);
@@ -285,6 +293,14 @@ public class PageScreenTests
         for (int i = 0; i < 20; i++) Click(timeline.zoomInButton);
         Assert.Equal(2f, timeline.itemsRoot.localScale.x);
         Assert.False(timeline.zoomInButton.IsEnabled);
+        // Zoomed in, the step at frame 60 is out of view: the wheel brings it in to be clicked.
+        UIItemBase key = timeline.items[1];
+        Assert.False(key.gameObject.activeInHierarchy);
+        UICamera.Hover(background, TimelinePoint(timeline, 10));
+        Input.SetAxis("Mouse ScrollWheel", -0.2f);
+        TestScreen.Frames(60);
+        Click(key);
+        Assert.Same(key, timeline.PickedItem);
         for (int i = 0; i < 20; i++) Click(timeline.zoomOutButton);
         Assert.Equal(0.5f, timeline.itemsRoot.localScale.x);
         Assert.False(timeline.zoomOutButton.IsEnabled);
@@ -344,16 +360,19 @@ public class PageScreenTests
         Click(main.poseWindow, "finePositioningModeButton");
         Assert.False(main.poseWindow.angleAssignmentWindow.IsOpened);
 
-        // The wheel over the 3D view brings its camera closer (the distance slider follows), a
-        // right-drag turns it, the height slider raises it and the distance slider brings it in;
-        // the roll and pitch sliders turn the model.
+        // The wheel over the 3D view brings its camera closer (the 3D window's distance slider
+        // follows), a right-drag turns it, the window's height slider raises it and its distance
+        // slider brings it in; its roll and pitch sliders turn the model, and reset object puts it
+        // back.
         UI3DCameraController view = main.root3D.camera3DController;
+        UIOnThe3DWindow window = main.onThe3DWindow;
+        Assert.True(window.gameObject.activeInHierarchy);
         Transform camera = main.root3D.camera3D.transform;
         UICamera.Hover(null, Vector2.zero);
         Input.SetAxis("Mouse ScrollWheel", 0.25f);
         TestScreen.Frames(1);
         Assert.Equal(4f, view.radius);
-        Assert.Equal(3f / 14f, view.distanceSlider.sliderValue, 3);
+        Assert.Equal(3f / 14f, window.cameraDistance.sliderValue, 3);
         Input.mousePosition = new Vector3(600f, 400f, 0f);
         Input.SetMouseButton(1, true);
         TestScreen.Frames(1);
@@ -363,14 +382,16 @@ public class PageScreenTests
         TestScreen.Frames(1);
         Assert.InRange(Mathf.Abs(camera.position.x), 2f, 4f);
         float y = camera.position.y;
-        view.heightSlider.sliderValue = 1f;
+        window.cameraHeight.sliderValue = 1f;
         Assert.Equal(y + 10f, camera.position.y, 3);
-        view.distanceSlider.sliderValue = 0f;
+        window.cameraDistance.sliderValue = 0f;
         Assert.Equal(view.radiusMin, view.radius);
-        UISlider[] sliders = view.GetComponentsInChildren<UISlider>();
-        System.Array.Find(sliders, s => s.name == "pitchSlider").sliderValue = 0.5f;
-        System.Array.Find(sliders, s => s.name == "rollSlider").sliderValue = 0.75f;
-        Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, Field<GameObject>(main.modelController, "_mainBaseRoot").transform.localRotation), 1);
+        Transform model = Field<GameObject>(main.modelController, "_mainBaseRoot").transform;
+        window.objectPitch.sliderValue = 0.625f;
+        window.objectRoll.sliderValue = 0.75f;
+        Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(90f, 0f, 45f), model.localRotation), 1);
+        Click(window.resetObject);
+        Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, model.localRotation), 1);
         TestScreen.NoExceptions();
     }
 
@@ -415,9 +436,13 @@ public class PageScreenTests
         Keys(KeyCode.LeftAlt, KeyCode.Alpha9);
         Assert.Equal("  Alt + 9", LastLog(main));
 
+        // Opened again, the editor shows its weight field: a typed weight sets the picked joint's.
         Click(main.poseWindow, "editGroupButton");
         Click(groups.jointList.items[1], 1);
-        groups.weightControlWindow.slider.sliderValue = 0.4f;
+        UINumericInput weight = groups.weightControlWindow.GetComponentInChildren<UINumericInput>();
+        Assert.True(weight.gameObject.activeInHierarchy);
+        weight.text = "-2";
+        weight.Submit();
         Click(groups, "editGroupNameButton");
         Answer(main, "hands");
         Click(groups.okButton);

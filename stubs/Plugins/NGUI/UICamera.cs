@@ -1,7 +1,7 @@
 // Stand-in for the NGUI 2 toolkit's UICamera: the static input state the scripts read (selected
 // and hovered object, current touch and camera, last touch position, input focus) and the event
-// messages it sends to objects (OnHover, OnPress, OnSelect, OnClick, OnDoubleClick, OnDrag, and
-// OnTooltip once the pointer has rested on an object for tooltipDelay seconds of game time).
+// messages it sends to objects (OnHover, OnPress, OnSelect, OnClick, OnDoubleClick, OnDrag,
+// OnScroll to the hovered object when the wheel turns, and OnTooltip once the pointer has rested on an object for tooltipDelay seconds of game time).
 // Nothing is ray-cast: the host or a test says which object the pointer is over through the
 // stand-in methods Notify, Hover, Press, Click and Drag.
 using System.Collections.Generic;
@@ -94,6 +94,10 @@ public class UICamera : MonoBehaviour
 			mLastMouse = mouse;
 			SetPosition(mouse);
 		}
+
+		float wheel = Input.GetAxis("Mouse ScrollWheel");
+		if (wheel != 0f)
+			Notify(hoveredObject, "OnScroll", wheel);
 
 		if (hoveredObject != null && mHoverTime >= 0f && Time.time - mHoverTime >= tooltipDelay)
 		{
