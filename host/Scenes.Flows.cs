@@ -28,11 +28,13 @@ public static partial class Scenes
             ((UIToggleButton)_unitEditorField("_callSiteButton").GetValue(window)).autoChangeState = true;
         }
 
-        // The diagram runs left to right, its return marker following the units; units are
-        // copied, cut and pasted as the diagram's own rows.
+        // The diagram runs left to right, its return marker following the units, a unit a quarter
+        // of its view wide; units are copied, cut and pasted as the diagram's own rows.
         UIFlowDiagram diagram = main.flowWindow.flowDiagram;
         diagram.direction = UIItemsRootBase.Direction.Horizontal;
         diagram.keyDirection = UIItemsRootBase.Direction.Horizontal;
+        diagram.listItemPrefab = RowPrefab(scene, Row(typeof(UIFlowDiagramItem), 7));
+        diagram.listItemPrefab.GetComponent<BoxCollider>().size = new Vector3(100f, 40f, 1f);
         diagram.useCopyPaste = true;
         diagram.useCut = true;
         diagram.copiedFormat = "FlowUnit";

@@ -112,7 +112,6 @@ public static partial class Scenes
         { "UIFlowWindow.flowList", Row(typeof(UIMotionItem), 2) },
         { "UIFlowWindow.pageList", Row(typeof(UIMotionUnitItem), 2) },
         { "UIFlowWindow.pageList2", Row(typeof(UIMotionUnitItem), 2) },
-        { "UIFlowWindow.flowDiagram", Row(typeof(UIFlowDiagramItem), 7) },
         { "UIPageWindow.pageList3", Row(typeof(UIMotionUnitItem), 2) },
         { "UIBucketWindow.bucketList", Row(typeof(UIMotionItem), 2) },
         { "UIBucketWindow.addedFlowList", Row(typeof(UICallFlowListItem2), 5) },

@@ -103,6 +103,20 @@ public class FlowScreenTests
         // Picking a unit shows its page on the page screen.
         Click(diagram.items[1]);
         Assert.Equal("wave", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
+        // After the third unit of a copy is picked, the first flow's units are in view to click.
+        Click(main.flowWindow.flowEditWindow, "duplicateFlowButton");
+        Click(main.promptWindow.okButton);
+        Click(main.flowWindow.flowEditWindow.cancelButton);
+        Click(diagram.items[1]);
+        Click(main.flowWindow, "insertUnitButton");
+        Pick(main.flowWindow.pageList, "stand");
+        Click(main.flowWindow.currentFlowEditWindow.okButton);
+        Click(diagram.items[2]);
+        Assert.Equal(new[] { "stand", "wave", "stand" }, diagram.GetColumns<string>(0));
+        Click(main.flowWindow, "flowListWindowButton");
+        PickFlow(main, "greet");
+        Click(diagram.items[0]);
+        Assert.Equal("stand", main.pageWindow.pageList3.PickedItem.GetData<string>(0));
         // A page picked in the flow screen's page list is edited on the page screen.
         Pick(main.flowWindow.pageList, "wave");
         Click(main.flowWindow, "editPageButton");
