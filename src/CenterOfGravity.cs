@@ -73,11 +73,19 @@ public class CenterOfGravity : MonoBehaviour
     private void _CalculateRotation()
     {
         Vector3 rotation = Vector3.zero;
+        Vector3 reference = Vector3.zero;
+        bool first = true;
         foreach (Transform transform in transforms)
         {
-            rotation += BoundAngeVector3( transform.rotation.eulerAngles );
+            Vector3 euler = transform.rotation.eulerAngles;
+            if (first)
+            {
+                reference = euler;
+                first = false;
+            }
+            rotation += reference + new Vector3(Mathf.DeltaAngle(reference.x, euler.x), Mathf.DeltaAngle(reference.y, euler.y), Mathf.DeltaAngle(reference.z, euler.z));
         }
-        _centerRotation = rotation / transforms.Count;
+        _centerRotation = BoundAngeVector3( rotation / transforms.Count );
         if (debugTransform != null)
         {
             debugTransform.eulerAngles = _centerRotation;

@@ -89,6 +89,13 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
         public static float Repeat(float t, float length) { return t - Floor(t / length) * length; }
+
+        // The shortest turn from current to target, in -180..180 degrees.
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
+        }
     }
 
     public sealed class Random
