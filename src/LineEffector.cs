@@ -39,9 +39,9 @@ public class LineEffector : MonoBehaviour {
 	}
 	#endregion
 	protected void _DrawLine(int idx) {
-		// Throws if the entry itself is null, because the renderer is reached through that entry.
-		if(_lines[idx] == null || _lines[idx].LineTransform == null) {
-			_lines[idx].LineRenderer.SetVertexCount(0);
+		// The renderer is skipped if the entry is null or the renderer went with its line object.
+		if(_lines[idx] == null || _lines[idx].LineTransform == null || _lines[idx].Master == null) {
+			if(_lines[idx] != null && _lines[idx].LineRenderer != null) _lines[idx].LineRenderer.SetVertexCount(0);
 			return;
 		}
 		_lines[idx].LineRenderer.SetVertexCount(2);
@@ -52,7 +52,7 @@ public class LineEffector : MonoBehaviour {
 		for(int i = 0; i < _lines.Count; i++) {
 			// Destroying the child object also removes its LineRenderer; the list is emptied
 			// afterwards so Update draws nothing stale.
-			Destroy(_lines[i].LineTransform.gameObject);
+			if(_lines[i].LineTransform != null) Destroy(_lines[i].LineTransform.gameObject);
 		}
 		_lines.Clear();
 	}
