@@ -137,8 +137,8 @@ public class Motion3DModel
 
     public bool IsRemovableID(int id)
     {
-        // Compares against the IDs read before _InitializeCtrlTable rewrote them, so it tests the
-        // model's own servo IDs.
+        // Compares against the base tables' IDs, which _InitializeCtrlTable rewrote to the changed
+        // IDs that the joint lists show and pass in.
         return Array.Find(OriginCtrlTables, (ct) => { return ct.ReadItemValue(ct.IdAddress) == id; })
             == null
             ;
@@ -326,12 +326,15 @@ public class Motion3DModel
         }
 
         // 関節の整列
-        var standingGrid            = _standingObject.AddComponent<UIGrid>();
-        standingGrid.sorted         = true;
-        standingGrid.cellWidth      = PlatformPluginsManager.IsMobile ? -50 : -45;
-        standingGrid.cellHeight     = 70;
-        standingGrid.maxPerLine     = 7;
-        standingGrid.Reposition();
+        if (_standingObject != null)
+        {
+            var standingGrid            = _standingObject.AddComponent<UIGrid>();
+            standingGrid.sorted         = true;
+            standingGrid.cellWidth      = PlatformPluginsManager.IsMobile ? -50 : -45;
+            standingGrid.cellHeight     = 70;
+            standingGrid.maxPerLine     = 7;
+            standingGrid.Reposition();
+        }
     }
 
     private void _InitializeCollider()
