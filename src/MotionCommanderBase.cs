@@ -401,9 +401,9 @@ public abstract class MotionCommanderBase : MonoBehaviour
             if (SingletonBase<PlatformPluginsManager>.Instance.IsSucceedDownloadBigData)
             {
                 yield return StartCoroutine(PlatformPluginsManager.bluetooth.ReadToAsync(rxString, rxIndex, "Success", "Error"));
-                // Success is accepted when the reply text is not empty or when the first pattern,
-                // "Success", matched.
-                if (!string.IsNullOrEmpty(rxString.data) || rxIndex.data == 0)
+                // Success is accepted only when the first pattern, "Success", matched; "Error" gives
+                // index 1 and a timeout -1.
+                if (rxIndex.data == 0)
                 {
                     _pageDownloadIsSucceed = true;
                     Debug.Log("Download Succeed");

@@ -59,6 +59,13 @@ public class DownloadTests
             Assert.Equal(new[] { 10, -20 }, new[] { robot.GetOffset(1), robot.GetOffset(2) });
             Assert.Equal(new[] { 0, 512 }, new[] { robot.Downloads[1].Address, robot.Downloads[1].Length });
             Assert.Equal("Offset", robot.ReadPage(0).Name);
+
+            // A controller that answers Error (the pages fall outside its memory) fails the download.
+            robot.DownloadAddress += RobotController.PageSize * RobotController.PageCount;
+            Click(main.mainTabGroup, "bucketTabButton");
+            Click(main.bucketWindow, "downloadBucketButton");
+            RobotLink.Until(() => Logged(main, "Failed to download."));
+            Assert.False(robot.Downloads[2].Stored);
             TestScreen.NoExceptions();
         }
     }

@@ -325,7 +325,7 @@ namespace RobotStandIn
 
             State = ControllerState.Bootloader;
             if (record.Stored) SendText("\r\nSuccess\r\n" + Prompt());
-            else SendText("Error\r\n" + Prompt());
+            else SendText("\r\nError\r\n" + Prompt());
         }
     }
 }
