@@ -39,7 +39,7 @@ public class MotionObject
 						
 						// 새로운 joint가 추가되었다면 추가.
 						if (match == null)
-							skeletonData.Add(oldSkeleton.jointData[i]);
+							skeletonData.Add(new Motion2.Joint(oldSkeleton.jointData[i]));
 					}
 				
 					// sorting
@@ -50,7 +50,7 @@ public class MotionObject
 					
 						// main first
 						if (temp == 0)
-							temp = (j1.id == j1.id2) ? -1 : 1;
+							temp = ((j2.id == j2.id2) ? 1 : 0) - ((j1.id == j1.id2) ? 1 : 0);
 				
 						return temp;
 					});
@@ -120,7 +120,7 @@ public class MotionObject
 				
 				// main first
 				if (temp == 0)
-					temp = (j1.id == j1.id2) ? -1 : 1;
+					temp = ((j2.id == j2.id2) ? 1 : 0) - ((j1.id == j1.id2) ? 1 : 0);
 				
 				return temp;
 			});
