@@ -48,6 +48,8 @@ public class MotionPacketCommander : MotionCommanderBase
     /// </summary>
     public List<int> motorList = new List<int>();
 
+    private Dictionary<int, int> modelById = new Dictionary<int, int>();
+
     public bool debugNow;
 
     /// <summary>
@@ -103,10 +105,12 @@ public class MotionPacketCommander : MotionCommanderBase
             if (commResult.data == COMM_RESULT.RX_SUCCESS)
             {
                 motorList.Clear();
+                modelById.Clear();
 
                 foreach (PingInfo p in infoList.data)
                 {
                     motorList.Add(p.modelNumber);
+                    modelById[p.id] = p.modelNumber;
                     // The device answering as id 200 is not a servo. It is recorded in motorList
                     // but never becomes a joint.
                     if (p.id == 200) continue;
@@ -326,9 +330,9 @@ public class MotionPacketCommander : MotionCommanderBase
             distance *= divideReverse;
             speed[i] = distance;
 
-            // Model 350 always gets 1023. Note that motorList is indexed by position in ids, not
-            // by id.
-            if(motorList[i] == 350)
+            // Model 350 always gets 1023. The model is looked up by joint id.
+            int model;
+            if(modelById.TryGetValue(ids[i], out model) && model == 350)
             {
                 speed[i] = 1023;
             }
@@ -557,8 +561,8 @@ public class MotionPacketCommander : MotionCommanderBase
         for (int j = 0; j < ids.Length; ++j)
         {
             // 서버모터의 특이점에 대해 계산
-            if (receivedOffset[ids[j]] < 0)
-                receivedOffset[ids[j]] = GUIMain.Main.modelController.MainModel.Resolutions[j] - receivedOffset[ids[j]];
+            if (receivedOffset[ids[j]] > 1024)
+                receivedOffset[ids[j]] = 1024 - receivedOffset[ids[j]];
 
             retVal.data[j] = receivedOffset[ids[j]];
         }
