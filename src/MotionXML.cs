@@ -3,6 +3,7 @@ using UnityEngine;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static class MotionXml
 {
@@ -273,12 +274,12 @@ public static class MotionXml
 						Motion2.FlowUnit newUnit;
 						newUnit = new Motion2.FlowUnit();
 						newUnit.main = data.FindPage(unitnode.Attributes["main"].Value);
-						newUnit.mainSpeed = float.Parse(unitnode.Attributes["mainSpeed"].Value);
+						newUnit.mainSpeed = float.Parse(unitnode.Attributes["mainSpeed"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						newUnit.loop = int.Parse(unitnode.Attributes["loop"].Value);
 						// An empty exit name, which Save writes for a unit with no exit, is passed
 						// to FindPage like any other name.
 						newUnit.exit = data.FindPage(unitnode.Attributes["exit"].Value);
-						newUnit.exitSpeed = float.Parse(unitnode.Attributes["exitSpeed"].Value);
+						newUnit.exitSpeed = float.Parse(unitnode.Attributes["exitSpeed"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						newUnit.callSite = bool.Parse(unitnode.Attributes["callSite"].Value);
 
 						newFlow.unitList.Add(newUnit);
@@ -627,8 +628,8 @@ public static class MotionXml
 		// may be save fail.
 		bool saveOk = false;
 		int saveopportunity = 0;
-		// Serialising is attempted up to 10 times; if every attempt fails, text stays empty and an
-		// empty file is still written.
+		// Serialising is attempted up to 10 times; if every attempt fails, nothing is written and
+		// false is returned.
 		while (saveOk == false && saveopportunity < 10) {
 			using (StringWriter sw = new StringWriter()) {
 				using (XmlTextWriter xw = new XmlTextWriter(sw)) {
@@ -637,12 +638,16 @@ public static class MotionXml
 						doc.WriteTo(xw);
 						text = sw.ToString();
 						saveOk = true;
-					} catch (Exception) {
+					} catch (Exception e) {
 						saveOk = false;
+						exceptionMessage = e.Message;
 					}
 				}
 			}
 			saveopportunity++;
+		}
+		if (!saveOk) {
+			return false;
 		}
 		
 		// save
