@@ -155,7 +155,7 @@ public class Part : BaseComponent {
 		// Image, mesh and materials are stored by asset name only. Load prefixes Texture/, Mesh/
 		// or Material/, so assets must sit at those Resources paths to be found again.
 		attr = xmldoc.CreateAttribute("image");
-		attr.Value = this.image.name;
+		attr.Value = this.image != null ? this.image.name : "";
 		ele.Attributes.Append(attr);
 		
 		// Always written as true, so UseFromAsset reports any part saved here as usable.
