@@ -146,18 +146,24 @@ public class PartListWindow : SkeletonWindowBase {
 		};
 		remainedPartList.onPick = (item) => {
 			// The focus set joins the picks from both lists, total-list picks first, so a pick in
-			// one list keeps the other list's selection.
+			// one list keeps the other list's selection; skins shown in this list follow only its picks.
 			int count1 = totalPartList.PickedItems.Count;
 			int count2 = remainedPartList.PickedItems.Count;
-			SkeletonSkin[] focusedObjects = new SkeletonSkin[count1 + count2];
-			for(int i = 0; i < focusedObjects.Length; i++) {
-				if(i < count1) {
-					focusedObjects[i] = (SkeletonSkin)totalPartList.PickedItems[i].GetData(2);
-				}else{
-					focusedObjects[i] = (SkeletonSkin)remainedPartList.PickedItems[i-count1].GetData(2);
+			List<SkeletonSkin> focusedObjects = new List<SkeletonSkin>();
+			for(int i = 0; i < count1; i++) {
+				SkeletonSkin skin = (SkeletonSkin)totalPartList.PickedItems[i].GetData(2);
+				bool listedHere = false;
+				foreach(UIItemBase listed in remainedPartList.items) {
+					if(listed.GetData<SkeletonSkin>(2) == skin) { listedHere = true; break; }
+				}
+				if(!listedHere) {
+					focusedObjects.Add(skin);
 				}
 			}
-			SkeletonGUI.skinningWindow.SelectSkinObjects(focusedObjects);
+			for(int i = 0; i < count2; i++) {
+				focusedObjects.Add((SkeletonSkin)remainedPartList.PickedItems[i].GetData(2));
+			}
+			SkeletonGUI.skinningWindow.SelectSkinObjects(focusedObjects.ToArray());
 		};
 		filterButton.onCheck = (isChecked) => {
 			if(isChecked) {
