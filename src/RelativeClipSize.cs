@@ -113,7 +113,7 @@ public class RelativeClipSize : RelativeBase {
 			_DragPanel.ResetPosition(); // Reset하지 않으면 Clip 영역과 Draggable 영역이 일치하지 않음.
 		}
 		else {
-			Vector4 vector4 = new Vector4();
+			Vector4 vector4 = clipRange;
 
 			if( _style == UIStretch.Style.Horizontal )
 				vector4 = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, clipRange.w );
