@@ -92,7 +92,8 @@ public class RelativeSliderSize : RelativeBase {
 		// BoxCollider크기를 background에 맞게 변경.
 		yield return new WaitForEndOfFrame();
 		BoxCollider collider = NGUITools.AddWidgetCollider( gameObject );
-		collider.size = background.transform.localScale;
+		if( background != null )
+			collider.size = background.transform.localScale;
 		switch( _slider.direction ) {
 		case UISlider.Direction.Horizontal:
 			// The centre is offset by half the size along the slider direction, so the box starts
