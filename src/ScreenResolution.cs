@@ -134,7 +134,7 @@ public class ScreenResolution : SingletonBase< ScreenResolution >
 						// 2276.
 						float adjustheight = resolutionSize.x / Screen.width;
 
-						_resolutionSize.x = Screen.width;
+						_resolutionSize.x = resolutionSize.x;
 						_resolutionSize.y = Screen.height * adjustheight;
 						rootUI.manualHeight = ( int )_resolutionSize.y;
 
