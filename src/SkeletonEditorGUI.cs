@@ -443,11 +443,9 @@ public class SkeletonEditorGUI : GUIMainBase
     {
         if (trans == null)
             return;
-        // A node without a renderer stops the recursion, so its children are left unchanged.
-        if (trans.renderer == null)
-            return;
-
-        trans.renderer.enabled = visible;
+        // A node without a renderer is skipped, but its children are still visited.
+        if (trans.renderer != null)
+            trans.renderer.enabled = visible;
 
         foreach (Transform child in trans)
         {
