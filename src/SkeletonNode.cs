@@ -45,8 +45,10 @@ public abstract class SkeletonNode : CachedComponentBase {
 	public SkeletonNode ParentNode {
 		get {
 			// A node attached to a horn has the horn as parent and the body above it, so the
-			// grandparent is checked first. A node with no grandparent makes this fail.
-			SkeletonNode bodyNode = CachedTransform.parent.parent.GetComponent<SkeletonNode>();
+			// grandparent is checked first. A node with no parent has no parent node.
+			if (CachedTransform.parent == null) { return null; }
+			Transform grandParent = CachedTransform.parent.parent;
+			SkeletonNode bodyNode = grandParent != null ? grandParent.GetComponent<SkeletonNode>() : null;
 			if (bodyNode != null) {
 				return bodyNode;
 			} else {
@@ -112,12 +114,14 @@ public abstract class SkeletonNode : CachedComponentBase {
 			MeshFilter smf = skin.GetComponent<MeshFilter>();
 			if (smf.sharedMesh == null) { continue; }
 			Mesh mesh = smf.sharedMesh;
+			Matrix4x4 offset = Matrix4x4.identity;
 			if (mesh.vertexCount > 600) {
 				mesh = MakeCube(smf.sharedMesh.bounds.size);
+				offset = Matrix4x4.TRS(smf.sharedMesh.bounds.center, Quaternion.identity, Vector3.one);
 			}
 			combineInstanceList.Add(new CombineInstance() {
 				mesh = mesh,
-				transform = transform.worldToLocalMatrix * smf.transform.localToWorldMatrix
+				transform = transform.worldToLocalMatrix * smf.transform.localToWorldMatrix * offset
 			});
 		}
 
