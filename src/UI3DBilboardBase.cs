@@ -61,6 +61,7 @@ public abstract class UI3DBilboardBase : UIControlBase
 		
 		// Camera
 		_InitCamera();
+		if(camera3D == null) return;
 		
 		// Set reposite
 		Vector3 screenPointTestPosition = camera3D.WorldToScreenPoint(transform3D.position);
@@ -105,7 +106,7 @@ public abstract class UI3DBilboardBase : UIControlBase
 			if(w) w.enabled = _prevIsVisible;
 			
 			// Child colliders are toggled only when the billboard has no collider of its own.
-			if(o == null)
+			if(o == null && w != null)
 			{	
 				Collider c = w.collider;
 				if(c != null)
