@@ -80,9 +80,11 @@ public class UIDesignWindow : MotionWindowBase
     private void _ApplyChangedJointID(List<Motion2.Joint> designJoints, Motion2 originData)
     {
         // Matches by index, so designJoints must be in the same order as originData.jointData.
+        // The new ids are read from the rows' Id column, in the same row order as designJoints.
+        List<int> designIds = new List<int>(jointList.GetColumns<int>((int)ControlY3.ColumnLabel.Id));
         for(int i = 0; i < designJoints.Count; i++)
         {
-            originData.jointData[i].id2 = designJoints[i].id2;
+            originData.jointData[i].id2 = designIds[i];
         }
     }
 
@@ -436,10 +438,10 @@ public class UIDesignWindow : MotionWindowBase
             _doChangeID = true;
 
             Motion2.Joint alteredJoint = editedItem.GetData<Motion2.Joint>((int)ControlY3.ColumnLabel.Data);
-            // The joint object is changed in place, which also changes the object the row holds.
-            alteredJoint.id2 = (int)editJointWindow.newId.CtrlValue.Value;
+            // The new id is kept on the row only; the joint object is left as it is until apply.
+            int alteredId2 = (int)editJointWindow.newId.CtrlValue.Value;
 
-            editedItem.SetData((int)ControlY3.ColumnLabel.Id, alteredJoint.id2);
+            editedItem.SetData((int)ControlY3.ColumnLabel.Id, alteredId2);
             editedItem.SetData((int)ControlY3.ColumnLabel.Data, alteredJoint);
         };
 
