@@ -268,9 +268,9 @@ public class UIFileWindow : Window, IFileWindow
 
         if (!Directory.Exists(path))
         {
-            // A rooted path that is also its own directory name, a missing drive root, resets the
+            // A rooted path with no directory name above it, a missing drive root, resets the
             // view to the application root with an empty list.
-            if(Path.IsPathRooted(path) && Path.GetDirectoryName(path) == path)
+            if(Path.IsPathRooted(path) && Path.GetDirectoryName(path) == null)
             {
                 Debug.LogWarning("!! : " + path);
                 _files = new FileDescription[0];
