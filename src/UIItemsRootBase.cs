@@ -556,6 +556,7 @@ public abstract class UIItemsRootBase : UIControlBase
 			return;
 		}
 		bool isDragging = this._isDragging;
+		this._isDragging = false;
 		if (isDragging)
 		{
 			// Sorted by ID first, so [0] is the lowest dragged item before the drop. An undo step
