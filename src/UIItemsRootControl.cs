@@ -616,7 +616,7 @@ public abstract class UIItemsRootControl : UIItemsRootBase
                 pos.x = (_ItemWidth * frontIdx);
                 // Centres the columns: with 3 columns at a height of 20, the offsets are 20, 0 and
                 // -20 after the shift.
-                pos.y = ((-_ItemHeight * backIdx) - (_ItemHeight * (columsCount - 1) * 0.5f));
+                pos.y = ((-_ItemHeight * backIdx) + (_ItemHeight * (columsCount - 1) * 0.5f));
                 pos.z = -1f;
                 break;
             case Direction.Vertical:
@@ -904,7 +904,7 @@ public abstract class UIItemsRootControl : UIItemsRootBase
     /// </summary>
     public void ForceMultiPick(UIItemBase item, SelectedState state, bool isLast)
     {
-        if (!item.IsEnabled)
+        if (!item.IsEnabled && state != SelectedState.Deselected)
         {
             return;
         }
