@@ -28,7 +28,8 @@ public class UIProgressWindow : Window
         base.Awake();
 
         _spinnerTransfrom = spinner.transform;
-        _spinnerTransfrom2 = spinner2.transform;
+        if(spinner2 != null)
+            _spinnerTransfrom2 = spinner2.transform;
         onOpen += _StartProgress;
         onClose += _StopProgress;
         StartCoroutine(_Spin());
