@@ -114,8 +114,8 @@ public class UISliderWindow : MotionWindowBase
 
 			_value = value;
 
-			// Maps the value around the centre, e.g. 5 in -10..10 -> 5/20+0.5 = 0.75.
-			slider.sliderValue = SliderLength == 0 ? 0.5f : (_value / SliderLength) + 0.5f;
+			// Maps MinStep..MaxStep onto 0..1, e.g. 5 in -10..10 -> (5+10)/20 = 0.75.
+			slider.sliderValue = SliderLength == 0 ? 0.5f : (_value - MinStep) / SliderLength;
 
 			string str = _value.ToString("0.0");
 
