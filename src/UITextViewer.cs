@@ -241,6 +241,7 @@ public class UITextViewer : UIControlBase
             _ignoreCallBacks = true;
             // The bar size is the fraction of the label that is visible.
             scrollbar.barSize = _labelSize.y > 0 ? _viewSize.y / _labelSize.y : 1f;
+            scrollbar.scrollValue = 0f;
             _ignoreCallBacks = false;
         }
 
