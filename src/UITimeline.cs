@@ -783,6 +783,12 @@ public class UITimeline : UIItemsRootControl
 			passedItem = neighborhood[1];
 		}
 
+		// Refuses the paste when the pasted block itself would end beyond MaxFrame.
+		if (passedItem == null && frame + paramPeriod - 1 > MaxFrame)
+		{
+			return null;
+		}
+
 		// 찾는 키프레임이 리스트에 위를 지났다면 리스트 조정이 필요하다.
 		if (passedItem != null)
 		{
@@ -994,7 +1000,7 @@ public class UITimeline : UIItemsRootControl
 
 			if (neighborhood[0] != null)
 			{
-				int index = GetBoundIndex(neighborhood[0].ItemIndex - 1);
+				int index = GetBoundIndex(neighborhood[0].ItemIndex);
 
 				while (!items[index].IsEnabled)
 				{
@@ -1037,7 +1043,7 @@ public class UITimeline : UIItemsRootControl
 
 			if (neighborhood[1] != null)
 			{
-				int index = GetBoundIndex(neighborhood[1].ItemIndex - 1);
+				int index = GetBoundIndex(neighborhood[1].ItemIndex);
 
 				while (!items[index].IsEnabled)
 				{

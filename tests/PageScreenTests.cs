@@ -151,6 +151,13 @@ public class PageScreenTests
         Assert.Equal(3, PickedPage(main).stepList.Count);
         // With no key picked there is nothing to remove: the button is off.
         Assert.False(Field<UICommonButton>(main.pageWindow, "_removeKeyButton").IsEnabled);
+        // With no key picked the arrows go from the cursor to the next or previous key.
+        ClickTimeline(timeline, 60);
+        Keys(KeyCode.UpArrow);
+        Assert.Equal(40, timeline.CursorFrame);
+        ClickTimeline(timeline, 20);
+        Keys(KeyCode.DownArrow);
+        Assert.Equal(40, timeline.CursorFrame);
 
         timeline.SetCursor(40);
         Click(main.pageWindow, "_editFrameButton");
