@@ -52,16 +52,20 @@ public class UIToggleButton : UIStateButton
         base.Refresh();
 
         // Records the authored scales so shapes hidden by shrinking can be restored later.
+        Vector3[] prevOnScales = cacheOnShapeScales;
+        Vector3[] prevOffScales = cacheOffShapeScales;
         cacheOnShapeScales = new Vector3[onStateShapes.Length];
         cacheOffShapeScales = new Vector3[offStateShapes.Length];
         for (int i = 0, iMax = onStateShapes.Length; i < iMax; ++i)
         {
-            cacheOnShapeScales[i] = onStateShapes[i].transform.localScale;
+            Vector3 scale = onStateShapes[i].transform.localScale;
+            cacheOnShapeScales[i] = (scale == hideSizeVector && prevOnScales != null && i < prevOnScales.Length) ? prevOnScales[i] : scale;
         }
 
         for (int i = 0, iMax = offStateShapes.Length; i < iMax; ++i)
         {
-            cacheOffShapeScales[i] = offStateShapes[i].transform.localScale;
+            Vector3 scale = offStateShapes[i].transform.localScale;
+            cacheOffShapeScales[i] = (scale == hideSizeVector && prevOffScales != null && i < prevOffScales.Length) ? prevOffScales[i] : scale;
         }
 
         // A toggle that has never been set starts in the off state.
