@@ -52,7 +52,7 @@ public class UndoRedoBuffer {
 	public void Add( object data ) {
 		// List의 끝이 아닌 곳에서 Add를 했다면 List의 끝까지 모든 요소를 지운다.
 		while( _Idx < _LastIndex ) {
-			_buffer.Remove( _buffer[_Idx + 1] );
+			_buffer.RemoveAt( _Idx + 1 );
 		}
 
 		_buffer.Add( data );
