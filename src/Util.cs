@@ -29,6 +29,7 @@ public static class Util
             catch(Exception err)
             {
                 Debug.LogError(err.ToString());
+                throw;
             }
             finally
             {
