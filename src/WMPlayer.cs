@@ -53,8 +53,8 @@ public class WMPlayer : SingletonBase<WMPlayer>
 
             foreach (Process process in allProcess)
             {
-                // HasExited throws InvalidOperationException for processes it cannot query; those
-                // are logged and skipped.
+                // HasExited throws InvalidOperationException or Win32Exception for processes it cannot
+                // query; those are logged and skipped.
                 try
                 {
                     if (process.HasExited == false)
@@ -69,13 +69,27 @@ public class WMPlayer : SingletonBase<WMPlayer>
                 {
                     System.Console.WriteLine(exception);
                 }
+                catch (System.ComponentModel.Win32Exception exception)
+                {
+                    System.Console.WriteLine(exception);
+                }
             }
         }
 
-        if (_wmPlayerProcess != null && _wmPlayerProcess.HasExited == false)
+        if (_wmPlayerProcess != null)
         {
-            _wmPlayerProcess.Kill();
-            _wmPlayerProcess = null;
+            try
+            {
+                if (_wmPlayerProcess.HasExited == false)
+                {
+                    _wmPlayerProcess.Kill();
+                    _wmPlayerProcess = null;
+                }
+            }
+            catch (System.InvalidOperationException exception)
+            {
+                System.Console.WriteLine(exception);
+            }
         }
     }
     #endregion
