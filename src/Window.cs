@@ -79,7 +79,7 @@ public class Window : CachedComponentBase
         {
             if (_okButtonStack.Contains(value))
             {
-                _okButtonStack.Pop();
+                _RemoveFromStack(_okButtonStack, value);
             }
 
             _okButtonStack.Push(value);
@@ -104,12 +104,24 @@ public class Window : CachedComponentBase
         {
             if (_cancelButtonStack.Contains(value))
             {
-                _cancelButtonStack.Pop();
+                _RemoveFromStack(_cancelButtonStack, value);
             }
 
             _cancelButtonStack.Push(value);
         }
 
+    }
+
+    private static void _RemoveFromStack(Stack<UICommonButton> stack, UICommonButton value)
+    {
+        List<UICommonButton> items = new List<UICommonButton>(stack);
+        items.Remove(value);
+        stack.Clear();
+
+        for (int i = items.Count - 1; i >= 0; i--)
+        {
+            stack.Push(items[i]);
+        }
     }
 
     /// <summary>
