@@ -79,13 +79,6 @@ public class WindowRoot : MonoBehaviour
             trans.localPosition = new Vector3(trans.localPosition.x, trans.localPosition.y, i * zStep);
         }
 
-        // Sorting by name happens after the depths are set, so the next Refresh uses name order
-        // unless a window is re-registered first.
-        _windowList.Sort(delegate(Window w1, Window w2)
-                         {
-                            return w1.name.CompareTo(w2.name);
-                         } );
-
         // Clipping and position caching only happen in the editor.
         if (!Application.isPlaying)
         {
