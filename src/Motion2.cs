@@ -1030,7 +1030,7 @@ public class Motion2
             var newPose = new Pose(jointAngles.Length);
             for (int i = 0; i < jointAngles.Length; i++)
             {
-                newPose.angleList[i] = float.Parse(jointAngles[i]);
+                newPose.angleList[i] = float.Parse(jointAngles[i].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
             return newPose;
         }
@@ -1133,7 +1133,7 @@ public class Motion2
             string[] datas = Tool.SplitSpace(dataStr);
             foreach (var item in datas)
             {
-                this.Add(float.Parse(item));
+                this.Add(float.Parse(item.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 

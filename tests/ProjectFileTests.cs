@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -68,6 +69,17 @@ public class ProjectFileTests
         Assert.Equal(TestProjects.Pages, Names(main.pageWindow.pageList3));
         Assert.Equal(new[] { "XL-320", "XL-320" }, main.modelController.MainModel.Joints.Select(j => j.partName));
         Assert.Equal(2, Object.FindObjectOfType<SkeletonRobot>().joints.Count);
+
+        // Where the decimal mark is a comma, the file's points are still decimal points.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try {
+            Open(main, "arm.mtnx");
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(new[] { 1f, 1.5f }, main.flowWindow.flowList.items[0].GetData<Motion2.Flow>(1).unitList.Select(u => u.mainSpeed));
+        Assert.Equal(new[] { 1f, 0.5f }, main.weightGroupWindow.groupList.items[2].GetData<Motion2.WeightGroup>(1));
         TestScreen.NoExceptions();
     }
 
