@@ -645,8 +645,8 @@ public abstract class UIItemsRootBase : UIControlBase
 
 	public void ForcePick(UIItemBase item, SelectedState state = SelectedState.Selected1)
 	{
-		// Disabled items are ignored. Their selected state and _pickedItems are left as they are.
-		if (!item.IsEnabled)
+		// Disabled items are ignored, except that they can still be deselected.
+		if (!item.IsEnabled && state != SelectedState.Deselected)
 		{
 			return;
 		}
