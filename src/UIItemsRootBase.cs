@@ -201,18 +201,18 @@ public abstract class UIItemsRootBase : UIControlBase
 				transform.localPosition = Vector3.zero;
 				transform.localRotation = Quaternion.identity;
 				transform.BroadcastMessage("ResetKey", SendMessageOptions.DontRequireReceiver);
-				UIItemBase uiitemBase = this.items[i];
-				if (uiitemBase != null)
+				UIItemBase item = this.items[i];
+				if (item != null)
 				{
-					for (int j = 0; j < uiitemBase.AttributeCount; j++)
+					for (int j = 0; j < item.AttributeCount; j++)
 					{
-						UILabel label = uiitemBase.GetRowWidget(j) as UILabel;
+						UILabel label = item.GetRowWidget(j) as UILabel;
 						if (label != null)
 						{
-							UIChangableLocalize component = label.GetComponent<UIChangableLocalize>();
-							if (component != null)
+							UIChangableLocalize localize = label.GetComponent<UIChangableLocalize>();
+							if (localize != null)
 							{
-								component.ResetKey();
+								localize.ResetKey();
 							}
 						}
 					}
@@ -403,9 +403,9 @@ public abstract class UIItemsRootBase : UIControlBase
 			}
 			if (max > 0f)
 			{
-				float num = size / max;
+				float visibleRatio = size / max;
 				// The bar size is capped just below 1.
-				this.scrollbar.barSize = ((num <= 0.999f) ? num : 0.999f);
+				this.scrollbar.barSize = ((visibleRatio <= 0.999f) ? visibleRatio : 0.999f);
 			}
 			this._ignoreScrollCallbacks = false;
 		}
@@ -491,8 +491,8 @@ public abstract class UIItemsRootBase : UIControlBase
 		int focusedIndex = this._FocusedIndex;
 		// The visible window holds ToleranceCount rows starting at the floored focus index. Focus
 		// 2.7 with ToleranceCount 5 covers IDs 2 through 6.
-		int num = focusedIndex + this.ToleranceCount - 1;
-		return itemID >= focusedIndex && itemID <= num;
+		int lastFocusedIndex = focusedIndex + this.ToleranceCount - 1;
+		return itemID >= focusedIndex && itemID <= lastFocusedIndex;
 	}
 
 	public virtual void AutoScroll()
@@ -501,8 +501,8 @@ public abstract class UIItemsRootBase : UIControlBase
 		if (pickedItem != null && (!pickedItem.Active || !this.panel.IsVisible(pickedItem.transform.position)))
 		{
 			// Centres the last picked item. Item 10 with ToleranceCount 6 gives 10 - 3 + 1 = 8.
-			int focusedFloatIndex = pickedItem.ItemID - (int)((float)this.ToleranceCount * 0.5f) + 1;
-			this.FocusByFloatIndex((float)focusedFloatIndex);
+			int focusedIndex = pickedItem.ItemID - (int)(this.ToleranceCount * 0.5f) + 1;
+			this.FocusByFloatIndex(focusedIndex);
 		}
 	}
 
@@ -522,12 +522,12 @@ public abstract class UIItemsRootBase : UIControlBase
 			// The list's own movement since the press is subtracted, so grabbed items track the
 			// pointer even while the list scrolls underneath. The result is divided by zoom to get
 			// local units.
-			Vector2 rhs = this.itemsRoot.transform.localPosition - this._downRootPosition;
-			Vector2 lhs = (UICamera.lastTouchPosition - this._downScreenPostion) / ScreenResolution.HeightScale;
-			Vector2 dragMount = (lhs - rhs) / this._ZoomScale;
-			foreach (UIItemBase uiitemBase in this._dragItems)
+			Vector2 rootMove = this.itemsRoot.transform.localPosition - this._downRootPosition;
+			Vector2 pointerMove = (UICamera.lastTouchPosition - this._downScreenPostion) / ScreenResolution.HeightScale;
+			Vector2 dragMount = (pointerMove - rootMove) / this._ZoomScale;
+			foreach (UIItemBase dragItem in this._dragItems)
 			{
-				uiitemBase.DragPosition(dragMount);
+				dragItem.DragPosition(dragMount);
 			}
 		}
 	}
@@ -542,10 +542,10 @@ public abstract class UIItemsRootBase : UIControlBase
 		{
 			return;
 		}
-		foreach (UIItemBase uiitemBase in this._pickedItems)
+		foreach (UIItemBase pickedItem in this._pickedItems)
 		{
-			this._AddDragItem(uiitemBase);
-			uiitemBase.UpdateDownPosition();
+			this._AddDragItem(pickedItem);
+			pickedItem.UpdateDownPosition();
 		}
 	}
 
@@ -589,7 +589,7 @@ public abstract class UIItemsRootBase : UIControlBase
 		dragItem.AddWidgetDepth(this.itemZOffset);
 		// Grabbed items are raised by itemZOffset in both widget depth and z, so they draw above
 		// the other rows. _RemoveDragItem undoes the depth and resets z to -1.
-		dragItem.transform.localPosition -= new Vector3(0f, 0f, (float)this.itemZOffset);
+		dragItem.transform.localPosition -= new Vector3(0f, 0f, this.itemZOffset);
 	}
 
 	private void _RemoveDragItem(UIItemBase dragItem)
@@ -605,18 +605,18 @@ public abstract class UIItemsRootBase : UIControlBase
 
 	private void _RefreshActive()
 	{
-		foreach (UIItemBase uiitemBase in this.items)
+		foreach (UIItemBase item in this.items)
 		{
-			if (this._IsFocusedItem(uiitemBase))
+			if (this._IsFocusedItem(item))
 			{
-				if (!uiitemBase.Active)
+				if (!item.Active)
 				{
-					uiitemBase.SetActive(true);
+					item.SetActive(true);
 				}
 			}
-			else if (uiitemBase.Active)
+			else if (item.Active)
 			{
-				uiitemBase.SetActive(false);
+				item.SetActive(false);
 			}
 		}
 	}
@@ -802,10 +802,10 @@ public abstract class UIItemsRootBase : UIControlBase
 
 	public void CheckPressArrowKey()
 	{
-		bool key = Input.GetKeyDown(KeyCode.UpArrow);
-		bool key2 = Input.GetKeyDown(KeyCode.DownArrow);
-		bool key3 = Input.GetKeyDown(KeyCode.LeftArrow);
-		bool key4 = Input.GetKeyDown(KeyCode.RightArrow);
+		bool upPressed = Input.GetKeyDown(KeyCode.UpArrow);
+		bool downPressed = Input.GetKeyDown(KeyCode.DownArrow);
+		bool leftPressed = Input.GetKeyDown(KeyCode.LeftArrow);
+		bool rightPressed = Input.GetKeyDown(KeyCode.RightArrow);
 		if (Input.GetKey(KeyCode.UpArrow))
 		{
 			this.upwardPressingTime += Time.deltaTime;
@@ -824,22 +824,22 @@ public abstract class UIItemsRootBase : UIControlBase
 		}
 		// Holding a key repeats its action whenever the held time passes 0.2 seconds. The timer is
 		// reset on each fire, giving about five steps per second.
-		if (this.onPressUpArrow != null && (key || this.upwardPressingTime > 0.2f))
+		if (this.onPressUpArrow != null && (upPressed || this.upwardPressingTime > 0.2f))
 		{
 			this.upwardPressingTime = 0f;
 			this.onPressUpArrow();
 		}
-		if (this.onPressDownArrow != null && (key2 || this.downwardPressingTime > 0.2f))
+		if (this.onPressDownArrow != null && (downPressed || this.downwardPressingTime > 0.2f))
 		{
 			this.downwardPressingTime = 0f;
 			this.onPressDownArrow();
 		}
-		if (this.onPressLeftArrow != null && (key3 || this.leftwardPressingTime > 0.2f))
+		if (this.onPressLeftArrow != null && (leftPressed || this.leftwardPressingTime > 0.2f))
 		{
 			this.leftwardPressingTime = 0f;
 			this.onPressLeftArrow();
 		}
-		if (this.onPressRightArrow != null && (key4 || this.rightwardPressingTime > 0.2f))
+		if (this.onPressRightArrow != null && (rightPressed || this.rightwardPressingTime > 0.2f))
 		{
 			this.rightwardPressingTime = 0f;
 			this.onPressRightArrow();
@@ -853,18 +853,18 @@ public abstract class UIItemsRootBase : UIControlBase
 			SelectedState selectedState = this.PickedItem.SelectedState;
 			// The index is clamped to the last item. The loop then skips disabled items forward
 			// and falls back to the current item if it runs past the end.
-			int num = this.GetBoundIndex(this.PickedItems[this.PickedItems.Count - 1].ItemIndex + 1);
-			while (!this.items[num].IsEnabled)
+			int index = this.GetBoundIndex(this.PickedItems[this.PickedItems.Count - 1].ItemIndex + 1);
+			while (!this.items[index].IsEnabled)
 			{
-				num++;
-				if (this.items.Count <= num)
+				index++;
+				if (this.items.Count <= index)
 				{
-					num = this.PickedItem.ItemIndex;
+					index = this.PickedItem.ItemIndex;
 					break;
 				}
 			}
 			this.ResetPickedItems();
-			this.Pick(num, selectedState);
+			this.Pick(index, selectedState);
 			this.AutoScroll();
 		}
 	}
@@ -876,18 +876,18 @@ public abstract class UIItemsRootBase : UIControlBase
 			SelectedState selectedState = this.PickedItem.SelectedState;
 			// The index is clamped to 0. The loop then skips disabled items backward and falls
 			// back to the current item if it runs below 0.
-			int num = this.GetBoundIndex(this.PickedItem.ItemIndex - 1);
-			while (!this.items[num].IsEnabled)
+			int index = this.GetBoundIndex(this.PickedItem.ItemIndex - 1);
+			while (!this.items[index].IsEnabled)
 			{
-				num--;
-				if (num < 0)
+				index--;
+				if (index < 0)
 				{
-					num = this.PickedItem.ItemIndex;
+					index = this.PickedItem.ItemIndex;
 					break;
 				}
 			}
 			this.ResetPickedItems();
-			this.Pick(num, selectedState);
+			this.Pick(index, selectedState);
 			this.AutoScroll();
 		}
 	}
@@ -896,8 +896,8 @@ public abstract class UIItemsRootBase : UIControlBase
 	{
 		DontOverlapStack<UIItemsRootBase> dontOverlapStack = UIItemsRootBase.keyFocusedStack;
 		bool keyDown = Input.GetKeyDown(KeyCode.Tab);
-		bool key = Input.GetKey(KeyCode.Tab);
-		if (key)
+		bool keyHeld = Input.GetKey(KeyCode.Tab);
+		if (keyHeld)
 		{
 			UIItemsRootBase.tabPressingTime += Time.deltaTime;
 		}
@@ -961,9 +961,9 @@ public abstract class UIItemsRootBase : UIControlBase
 	protected UIItemBase _AddItemPool()
 	{
 		GameObject gameObject = NGUITools.AddChild(this.poolRoot.gameObject, this.listItemPrefab);
-		UIItemBase component = gameObject.GetComponent<UIItemBase>();
-		component.transform.localScale = new Vector3(this._ItemScale, this._ItemScale, 1f);
-		return component;
+		UIItemBase item = gameObject.GetComponent<UIItemBase>();
+		item.transform.localScale = new Vector3(this._ItemScale, this._ItemScale, 1f);
+		return item;
 	}
 
 	protected UIItemBase _AddItemBase()
@@ -981,9 +981,9 @@ public abstract class UIItemsRootBase : UIControlBase
 		{
 			gameObject = NGUITools.AddChild(this.itemsRoot.gameObject, this.listItemPrefab);
 		}
-		UIItemBase component = gameObject.GetComponent<UIItemBase>();
-		component.transform.localScale = new Vector3(this._ItemScale, this._ItemScale, 1f);
-		return component;
+		UIItemBase item = gameObject.GetComponent<UIItemBase>();
+		item.transform.localScale = new Vector3(this._ItemScale, this._ItemScale, 1f);
+		return item;
 	}
 
 	protected override void OnAwake()
