@@ -113,30 +113,30 @@ public class RelativeClipSize : RelativeBase {
 			_DragPanel.ResetPosition(); // Reset하지 않으면 Clip 영역과 Draggable 영역이 일치하지 않음.
 		}
 		else {
-			Vector4 vector4 = clipRange;
+			Vector4 newClipRange = clipRange;
 
 			if( _style == UIStretch.Style.Horizontal )
-				vector4 = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, clipRange.w );
+				newClipRange = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, clipRange.w );
 			else if( _style == UIStretch.Style.Vertical )
-				vector4 = new Vector4( clipRange.x, clipRange.y, clipRange.z, calculatedSize.y );
+				newClipRange = new Vector4( clipRange.x, clipRange.y, clipRange.z, calculatedSize.y );
 			else if( _style == UIStretch.Style.Both )
-				vector4 = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, calculatedSize.y );
+				newClipRange = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, calculatedSize.y );
 			
 			// The pivot only moves the x centre. For a width of 400, Center gives 0, Left gives
 			// 200 and Right gives -200, so that edge lands on the panel origin.
 			switch( _pivotHorizental ) {
 			case PivotHorizental.Center:
-				vector4 = new Vector4( 0, vector4.y, vector4.z, vector4.w );
+				newClipRange = new Vector4( 0, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			case PivotHorizental.Left:
-				vector4 = new Vector4( calculatedSize.x * 0.5f, vector4.y, vector4.z, vector4.w );
+				newClipRange = new Vector4( calculatedSize.x * 0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			case PivotHorizental.Right:
-				vector4 = new Vector4( calculatedSize.x * -0.5f, vector4.y, vector4.z, vector4.w );
+				newClipRange = new Vector4( calculatedSize.x * -0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			}
 		
-			_Panel.clipRange = vector4;
+			_Panel.clipRange = newClipRange;
 		}
 	}
 }

@@ -125,10 +125,10 @@ public class UIConnectWindow : MotionWindowBase
         portList.UpdateItems(0);
 
         // Selects the item whose address matches the remembered one, or else the first item.
-        UIItemBase item2 = _FindRecentPortItem();
-        if (item2 != null)
+        UIItemBase recentItem = _FindRecentPortItem();
+        if (recentItem != null)
         {
-            portList.Pick(item2, SelectedState.Selected1);
+            portList.Pick(recentItem, SelectedState.Selected1);
             portList.AutoScroll();
         }
         else if (portList.ItemCount > 0)
