@@ -73,16 +73,12 @@ public class CenterOfGravity : MonoBehaviour
     private void _CalculateRotation()
     {
         Vector3 rotation = Vector3.zero;
-        Vector3 reference = Vector3.zero;
-        bool first = true;
+        // Each angle is taken as the shortest turn from the first one, so angles either side of 180
+        // average near 180, not near 0.
+        Vector3 reference = transforms.Count > 0 ? transforms[0].rotation.eulerAngles : Vector3.zero;
         foreach (Transform transform in transforms)
         {
             Vector3 euler = transform.rotation.eulerAngles;
-            if (first)
-            {
-                reference = euler;
-                first = false;
-            }
             rotation += reference + new Vector3(Mathf.DeltaAngle(reference.x, euler.x), Mathf.DeltaAngle(reference.y, euler.y), Mathf.DeltaAngle(reference.z, euler.z));
         }
         _centerRotation = BoundAngeVector3( rotation / transforms.Count );

@@ -152,11 +152,7 @@ public class PartListWindow : SkeletonWindowBase {
 			List<SkeletonSkin> focusedObjects = new List<SkeletonSkin>();
 			for(int i = 0; i < count1; i++) {
 				SkeletonSkin skin = (SkeletonSkin)totalPartList.PickedItems[i].GetData(2);
-				bool listedHere = false;
-				foreach(UIItemBase listed in remainedPartList.items) {
-					if(listed.GetData<SkeletonSkin>(2) == skin) { listedHere = true; break; }
-				}
-				if(!listedHere) {
+				if(!remainedPartList.items.Exists(listed => listed.GetData<SkeletonSkin>(2) == skin)) {
 					focusedObjects.Add(skin);
 				}
 			}
