@@ -199,7 +199,7 @@ public class Cable : BaseComponent
 	
 	public void Load(XmlDocument xmldoc, LoadOption option)
 	{
-		// Existing ports are destroyed, and none are recreated from the Ports element here.
+		// Existing ports are destroyed, and are rebuilt from the Ports element below.
 		DestroyChilds();
 
 		XmlElement cableElem = (XmlElement)xmldoc.SelectSingleNode("/Cable");
@@ -223,6 +223,20 @@ public class Cable : BaseComponent
 		string matName = renderElem.Attributes["material"].Value;
 		if(matName.Length > 0)
 			material = (Material)Resources.Load("Material/" + matName, typeof(Material));
+		
+		// Each port is a new instance of the prefab its key names, placed in this cable's local
+		// space as Save wrote it.
+		foreach(XmlElement portElem in xmldoc.SelectNodes("/Cable/Ports/Port"))
+		{
+			GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Port/" + portElem.Attributes["key"].Value, typeof(GameObject)));
+			Port port = go.GetComponent<Port>();
+			port.owner = gameObject;
+			port.name = portElem.Attributes["name"].Value;
+			ports.Add(port);
+			port.CachedTransform.parent = CachedTransform;
+			port.CachedTransform.localPosition = Common.StringToVector(portElem.Attributes["p"].Value);
+			port.CachedTransform.localRotation = Common.StringToQuaternion(portElem.Attributes["q"].Value);
+		}
 		
 		Refresh();
 	}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class Common
 {
@@ -38,7 +39,7 @@ public class Common
 	{
 		// A new material is created on each call, with the colour baked into the shader text.
 		return new Material ("Shader \"Lines/Background\" { Properties { _Color (\"Main Color\", Color) = (" +
-		color.r + "," + color.g + "," + color.b + "," + color.a + ") } SubShader { Pass { ZWrite on  Blend SrcAlpha OneMinusSrcAlpha Colormask RGBA Lighting Off Offset 1, 1 Color[_Color] }}}");
+		color.r.ToString(CultureInfo.InvariantCulture) + "," + color.g.ToString(CultureInfo.InvariantCulture) + "," + color.b.ToString(CultureInfo.InvariantCulture) + "," + color.a.ToString(CultureInfo.InvariantCulture) + ") } SubShader { Pass { ZWrite on  Blend SrcAlpha OneMinusSrcAlpha Colormask RGBA Lighting Off Offset 1, 1 Color[_Color] }}}");
 		
 	}
 	
@@ -47,20 +48,20 @@ public class Common
 	/// </summary>
 	public static string MatrixToString(Matrix4x4 mat)
 	{
-		// ToString uses the current culture, and float.Parse reads it back the same way, so text
-		// is portable only between matching cultures.
-		string mString = mat[0, 0].ToString();
-		mString += "," + mat[0, 1].ToString();
-		mString += "," + mat[0, 2].ToString();
-		mString += "," + mat[0, 3].ToString();
-		mString += "," + mat[1, 0].ToString();
-		mString += "," + mat[1, 1].ToString();
-		mString += "," + mat[1, 2].ToString();
-		mString += "," + mat[1, 3].ToString();
-		mString += "," + mat[2, 0].ToString();
-		mString += "," + mat[2, 1].ToString();
-		mString += "," + mat[2, 2].ToString();
-		mString += "," + mat[2, 3].ToString();
+		// Numbers are written and read in the invariant culture, so the decimal point never clashes
+		// with the commas between them.
+		string mString = mat[0, 0].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[0, 1].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[0, 2].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[0, 3].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[1, 0].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[1, 1].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[1, 2].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[1, 3].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[2, 0].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[2, 1].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[2, 2].ToString(CultureInfo.InvariantCulture);
+		mString += "," + mat[2, 3].ToString(CultureInfo.InvariantCulture);
 		
 		return mString;
 	}
@@ -71,27 +72,27 @@ public class Common
 		// The bottom row stays zero, so the result is an affine matrix only once m[3,3] is set to
 		// 1.
 		Matrix4x4 M = new Matrix4x4();
-		M[0, 0] = float.Parse(mString[0]);
-		M[0, 1] = float.Parse(mString[1]);
-		M[0, 2] = float.Parse(mString[2]);
-		M[0, 3] = float.Parse(mString[3]);
-		M[1, 0] = float.Parse(mString[4]);
-		M[1, 1] = float.Parse(mString[5]);
-		M[1, 2] = float.Parse(mString[6]);
-		M[1, 3] = float.Parse(mString[7]);
-		M[2, 0] = float.Parse(mString[8]);
-		M[2, 1] = float.Parse(mString[9]);
-		M[2, 2] = float.Parse(mString[10]);
-		M[2, 3] = float.Parse(mString[11]);
+		M[0, 0] = float.Parse(mString[0], CultureInfo.InvariantCulture);
+		M[0, 1] = float.Parse(mString[1], CultureInfo.InvariantCulture);
+		M[0, 2] = float.Parse(mString[2], CultureInfo.InvariantCulture);
+		M[0, 3] = float.Parse(mString[3], CultureInfo.InvariantCulture);
+		M[1, 0] = float.Parse(mString[4], CultureInfo.InvariantCulture);
+		M[1, 1] = float.Parse(mString[5], CultureInfo.InvariantCulture);
+		M[1, 2] = float.Parse(mString[6], CultureInfo.InvariantCulture);
+		M[1, 3] = float.Parse(mString[7], CultureInfo.InvariantCulture);
+		M[2, 0] = float.Parse(mString[8], CultureInfo.InvariantCulture);
+		M[2, 1] = float.Parse(mString[9], CultureInfo.InvariantCulture);
+		M[2, 2] = float.Parse(mString[10], CultureInfo.InvariantCulture);
+		M[2, 3] = float.Parse(mString[11], CultureInfo.InvariantCulture);
 		
 		return M;
 	}
 	
 	public static string VectorToString(Vector3 vector)
 	{
-		string vString = vector.x.ToString();
-		vString += "," + vector.y.ToString();
-		vString += "," + vector.z.ToString();
+		string vString = vector.x.ToString(CultureInfo.InvariantCulture);
+		vString += "," + vector.y.ToString(CultureInfo.InvariantCulture);
+		vString += "," + vector.z.ToString(CultureInfo.InvariantCulture);
 		
 		return vString;
 	}
@@ -99,17 +100,17 @@ public class Common
 	public static Vector3 StringToVector(string pos)
 	{
 		string[] vString = Tool.SplitComma(pos);
-		return new Vector3(float.Parse(vString[0]),
-						   float.Parse(vString[1]),
-						   float.Parse(vString[2]));
+		return new Vector3(float.Parse(vString[0], CultureInfo.InvariantCulture),
+						   float.Parse(vString[1], CultureInfo.InvariantCulture),
+						   float.Parse(vString[2], CultureInfo.InvariantCulture));
 	}
 	
 	public static string QuaternionToString(Quaternion quaternion)
 	{
-		string qString = quaternion.x.ToString();
-		qString += "," + quaternion.y.ToString();
-		qString += "," + quaternion.z.ToString();
-		qString += "," + quaternion.w.ToString();
+		string qString = quaternion.x.ToString(CultureInfo.InvariantCulture);
+		qString += "," + quaternion.y.ToString(CultureInfo.InvariantCulture);
+		qString += "," + quaternion.z.ToString(CultureInfo.InvariantCulture);
+		qString += "," + quaternion.w.ToString(CultureInfo.InvariantCulture);
 		
 		return qString;
 	}
@@ -117,10 +118,10 @@ public class Common
 	public static Quaternion StringToQuaternion(string q)
 	{
 		string[] qString = Tool.SplitComma(q);
-		return new Quaternion(float.Parse(qString[0]),
-							  float.Parse(qString[1]),
-							  float.Parse(qString[2]),
-							  float.Parse(qString[3]));
+		return new Quaternion(float.Parse(qString[0], CultureInfo.InvariantCulture),
+							  float.Parse(qString[1], CultureInfo.InvariantCulture),
+							  float.Parse(qString[2], CultureInfo.InvariantCulture),
+							  float.Parse(qString[3], CultureInfo.InvariantCulture));
 	}
 	
 	public static Quaternion QuaternionFromMatrix(Matrix4x4 m)

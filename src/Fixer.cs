@@ -122,8 +122,6 @@ public class Fixer : BaseComponent
         elm.AppendChild(holesEle);
 
         xmldoc.AppendChild(elm);
-        // The Holes element is written here, but Load only destroys existing holes and does not
-        // rebuild them from the file.
         xmldoc.Save(file);
     }
 
@@ -199,6 +197,17 @@ public class Fixer : BaseComponent
         resName = ele.Attributes["material"].Value;
         if (resName.Length > 0) {
             material = (Material)Resources.Load("Material/" + resName, typeof(Material));
+        }
+
+        // Holes are rebuilt from the Holes element, in this fixer's local space as Save wrote them.
+        foreach (XmlElement holeEle in xmldoc.SelectNodes("/Fixer/Holes/Hole")) {
+            Hole hole = new GameObject(holeEle.Attributes["key"].Value).AddComponent<Hole>();
+            hole.key = holeEle.Attributes["key"].Value;
+            hole.owner = gameObject;
+            holes.Add(hole);
+            hole.CachedTransform.parent = CachedTransform;
+            hole.CachedTransform.localPosition = Common.StringToVector(holeEle.Attributes["p"].Value);
+            hole.CachedTransform.localRotation = Common.StringToQuaternion(holeEle.Attributes["q"].Value);
         }
 
         // Pushes the loaded mesh and material to the filter, collider and renderer, and renames

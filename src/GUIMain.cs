@@ -520,7 +520,9 @@ public class GUIMain : GUIMainBase
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(newWindow.SknFileName);
+                // A file that does not read is reported here, and again if it is applied.
+                try { doc.Load(newWindow.SknFileName); }
+                catch (Exception) { Log(LogType.Error, "Failed to load file."); return; }
                 XmlElement root = doc["DesignRoot"];
 
                 XmlElement image = root["image"];

@@ -622,7 +622,9 @@ public class Motion2
                 for (int i = 0; i < unitArray.Length; i++)
                     flow.unitList.Add(FlowUnit.ConvertStringToType(string.Format("<{0}/>", unitArray[i])));
             }
-            catch (Exception)
+            // Only an empty unit run (nothing to Remove) is caught; a missing page or a bad number
+            // goes to the caller instead of loading the flow empty.
+            catch (ArgumentOutOfRangeException)
             {
                 flow.unitList.Clear();
             }

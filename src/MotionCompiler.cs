@@ -305,15 +305,10 @@ public class MotionCompiler : SingletonBase<MotionCompiler>
 
     using (var stream = File.Open(MtnPath, FileMode.Create, FileAccess.Write))
     {
-      // Zero bytes are dropped on write, but they were counted in the checksum above. The UTF-8
-      // text holds no zero bytes, so only a checksum byte of 0x00 is ever skipped, which makes the
-      // file one byte shorter.
+      // Every byte is written, a checksum byte of 0x00 included.
       foreach (byte b in fileData)
       {
-        if (b != 0)
-        {
-          stream.WriteByte(b);
-        }
+        stream.WriteByte(b);
       }
       stream.Close();
     }

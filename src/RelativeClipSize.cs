@@ -122,17 +122,17 @@ public class RelativeClipSize : RelativeBase {
 			else if( _style == UIStretch.Style.Both )
 				newClipRange = new Vector4( clipRange.x, clipRange.y, calculatedSize.x, calculatedSize.y );
 			
-			// The pivot only moves the x centre. For a width of 400, Center gives 0, Left gives
-			// 200 and Right gives -200, so that edge lands on the panel origin.
+			// The pivot only moves the x centre, by half the clip width. For a width of 400, Center
+			// gives 0, Left gives 200 and Right gives -200, so that edge lands on the panel origin.
 			switch( _pivotHorizental ) {
 			case PivotHorizental.Center:
 				newClipRange = new Vector4( 0, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			case PivotHorizental.Left:
-				newClipRange = new Vector4( calculatedSize.x * 0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
+				newClipRange = new Vector4( newClipRange.z * 0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			case PivotHorizental.Right:
-				newClipRange = new Vector4( calculatedSize.x * -0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
+				newClipRange = new Vector4( newClipRange.z * -0.5f, newClipRange.y, newClipRange.z, newClipRange.w );
 				break;
 			}
 		

@@ -106,6 +106,15 @@ public class SkeletonEditorGUI : GUIMainBase
         // 로봇 모델이 닫히면 인터랙션을 비활성화합니다.(IsReady = false;)
         // If robot model is closed, interaction should be disabled.(IsReady = false;)
         robot.onClosed = () => { IsReady = false; };
+        // A file that does not load leaves the open robot and its file name as they were.
+        robot.onLoadFailed = () =>
+        {
+            _fileFullPath = _prevFileFullPath;
+            _selectedExtension = System.IO.Path.GetExtension(_fileFullPath).TrimStart('.');
+            _UpdateFileName();
+            progressWindow.Close();
+            Log(GUIMainBase.LogType.Error, "Failed to load file.");
+        };
         // The closed callback is set before reset so the reset itself can drop IsReady to false.
         robot.ResetRobot();
     }

@@ -31,6 +31,9 @@ public class SkeletonRobot : SkeletonNode
 
     public Action onLoaded;
 
+    // Called instead of onLoaded when the file does not read; the robot stays as it was.
+    public Action onLoadFailed;
+
     public Action onClosed;
 
     public bool viewConnector;
@@ -38,6 +41,8 @@ public class SkeletonRobot : SkeletonNode
     public List<SkeletonJoint> joints = new List<SkeletonJoint>();
 
     private float rotationAngle;
+
+    private bool _loadFailed;
 
     private float _cameraHeight;
 
@@ -72,6 +77,7 @@ public class SkeletonRobot : SkeletonNode
             .Add(_LoadDgnByPath(path))
             .Add(() =>
             {
+                if (_FailedToLoad()) return;
                 _RebuildDeviceMap();
                 HornAssignment();
                 CalculateCameraDistance();
@@ -731,6 +737,7 @@ public class SkeletonRobot : SkeletonNode
         catch(Exception ex)
         {
             Debug.Log(ex.Message);
+            _loadFailed = true;
             yield break;
         }
         yield return StartCoroutine(_LoadDgnAsync(xmldoc));
@@ -1101,6 +1108,7 @@ public class SkeletonRobot : SkeletonNode
             .Add(_LoadSknAsync(path, SkeletonLoadOption.Edit))
             .Add(() =>
             {
+                if (_FailedToLoad()) return;
                 // HornAssignment puts each saved pose at the assembly pose; the file's (value1) stays.
                 var savedPositions = joints.ConvertAll(joint => joint.SavedPosition);
                 HornAssignment();
@@ -1127,6 +1135,7 @@ public class SkeletonRobot : SkeletonNode
         catch (Exception ex)
         {
             Debug.Log(ex.Message);
+            _loadFailed = true;
             yield break;
         }
 
@@ -1541,6 +1550,14 @@ public class SkeletonRobot : SkeletonNode
     #endregion
 
     #region Private Functions
+
+    private bool _FailedToLoad()
+    {
+        if (!_loadFailed) return false;
+        _loadFailed = false;
+        if (onLoadFailed != null) onLoadFailed();
+        return true;
+    }
 
     private SkeletonNode _FindNode(int nodeID)
     {

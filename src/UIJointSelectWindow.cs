@@ -42,7 +42,7 @@ public class UIJointSelectWindow : UI3DWindow
 		}
 	}
 
-	public void RemoveAt(int idx)
+	public virtual void RemoveAt(int idx)
 	{
 		if (selectorList.Count <= idx)
 			return;

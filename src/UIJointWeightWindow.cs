@@ -28,6 +28,14 @@ public class UIJointWeightWindow : UIJointSelectWindow
 		}
 	}
 
+	public override void RemoveAt(int idx)
+	{
+		// The label goes with its selector, so the labels stay in step with the joints.
+		if (weightLabelList.Count > idx)
+			weightLabelList.RemoveAt(idx);
+		base.RemoveAt(idx);
+	}
+
 	public void Reset()
 	{
 		for (int i = 0; i < weightLabelList.Count; i++)

@@ -241,7 +241,8 @@ public class UINewWindow : MotionWindowBase
                     GUIMainBase.Log(GUIMainBase.LogType.Error, "Please try again after selecting the skeleton file.");
                     return false;
                 }
-                else
+                // A file that does not read as a skeleton, or lacks its controller, is an error too.
+                else try
                 {
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
@@ -250,6 +251,11 @@ public class UINewWindow : MotionWindowBase
                     data.SknData = (XmlElement)xmlDoc.SelectSingleNode("/DesignRoot");
                     data.designKey = string.Empty;
                     data.controllerKey = data.SknData.Attributes["controller"].Value;
+                }
+                catch (Exception)
+                {
+                    GUIMainBase.Log(GUIMainBase.LogType.Error, "Failed to load file.");
+                    return false;
                 }
                 break;
             default:

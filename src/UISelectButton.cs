@@ -7,6 +7,10 @@ public class UISelectButton : UICommonButton
     protected override void OnClick()
     {
         base.OnClick();
+        // As in the base button, no toggle while multi-touching, disabled or ending a long-press
+        // tooltip.
+        if (Root3D.IsMultiTouching || !IsEnabled || isLongTooltip)
+            return;
         // MouseButton Left == 0, MouseButton Right == 1, MouseButton Middle == 2
         // 좌클릭 토글
         if (Input.GetMouseButtonUp(0))
