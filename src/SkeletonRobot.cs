@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -1589,15 +1590,15 @@ public class SkeletonRobot : SkeletonNode
 
     private static Vector3 _StringToVector3(string data)
     {
-        // Fields are parsed with float.Parse using the current culture.
+        // Fields are parsed in the invariant culture, as Common writes them.
         var sp = Tool.SplitComma(data);
-        return new Vector3(float.Parse(sp[0]), float.Parse(sp[1]), float.Parse(sp[2]));
+        return new Vector3(float.Parse(sp[0], CultureInfo.InvariantCulture), float.Parse(sp[1], CultureInfo.InvariantCulture), float.Parse(sp[2], CultureInfo.InvariantCulture));
     }
 
     private static Quaternion _StringToQuaternion(string data)
     {
         var sp = Tool.SplitComma(data);
-        return new Quaternion(float.Parse(sp[0]), float.Parse(sp[1]), float.Parse(sp[2]), float.Parse(sp[3]));
+        return new Quaternion(float.Parse(sp[0], CultureInfo.InvariantCulture), float.Parse(sp[1], CultureInfo.InvariantCulture), float.Parse(sp[2], CultureInfo.InvariantCulture), float.Parse(sp[3], CultureInfo.InvariantCulture));
     }
 
     public Transform GetCenterOnChildren()

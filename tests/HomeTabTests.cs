@@ -122,6 +122,9 @@ public class HomeTabTests
         Assert.False(main.poseWindow.jointList.items[1].IsEnabled);
         Assert.False(main.CollectMotionData().jointData[1].enable);
         Assert.Equal("Succeed to apply the changed 3D robot.", LastLog(main));
+        // The disabled joint's label over the model takes no click.
+        Click(main.weightGroupWindow.jointSelector.selectorList[1].gameObject, 0);
+        Assert.Equal(SelectedState.None, main.weightGroupWindow.jointSelector.selectorList[1].SelectedState);
         TestScreen.NoExceptions();
     }
 

@@ -362,6 +362,16 @@ public class ProjectFileTests
         GUIMain main = TestScreen.Start();
         TestProjects.WriteSkeleton(DataFile("arm.skn"));
         Click(main.newWindow.newMotionModeTab.tabList[(int)GUIMain.NewTab.SkeletonModel]);
+        // A file that does not read as a skeleton is an error, picked and applied.
+        File.WriteAllText(DataFile("bad.skn"), "<DesignRoot name=");
+        TestScreen.Click(main.newWindow, "openSKNButton");
+        ChooseFile(main, "bad.skn");
+        Assert.Equal("Failed to load file.", LastLog(main));
+        Click(main.newWindow.applyButton);
+        Assert.False(main.progressWindow.IsOpened);
+        string[] logs = main.logger.list.GetColumns<string>(2);
+        Assert.Equal(new[] { "Failed to load file.", "Failed to load file." }, logs.Skip(logs.Length - 2));
+        TestScreen.NoExceptions();
         TestScreen.Click(main.newWindow, "openSKNButton");
         ChooseFile(main, "arm.skn");
         Assert.Equal(new[] { 1, 2 }, main.newWindow.sknJointList.GetColumns<int>(0));

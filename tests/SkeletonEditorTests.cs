@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -134,6 +135,19 @@ public class SkeletonEditorTests
         Assert.Equal(3, editor.robot.GetComponentsInChildren<SkeletonSkin>().Length);
         Assert.Equal("arm.skn", editor.homeWindow.GetFileName());
 
+        // A skeleton or design file that does not read leaves the open skeleton as it was.
+        File.WriteAllText(Path.Combine(Application.dataPath, "bad.skn"), "<DesignRoot name=");
+        File.WriteAllText(Path.Combine(Application.dataPath, "bad.dgn"), "<Robot>");
+        foreach (string button in new[] { "openSKNButton", "openDGNButton" })
+        {
+            TestScreen.Click(editor, button);
+            ChooseFile(editor, button == "openSKNButton" ? "bad.skn" : "bad.dgn");
+            TestScreen.Until(() => !editor.progressWindow.IsOpened);
+            Assert.Equal("Failed to load file.", LastLog(editor));
+            Assert.Equal("arm.skn", editor.homeWindow.GetFileName());
+            Assert.Equal(new[] { 3, 5 }, editor.robot.joints.Select(j => j.ID));
+        }
+
         // Now Save writes the open skeleton in place, and Save As under a new name, as it was
         // (the skins in another order).
         File.Delete(skn);
@@ -152,6 +166,33 @@ public class SkeletonEditorTests
         TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "mini");
         Assert.Contains("controller=\"OpenCM9.04\"", File.ReadAllText(Path.Combine(Application.dataPath, "mini.skn")));
+        TestScreen.NoExceptions();
+    }
+
+    [Fact]
+    public void PlacesKeepTheirDecimalsWhereTheDecimalMarkIsAComma()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try {
+            // The top servo and its frame sit at 4.5, the frame turned by a fraction.
+            SkeletonEditorGUI editor = OpenSkeletonEditor();
+            string design = Design(1, 2).Replace("\"0,4,0\" rotation=\"0,0,0,1\" />", "\"0,4.5,0\" rotation=\"0,0.6,0,0.8\" />");
+            File.WriteAllText(Path.Combine(Application.dataPath, "arm.dgn"), design.Replace("\"0,4,0\"", "\"0,4.5,0\""));
+            TestScreen.Click(editor, "openDGNButton");
+            ChooseFile(editor, "arm.dgn");
+            WaitForModel(editor);
+            TestScreen.Click(editor, "saveButton");
+            SaveAs(editor, "arm");
+            TestScreen.Click(editor, "openSKNButton");
+            ChooseFile(editor, "arm.skn");
+            TestScreen.Until(() => editor.progressWindow.IsOpened);
+            WaitForModel(editor);
+            Assert.Equal(4.5f, editor.robot.joints[1].transform.position.y, 3);
+            Assert.Equal(0.6f, editor.robot.GetComponentsInChildren<BaseComponent>().First(part => part.guid == 4).transform.rotation.y, 3);
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
         TestScreen.NoExceptions();
     }
 
