@@ -58,6 +58,15 @@ public class SkeletonEditorTests
         TestScreen.Until(() => editor.IsReady && !editor.progressWindow.IsOpened);
     }
 
+    /// <summary>Opens a skeleton file with the Open button and waits for it to load.</summary>
+    static void OpenSkeleton(SkeletonEditorGUI editor, string fileName)
+    {
+        TestScreen.Click(editor, "openSKNButton");
+        ChooseFile(editor, fileName);
+        TestScreen.Until(() => editor.progressWindow.IsOpened);
+        WaitForModel(editor);
+    }
+
     static SkeletonEditorGUI OpenDesign(int id1 = 1, int id2 = 2)
     {
         SkeletonEditorGUI editor = OpenSkeletonEditor();
@@ -125,10 +134,7 @@ public class SkeletonEditorTests
         string[] saved = Lines(skn);
         Assert.Equal("Succeed to save file.", LastLog(editor));
 
-        TestScreen.Click(editor, "openSKNButton");
-        ChooseFile(editor, "arm.skn");
-        TestScreen.Until(() => editor.progressWindow.IsOpened);
-        WaitForModel(editor);
+        OpenSkeleton(editor, "arm.skn");
         Assert.Equal(new[] { 3, 5 }, editor.robot.joints.Select(j => j.ID));
         Assert.Equal(new[] { 5, -1 }, editor.robot.joints.Select(j => j.MirrorID));
         Assert.Equal(new[] { 512, 512 }, editor.robot.joints.Select(j => j.AssemblyPosition));
@@ -184,10 +190,7 @@ public class SkeletonEditorTests
             WaitForModel(editor);
             TestScreen.Click(editor, "saveButton");
             SaveAs(editor, "arm");
-            TestScreen.Click(editor, "openSKNButton");
-            ChooseFile(editor, "arm.skn");
-            TestScreen.Until(() => editor.progressWindow.IsOpened);
-            WaitForModel(editor);
+            OpenSkeleton(editor, "arm.skn");
             Assert.Equal(4.5f, editor.robot.joints[1].transform.position.y, 3);
             Assert.Equal(0.6f, editor.robot.GetComponentsInChildren<BaseComponent>().First(part => part.guid == 4).transform.rotation.y, 3);
         } finally {
@@ -357,10 +360,7 @@ public class SkeletonEditorTests
         // The saved pose is kept in the skeleton file.
         TestScreen.Click(editor, "saveAsButton");
         SaveAs(editor, "posed");
-        TestScreen.Click(editor, "openSKNButton");
-        ChooseFile(editor, "posed.skn");
-        TestScreen.Until(() => editor.progressWindow.IsOpened);
-        WaitForModel(editor);
+        OpenSkeleton(editor, "posed.skn");
         Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         Click(pose.loadPoseButton);
         Assert.Equal(600, editor.robot.joints[0].GoalPosition);
@@ -413,10 +413,7 @@ public class SkeletonEditorTests
         string skn = Path.Combine(Application.dataPath, "arm.skn");
         // The base frame and joint 1's horn frame are the robot's two feet.
         File.WriteAllText(skn, File.ReadAllText(skn).Replace("<gait />", "<gait><point guid=\"0\" /><point guid=\"2\" /></gait>"));
-        TestScreen.Click(editor, "openSKNButton");
-        ChooseFile(editor, "arm.skn");
-        TestScreen.Until(() => editor.progressWindow.IsOpened);
-        WaitForModel(editor);
+        OpenSkeleton(editor, "arm.skn");
         Tab(editor, SkeletonEditorGUI.MainTab.PoseTest);
         SupportPointWindow pose = editor.supportPointWindow;
         Assert.Equal("Biped Robot", pose.gaitTypeButton.label.text);
